@@ -1,0 +1,12 @@
+using System.Xml.Serialization;
+using FeatherSdk;
+
+/// <summary>
+/// Empty model, has no state yet.
+/// </summary>
+public class BonusGameModel
+{
+	public BonusGameModel ()
+	{
+	}
+}

@@ -1,0 +1,11 @@
+using System;
+
+/// <summary>
+/// Marks an out-of-sync state, matching RESULT_OOS.
+/// </summary>
+public class OOSException : Exception
+{
+	public OOSException(string msg) : base(msg)
+	{
+	}
+}

@@ -1,0 +1,6 @@
+using JsonFx.Json;
+
+public class PersistedDataChangeInfoThemeUnlock : PersistedDataChangeInfoBase
+{
+	public string _themeType;
+}

@@ -121,7 +121,7 @@ public class DynamicTuningManager
     /// </summary>
     private DynamicTuning GetNewPromoTuning()
     {
-        for (var i = _dynamicPromos.Count, j = 0; j < i; j++) {
+        for (int i = _dynamicPromos.Count, j = 0; j < i; j++) {
             var mDt = _dynamicPromos[j];
             if (mDt.MeetsLimitFilters(_brain._slotMachineModel._id, _usdSpentToday, _usdSpentTotal, _timeSinceSessionStart)) {
                 FC.Debug.LogWarning("Promo Tuning with index i is met: " + j);

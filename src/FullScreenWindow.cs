@@ -13,6 +13,8 @@ public interface iWindow
 	void GainedFocus();
 	void HideOrHideImmediately(bool runPendingActions = true);
     void HideImmediately();
+    void Hide();
+    void AddOnCloseCallback(System.Action cb);
 }
 
 public class FullScreenWindow : MonoBehaviour, iWindow
@@ -232,7 +234,7 @@ public class FullScreenWindow : MonoBehaviour, iWindow
                 UiManager.instance.SetPromoButtonText();
             }
 
-			if (UiManager.instance._state == UiManager.State.lobby && PromoWindow.instance != null) {
+			if (UiManager.instance._state == UiState.Lobby && PromoWindow.instance != null) {
                 PromoWindow.instance.TryShowingLobbyPopUps(false);
 			}
         }

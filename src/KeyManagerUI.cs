@@ -172,7 +172,7 @@ public class KeyManagerUI : MonoBehaviour
 				};
 				trackEvent.machine = _keyManagerWindow._userData._id;
 				
-				TrackingEngine.UploadEvent(trackEvent, immediately:true);
+				TrackingEngine.UploadEvent(trackEvent, true);
 			}
 		}
 	}
@@ -214,7 +214,7 @@ public class KeyManagerUI : MonoBehaviour
 				};
 				trackEvent.machine = themeType;
 				
-				TrackingEngine.UploadEvent(trackEvent, immediately:true);
+				TrackingEngine.UploadEvent(trackEvent, true);
 		}
 		else
 		{		

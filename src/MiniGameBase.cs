@@ -189,6 +189,8 @@ public class MiniGameBase : MonoBehaviour, iWindow
 		Hide();
 	}
 
+	public void HideOrHideImmediately(bool runPendingActions = true) { HideImmediately(); }
+
 	public void HideWindow()
 	{
         if (!_shown)

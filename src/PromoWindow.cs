@@ -371,13 +371,13 @@ public class PromoWindow : FullScreenWindow
 					DownloadRequestCallbackGroup requestCallbacks = new DownloadRequestCallbackGroup();
 					requestCallbacks._successCb = OnPromoDownloaded;
 					requestCallbacks._assetBundleLoadedCb = OnBundleLoaded;
-					DownloadRequest request = DownloadManager.instance.DownloadPromo(promo.URL, DownloadRequestSource.Promo, requestCallbacks, 0);
+					DownloadRequest downloadRequest = DownloadManager.instance.DownloadPromo(promo.URL, DownloadRequestSource.Promo, requestCallbacks, 0);
 					// Keyed by request object. If the download manager returns an existing
 					// request, its response is overwritten rather than added twice.
-					if( _downloadedPromos.ContainsKey( request ) ){
-						_downloadedPromos[request] = promo;
+					if( _downloadedPromos.ContainsKey( downloadRequest ) ){
+						_downloadedPromos[downloadRequest] = promo;
 					}else{
-						_downloadedPromos.Add( request, promo );
+						_downloadedPromos.Add( downloadRequest, promo );
 					}
 				}
 			}

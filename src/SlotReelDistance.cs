@@ -1542,7 +1542,7 @@ public class SlotReelDistance : MonoBehaviour
         _bg.ScrollBg(-distance);
     }
 
-    public void SpinReel(float totalSpinTime, int speedTuningValue, bool spinForever)
+    public void SpinReel(float totalSpinTime, int speedTuningValue, bool spinForever = false)
     {
         // The scatter and bonus hit-sound counters are static, so they are shared by all reels.
         // Reel 0 resets them at the start of each spin. Each reel that stops with a scatter or

@@ -200,6 +200,8 @@ public class SpewManager : MonoBehaviour, iWindow
 		Hide();
 	}
 
+	public void HideOrHideImmediately(bool runPendingActions = true) { HideImmediately(); }
+
 	public void Hide()
 	{
 		Advance();
@@ -957,11 +959,11 @@ public class SpewManager : MonoBehaviour, iWindow
 	{
 		if (status)
 		{
-			UiManager.instance.SetBlackStatus(true, true, 1.0f, 0, blackAlpha: 0.8f);
+			UiManager.instance.SetBlackStatus(true, true, 1.0f, 0, alpha: 0.8f);
 		}
 		else
 		{
-			UiManager.instance.SetBlackStatus(false, true, 1.0f, 0, blackAlpha: 0.8f);
+			UiManager.instance.SetBlackStatus(false, true, 1.0f, 0, alpha: 0.8f);
 		}
 	}
 

@@ -1265,7 +1265,7 @@ public class UiManager : MonoBehaviour
 	
 	// THIS MUST KNOW THAT ALL RESOURCES FROM THE SLOT MACHINE THEME CONFIG SHOULD BE UNLOADED!!!!!!!
 	// they must be loaded using resources load, however!!!!!
-	public void UnloadAssets(float delay, bool ignoreTimer = true)
+	public void UnloadAssets(float delay = 0f, bool ignoreTimer = true)
 	{
 		if(ignoreTimer || Time.time >= _nextUnloadTime)
 		{
@@ -1603,7 +1603,7 @@ public class UiManager : MonoBehaviour
 		return true;
 	}
 
-	public void ShowGenericDialog(string title, string bodyText, Action<bool> callback, string yesButtonText = "Yes", string noButtonText = "No")
+	public void ShowGenericDialog(string title, string bodyText, Action<bool> callback = null, string yesButtonText = "Yes", string noButtonText = "No")
 	{
 		if(GenericDialog.instance == null)
 		{

@@ -1,0 +1,259 @@
+// Stand-in for the Unity engine's UI (UnityEngine Canvas/CanvasGroup, UnityEngine.Events,
+// UnityEngine.EventSystems, UnityEngine.UI), headless: components keep the state the game sets and
+// reads and draw nothing; events really call their listeners, and a pointer click on an active,
+// interactable Button invokes its onClick.
+using System;
+using System.Collections.Generic;
+using UnityEngine.EventSystems;
+
+namespace UnityEngine
+{
+    public class Canvas : Behaviour
+    {
+        public bool overrideSorting;
+        public string sortingLayerName = "Default";
+        public int sortingOrder;
+        public Camera worldCamera;
+    }
+
+    public class CanvasGroup : Behaviour
+    {
+        private float _alpha = 1f;
+
+        public float alpha { get { return _alpha; } set { _alpha = Mathf.Clamp01(value); } }
+        public bool interactable = true;
+        public bool blocksRaycasts = true;
+        public bool ignoreParentGroups;
+    }
+}
+
+namespace UnityEngine.Events
+{
+    public delegate void UnityAction();
+    public delegate void UnityAction<T0>(T0 arg0);
+
+    [Serializable]
+    public class UnityEvent
+    {
+        private readonly List<UnityAction> _calls = new List<UnityAction>();
+
+        public void AddListener(UnityAction call) { _calls.Add(call); }
+        public void RemoveListener(UnityAction call) { _calls.Remove(call); }
+        public void RemoveAllListeners() { _calls.Clear(); }
+
+        public void Invoke()
+        {
+            foreach (UnityAction call in _calls.ToArray()) call();
+        }
+    }
+
+    [Serializable]
+    public abstract class UnityEvent<T0>
+    {
+        private readonly List<UnityAction<T0>> _calls = new List<UnityAction<T0>>();
+
+        public void AddListener(UnityAction<T0> call) { _calls.Add(call); }
+        public void RemoveListener(UnityAction<T0> call) { _calls.Remove(call); }
+        public void RemoveAllListeners() { _calls.Clear(); }
+
+        public void Invoke(T0 arg0)
+        {
+            foreach (UnityAction<T0> call in _calls.ToArray()) call(arg0);
+        }
+    }
+}
+
+namespace UnityEngine.EventSystems
+{
+    public interface IEventSystemHandler
+    {
+    }
+
+    public interface IPointerClickHandler : IEventSystemHandler
+    {
+        void OnPointerClick(PointerEventData eventData);
+    }
+
+    public class EventSystem : UIBehaviour
+    {
+    }
+
+    public class BaseEventData
+    {
+        public BaseEventData(EventSystem eventSystem) { }
+        public bool used { get; private set; }
+        public void Use() { used = true; }
+    }
+
+    public class PointerEventData : BaseEventData
+    {
+        public enum InputButton { Left = 0, Right = 1, Middle = 2 }
+
+        public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
+
+        public InputButton button;
+        public Vector2 position;
+        public int clickCount;
+    }
+
+    public abstract class UIBehaviour : MonoBehaviour
+    {
+        protected virtual void Awake() { }
+        protected virtual void OnEnable() { }
+        protected virtual void Start() { }
+        protected virtual void OnDisable() { }
+        protected virtual void OnDestroy() { }
+
+        public virtual bool IsActive() { return enabled && gameObject.activeInHierarchy; }
+    }
+}
+
+namespace UnityEngine.UI
+{
+    using UnityEngine.Events;
+
+    public abstract class Graphic : UIBehaviour
+    {
+        private static Material _defaultMaterial;
+        private Material _material;
+
+        public static Material defaultGraphicMaterial
+        {
+            get { return _defaultMaterial ?? (_defaultMaterial = new Material(Shader.Find("UI/Default"))); }
+        }
+
+        public virtual Color color { get; set; } = Color.white;
+        public bool raycastTarget = true;
+
+        public virtual Material material { get { return _material ?? defaultGraphicMaterial; } set { _material = value; } }
+
+        public RectTransform rectTransform { get { return transform as RectTransform; } }
+    }
+
+    public abstract class MaskableGraphic : Graphic
+    {
+        public bool maskable = true;
+    }
+
+    public class Image : MaskableGraphic
+    {
+        private float _fillAmount = 1f;
+
+        public Sprite sprite;
+        public bool preserveAspect;
+
+        public float fillAmount { get { return _fillAmount; } set { _fillAmount = Mathf.Clamp01(value); } }
+
+        // Sizes the rect to the sprite's pixel size.
+        public void SetNativeSize()
+        {
+            if (sprite == null || rectTransform == null) return;
+            rectTransform.sizeDelta = new Vector2(sprite.rect.width, sprite.rect.height);
+        }
+    }
+
+    public class RawImage : MaskableGraphic
+    {
+        public Texture texture;
+        public Rect uvRect = new Rect(0f, 0f, 1f, 1f);
+    }
+
+    public class Text : MaskableGraphic
+    {
+        public virtual string text { get; set; } = "";
+    }
+
+    [Serializable]
+    public class AnimationTriggers
+    {
+        public string normalTrigger = "Normal";
+        public string highlightedTrigger = "Highlighted";
+        public string pressedTrigger = "Pressed";
+        public string disabledTrigger = "Disabled";
+    }
+
+    public class Selectable : UIBehaviour
+    {
+        public enum Transition { None, ColorTint, SpriteSwap, Animation }
+
+        public bool interactable = true;
+        public Transition transition = Transition.ColorTint;
+        public Graphic targetGraphic;
+        public AnimationTriggers animationTriggers = new AnimationTriggers();
+
+        // Like Unity, a CanvasGroup above with interactable off disables this one too.
+        public virtual bool IsInteractable()
+        {
+            if (!interactable) return false;
+            for (Transform t = transform; t != null; t = t.parent)
+            {
+                CanvasGroup g = t.GetComponent<CanvasGroup>();
+                if (g == null || !g.enabled) continue;
+                if (!g.interactable) return false;
+                if (g.ignoreParentGroups) break;
+            }
+            return true;
+        }
+    }
+
+    public class Button : Selectable, IPointerClickHandler
+    {
+        public class ButtonClickedEvent : UnityEvent
+        {
+        }
+
+        public ButtonClickedEvent onClick = new ButtonClickedEvent();
+
+        public virtual void OnPointerClick(PointerEventData eventData)
+        {
+            if (eventData != null && eventData.button != PointerEventData.InputButton.Left) return;
+            if (IsActive() && IsInteractable()) onClick.Invoke();
+        }
+    }
+
+    public class Slider : Selectable
+    {
+        private float _value;
+
+        public float minValue = 0f;
+        public float maxValue = 1f;
+
+        public float value { get { return _value; } set { _value = Mathf.Clamp(value, minValue, maxValue); } }
+    }
+
+    public class InputField : Selectable
+    {
+        public string text = "";
+    }
+
+    public class ScrollRect : UIBehaviour
+    {
+        public RectTransform content;
+        public float verticalNormalizedPosition;
+        public float horizontalNormalizedPosition;
+    }
+
+    public class Mask : UIBehaviour
+    {
+        public bool showMaskGraphic = true;
+    }
+
+    public class LayoutElement : UIBehaviour
+    {
+        public bool ignoreLayout;
+    }
+
+    public abstract class LayoutGroup : UIBehaviour
+    {
+    }
+
+    public class GridLayoutGroup : LayoutGroup
+    {
+        public Vector2 cellSize = new Vector2(100f, 100f);
+        public Vector2 spacing = Vector2.zero;
+    }
+
+    public class GraphicRaycaster : UIBehaviour
+    {
+    }
+}

@@ -102,7 +102,7 @@ public class DynamicTuningManager
         if (!_brain.IsPayer() && _dynamicPromos != null && _dynamicPromos.Count > 0)
         {
             // i holds the count and j is the loop index here.
-            for (var i = _dynamicPromos.Count, j=0; j<i; j++)
+            for (int i = _dynamicPromos.Count, j=0; j<i; j++)
             {
                 var mDt = _dynamicPromos[j];
                 if (mDt.BlocksNormalPromos())

@@ -694,8 +694,8 @@ public class InformationMessages : MonoBehaviour
 
 		if (_slotMachine._themeConfig._use1024Paylines)
 		{
-			// 1024-ways themes show 243 for the vsZeus reel setup.
-			int payLines = _slotMachine._themeConfig._reelConfigId == ReelConfigId.vsZeus ? 243 : 1024;
+			// 1024-ways themes show 243 for the 3x5 reel setup.
+			int payLines = _slotMachine._themeConfig._reelConfigId == SlotReelModel.ReelConfigId.Config3x5 ? 243 : 1024;
 			formatted = formatted.Replace("%LINE_TYPE%", "ways");
 			formatted = formatted.Replace("%MAX_LINES%", payLines.ToString());
 		}

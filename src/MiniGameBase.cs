@@ -100,7 +100,7 @@ public class MiniGameBase : MonoBehaviour, iWindow
 	{
 		// While a message is showing or the UI is still loading, start waits in DelayedStart,
 		// which loads the slot machine and calls Start again.
-		if (!_delayedStart && (UiManager.instance._state == State.MSG || !UiManager.instance._loaded))
+		if (!_delayedStart && (UiManager.instance._state == UiState.FullScreenWindow || !UiManager.instance._loaded))
 		{
 			_delayedStart = true;
 			StartCoroutine(DelayedStart());

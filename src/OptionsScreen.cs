@@ -745,7 +745,7 @@ public class OptionsScreen : FullScreenWindow
 		if (status)
 		{
 			AudioPlayer.instance.PlaySoundEffect( AudioPlayer.instance._globalAudio._uiButtonClick );
-			if( UiManager.instance.GetCurrentGameState() == UiState.Lobby ) //we need this because turning sound on is the only time we had no lobby music playing
+			if( UiManager.instance.GetCurrentGameState() == GameState.Lobby ) //we need this because turning sound on is the only time we had no lobby music playing
                 UiManager.instance.PlayFirstMusic();
 		}
         TrackingEngine.UploadEvent(new TrackingEvent(TrackingEventCategory.settings) { sub2 = TrackingEventSub2.sound, sub6 = (status ? TrackingEventSub6.on.ToString() : TrackingEventSub6.off.ToString()), cnt = 1 }, true);

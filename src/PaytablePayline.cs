@@ -60,7 +60,7 @@ public class PaytablePayline : MonoBehaviour
         int y = 3;
         switch (config)
         {
-            case SlotReelModel.ReelConfigId.Config5x3:
+            case SlotReelModel.ReelConfigId.Config3x5:
                 y = 3; break;
             case SlotReelModel.ReelConfigId.Config4x5:
                 y = 4; break;

@@ -307,7 +307,7 @@ public class SlotMachine : MonoBehaviour {
 	public void SetupReels() {
 		FC.Debug.Log("Positioning reels and symbols: "+_themeConfig._name);
 		if(!_themeConfig._useCustomIconsSize){
-			if(_model._reelConfigId == SlotReelModel.ReelConfigId.Config5x3) {
+			if(_model._reelConfigId == SlotReelModel.ReelConfigId.Config3x5) {
 				_symbolWidth = 170f;
 				_symbolHeight = 160f;
 			} else if(_model._reelConfigId == SlotReelModel.ReelConfigId.Config4x5) {

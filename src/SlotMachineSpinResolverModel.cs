@@ -712,7 +712,7 @@ public class SlotMachineSpinResolverModel {
 			}
 			
 			
-			if(entry._source._type != PayoutTable.Source.SourceType.SingleSym)
+			if(entry._source._type != PayoutTable.Source.Type.SymbolValue)
 			{
 				FC.Debug.LogError("Source type not supported.");
 				continue;

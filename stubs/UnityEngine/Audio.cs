@@ -15,17 +15,11 @@ namespace UnityEngine
     public class AudioClip : Object
     {
         public float length { get; private set; }
-        public int samples { get; private set; }
-        public int channels { get; private set; }
-        public int frequency { get; private set; }
 
         public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
         {
             AudioClip c = new AudioClip();
             c.name = name;
-            c.samples = lengthSamples;
-            c.channels = channels;
-            c.frequency = frequency;
             c.length = frequency > 0 ? (float)lengthSamples / frequency : 0f;
             return c;
         }
@@ -89,14 +83,5 @@ namespace UnityEngine
             _pausedAt = Time.unscaledTime;
         }
 
-        public void UnPause()
-        {
-            if (!_paused) return;
-            _startTime += Time.unscaledTime - _pausedAt;
-            _paused = false;
-        }
-
-        // One-shots overlap the source's own clip and are not tracked by isPlaying (as in Unity).
-        public void PlayOneShot(AudioClip clip, float volumeScale = 1f) { }
     }
 }

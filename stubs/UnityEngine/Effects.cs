@@ -16,7 +16,6 @@ namespace UnityEngine
         public int particleCount { get; private set; }
 
         public bool isPlaying { get { return _playing; } }
-        public bool isStopped { get { return !_playing && particleCount == 0; } }
 
         // Like Unity, these act on child particle systems too by default.
         private ParticleSystem[] Systems(bool withChildren)
@@ -55,7 +54,6 @@ namespace UnityEngine
     {
         private readonly HashSet<int> _triggers = new HashSet<int>();
 
-        public float speed = 1f;
         public int currentStateHash { get; private set; }
 
         // Unity hashes state and parameter names to ints; any stable string hash serves headless.
@@ -81,6 +79,5 @@ namespace UnityEngine
 
         public void SetTrigger(string name) { SetTrigger(StringToHash(name)); }
         public void SetTrigger(int id) { _triggers.Add(id); }
-        public void ResetTrigger(int id) { _triggers.Remove(id); }
     }
 }

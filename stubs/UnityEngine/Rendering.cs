@@ -28,50 +28,30 @@ namespace UnityEngine
 
     public class Renderer : Component
     {
-        private Material[] _materials = new Material[0];
+        private Material _material;
         private bool _instanced;
 
         public bool enabled = true;
         public string sortingLayerName = "Default";
         public int sortingOrder;
 
-        public Material sharedMaterial
-        {
-            get { return _materials.Length > 0 ? _materials[0] : null; }
-            set { _materials = new Material[] { value }; _instanced = false; }
-        }
+        public Material sharedMaterial { get { return _material; } set { _material = value; _instanced = false; } }
 
-        public Material[] sharedMaterials
-        {
-            get { return (Material[])_materials.Clone(); }
-            set { _materials = value == null ? new Material[0] : (Material[])value.Clone(); _instanced = false; }
-        }
-
-        // Like Unity, the first read of material(s) gives this renderer its own copies.
+        // Like Unity, the first read of material gives this renderer its own copy of the shared one.
         public Material material
         {
-            get { Instance(); return sharedMaterial; }
-            set { _materials = new Material[] { value }; _instanced = true; }
-        }
-
-        public Material[] materials
-        {
-            get { Instance(); return sharedMaterials; }
-            set { sharedMaterials = value; _instanced = true; }
-        }
-
-        private void Instance()
-        {
-            if (_instanced) return;
-            Material[] own = new Material[_materials.Length];
-            for (int i = 0; i < own.Length; i++)
+            get
             {
-                if (_materials[i] == null) continue;
-                own[i] = new Material(_materials[i]);
-                own[i].name = _materials[i].name + " (Instance)";
+                if (!_instanced && _material != null)
+                {
+                    Material own = new Material(_material);
+                    own.name = _material.name + " (Instance)";
+                    _material = own;
+                }
+                _instanced = true;
+                return _material;
             }
-            _materials = own;
-            _instanced = true;
+            set { _material = value; _instanced = true; }
         }
     }
 
@@ -87,7 +67,6 @@ namespace UnityEngine
 
     public class TrailRenderer : Renderer
     {
-        public float time = 5f;
     }
 
     public class Mesh : Object
@@ -95,12 +74,11 @@ namespace UnityEngine
         public Vector3[] vertices = new Vector3[0];
         public Vector2[] uv = new Vector2[0];
         public int[] triangles = new int[0];
-        public Color[] colors = new Color[0];
         public Bounds bounds;
 
         public void Clear()
         {
-            vertices = new Vector3[0]; uv = new Vector2[0]; triangles = new int[0]; colors = new Color[0];
+            vertices = new Vector3[0]; uv = new Vector2[0]; triangles = new int[0];
             bounds = new Bounds();
         }
 
@@ -132,7 +110,7 @@ namespace UnityEngine
                     _mesh = new Mesh();
                     _mesh.name = s.name + " Instance";
                     _mesh.vertices = (Vector3[])s.vertices.Clone(); _mesh.uv = (Vector2[])s.uv.Clone();
-                    _mesh.triangles = (int[])s.triangles.Clone(); _mesh.colors = (Color[])s.colors.Clone();
+                    _mesh.triangles = (int[])s.triangles.Clone();
                     _mesh.bounds = s.bounds;
                     _instanced = true;
                 }
@@ -163,13 +141,12 @@ namespace UnityEngine
     public class Material : Object
     {
         private Dictionary<string, float> _floats = new Dictionary<string, float>();
-        private Dictionary<string, Color> _colors = new Dictionary<string, Color>();
         private Dictionary<string, Texture> _textures = new Dictionary<string, Texture>();
-        private Dictionary<string, Vector2> _offsets = new Dictionary<string, Vector2>();
-        private Dictionary<string, Vector2> _scales = new Dictionary<string, Vector2>();
 
         public Shader shader;
-        public int renderQueue = 2000;
+        public Color color = Color.white;
+        public Vector2 mainTextureOffset = Vector2.zero;
+        public Vector2 mainTextureScale = new Vector2(1f, 1f);
 
         public Material(Shader shader) { this.shader = shader; name = ""; }
 
@@ -177,27 +154,17 @@ namespace UnityEngine
         {
             name = source.name;
             shader = source.shader;
-            renderQueue = source.renderQueue;
+            color = source.color;
+            mainTextureOffset = source.mainTextureOffset;
+            mainTextureScale = source.mainTextureScale;
             _floats = new Dictionary<string, float>(source._floats);
-            _colors = new Dictionary<string, Color>(source._colors);
             _textures = new Dictionary<string, Texture>(source._textures);
-            _offsets = new Dictionary<string, Vector2>(source._offsets);
-            _scales = new Dictionary<string, Vector2>(source._scales);
         }
 
-        public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
-        public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
-        public Vector2 mainTextureOffset { get { return GetTextureOffset("_MainTex"); } set { _offsets["_MainTex"] = value; } }
-        public Vector2 mainTextureScale { get { return GetTextureScale("_MainTex"); } set { _scales["_MainTex"] = value; } }
+        public Texture mainTexture { get { Texture t; return _textures.TryGetValue("_MainTex", out t) ? t : null; } set { _textures["_MainTex"] = value; } }
 
         public void SetFloat(string name, float value) { _floats[name] = value; }
-        public float GetFloat(string name) { float v; return _floats.TryGetValue(name, out v) ? v : 0f; }
-        public void SetColor(string name, Color value) { _colors[name] = value; }
-        public Color GetColor(string name) { Color v; return _colors.TryGetValue(name, out v) ? v : Color.white; }
         public void SetTexture(string name, Texture value) { _textures[name] = value; }
-        public Texture GetTexture(string name) { Texture v; return _textures.TryGetValue(name, out v) ? v : null; }
-        public Vector2 GetTextureOffset(string name) { Vector2 v; return _offsets.TryGetValue(name, out v) ? v : Vector2.zero; }
-        public Vector2 GetTextureScale(string name) { Vector2 v; return _scales.TryGetValue(name, out v) ? v : Vector2.one; }
     }
 
     public enum TextureFormat
@@ -210,11 +177,6 @@ namespace UnityEngine
         Repeat = 0, Clamp = 1
     }
 
-    public enum FilterMode
-    {
-        Point = 0, Bilinear = 1, Trilinear = 2
-    }
-
     public class Texture : Object
     {
         protected int _width, _height;
@@ -222,7 +184,6 @@ namespace UnityEngine
         public int width { get { return _width; } }
         public int height { get { return _height; } }
         public TextureWrapMode wrapMode;
-        public FilterMode filterMode = FilterMode.Bilinear;
     }
 
     // Keeps a real Color32 pixel buffer. LoadImage reads the size from a PNG or JPEG header and does not
@@ -234,7 +195,8 @@ namespace UnityEngine
 
         public TextureFormat format;
 
-        public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
+        // Resources' blank placeholder art is made through this one.
+        private Texture2D() : this(0, 0, TextureFormat.RGBA32, false) { }
 
         public Texture2D(int width, int height, TextureFormat format, bool mipmap)
         {
@@ -249,20 +211,10 @@ namespace UnityEngine
             _pixels = new Color32[_width * _height];
         }
 
-        private Color32[] Pixels
-        {
-            get
-            {
-                if (!_readable) throw new InvalidOperationException("Texture '" + name + "' is not readable.");
-                return _pixels;
-            }
-        }
-
-        public Color32[] GetPixels32() { return (Color32[])Pixels.Clone(); }
-
         public void SetPixels32(Color32[] colors)
         {
-            if (colors.Length != Pixels.Length) throw new ArgumentException("SetPixels32: array size does not match the texture");
+            if (!_readable) throw new InvalidOperationException("Texture '" + name + "' is not readable.");
+            if (colors.Length != _pixels.Length) throw new ArgumentException("SetPixels32: array size does not match the texture");
             Array.Copy(colors, _pixels, colors.Length);
         }
 
@@ -379,7 +331,7 @@ namespace UnityEngine
         public Texture2D texture { get; private set; }
         public Rect rect { get; private set; }
         public Vector2 pivot { get; private set; }
-        public float pixelsPerUnit { get; private set; }
+        public float pixelsPerUnit { get; private set; } = 100f;
 
         public Bounds bounds
         {
@@ -415,10 +367,7 @@ namespace UnityEngine
         public bool orthographic;
         public float orthographicSize = 5f;
         public float fieldOfView = 60f;
-        public float nearClipPlane = 0.3f, farClipPlane = 1000f;
         public Rect rect = new Rect(0f, 0f, 1f, 1f);
-        public int cullingMask = -1;
-        public Color backgroundColor = new Color(0.19f, 0.3f, 0.47f, 0f);
 
         public int pixelWidth { get { return (int)(Screen.width * rect.width); } }
         public int pixelHeight { get { return (int)(Screen.height * rect.height); } }

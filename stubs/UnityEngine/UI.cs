@@ -23,7 +23,6 @@ namespace UnityEngine
         public float alpha { get { return _alpha; } set { _alpha = Mathf.Clamp01(value); } }
         public bool interactable = true;
         public bool blocksRaycasts = true;
-        public bool ignoreParentGroups;
     }
 }
 
@@ -81,8 +80,6 @@ namespace UnityEngine.EventSystems
     public class BaseEventData
     {
         public BaseEventData(EventSystem eventSystem) { }
-        public bool used { get; private set; }
-        public void Use() { used = true; }
     }
 
     public class PointerEventData : BaseEventData
@@ -92,8 +89,6 @@ namespace UnityEngine.EventSystems
         public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
 
         public InputButton button;
-        public Vector2 position;
-        public int clickCount;
     }
 
     public abstract class UIBehaviour : MonoBehaviour
@@ -117,22 +112,22 @@ namespace UnityEngine.UI
         private static Material _defaultMaterial;
         private Material _material;
 
-        public static Material defaultGraphicMaterial
-        {
-            get { return _defaultMaterial ?? (_defaultMaterial = new Material(Shader.Find("UI/Default"))); }
-        }
 
         public virtual Color color { get; set; } = Color.white;
         public bool raycastTarget = true;
 
-        public virtual Material material { get { return _material ?? defaultGraphicMaterial; } set { _material = value; } }
+        // Without its own material a Graphic uses the shared default UI material, as in Unity.
+        public virtual Material material
+        {
+            get { return _material ?? _defaultMaterial ?? (_defaultMaterial = new Material(Shader.Find("UI/Default"))); }
+            set { _material = value; }
+        }
 
         public RectTransform rectTransform { get { return transform as RectTransform; } }
     }
 
     public abstract class MaskableGraphic : Graphic
     {
-        public bool maskable = true;
     }
 
     public class Image : MaskableGraphic
@@ -140,7 +135,6 @@ namespace UnityEngine.UI
         private float _fillAmount = 1f;
 
         public Sprite sprite;
-        public bool preserveAspect;
 
         public float fillAmount { get { return _fillAmount; } set { _fillAmount = Mathf.Clamp01(value); } }
 
@@ -166,10 +160,6 @@ namespace UnityEngine.UI
     [Serializable]
     public class AnimationTriggers
     {
-        public string normalTrigger = "Normal";
-        public string highlightedTrigger = "Highlighted";
-        public string pressedTrigger = "Pressed";
-        public string disabledTrigger = "Disabled";
     }
 
     public class Selectable : UIBehaviour
@@ -190,7 +180,6 @@ namespace UnityEngine.UI
                 CanvasGroup g = t.GetComponent<CanvasGroup>();
                 if (g == null || !g.enabled) continue;
                 if (!g.interactable) return false;
-                if (g.ignoreParentGroups) break;
             }
             return true;
         }
@@ -215,10 +204,8 @@ namespace UnityEngine.UI
     {
         private float _value;
 
-        public float minValue = 0f;
-        public float maxValue = 1f;
-
-        public float value { get { return _value; } set { _value = Mathf.Clamp(value, minValue, maxValue); } }
+        // Unity's default range 0..1.
+        public float value { get { return _value; } set { _value = Mathf.Clamp01(value); } }
     }
 
     public class InputField : Selectable
@@ -228,19 +215,15 @@ namespace UnityEngine.UI
 
     public class ScrollRect : UIBehaviour
     {
-        public RectTransform content;
         public float verticalNormalizedPosition;
-        public float horizontalNormalizedPosition;
     }
 
     public class Mask : UIBehaviour
     {
-        public bool showMaskGraphic = true;
     }
 
     public class LayoutElement : UIBehaviour
     {
-        public bool ignoreLayout;
     }
 
     public abstract class LayoutGroup : UIBehaviour

@@ -1,0 +1,9 @@
+/// <summary>
+/// How a result matched. None (the default) means no win.
+/// </summary>
+public enum PaylineResultMatchType
+{
+	None,
+	InARow,
+	Scatter
+}

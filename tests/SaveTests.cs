@@ -1,0 +1,30 @@
+using System;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+public class SaveTests
+{
+	[Fact]
+	public void NewPlayerIsSavedAndReadBackByTheNextStart()
+	{
+		string folder = Path.Combine(Path.GetTempPath(), "save-tests-" + Guid.NewGuid().ToString("N"));
+		Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", folder);
+		EngineHost.Reset();
+
+		new DataPersister().Start();
+		PersistedData first = DataPersister.instance._data;
+		first.numCoins += 1234;
+		first.guid = "guid-of-the-first-start";
+		DataPersister.instance.SaveData();
+
+		new DataPersister().Start();
+		PersistedData second = DataPersister.instance._data;
+		Assert.NotSame(first, second);
+		Assert.Equal("guid-of-the-first-start", second.guid);
+		Assert.Equal(first.numCoins, second.numCoins);
+		Assert.Equal(first.unlockedMachines, second.unlockedMachines);
+	}
+}

@@ -139,7 +139,8 @@ public class DataPersister
 	}
 
 	/// <summary>
-	/// Writes the player and the log. Before loading has finished only a forced save writes.
+	/// Writes the player and the log, and uploads the player to the server once it has a guid.
+	/// Before loading has finished only a forced save writes.
 	/// </summary>
 	public void SaveData(bool force = false)
 	{
@@ -148,6 +149,10 @@ public class DataPersister
 			return;
 		}
 		WriteData(true, true);
+		if (_data != null && !string.IsNullOrEmpty(_data.guid))
+		{
+			RemoteSaves.instance.UploadSave(_data);
+		}
 	}
 
 	public void WriteData(bool writeData, bool writeLog)

@@ -35,6 +35,7 @@ public class FreeGiftManager : FCMonoBehaviour {
 	
 	void Awake() {
 		instance = this;
+		_brain = Brain.instance;
 	}
 	
 	public void Init() {

@@ -87,6 +87,7 @@ public class GameLoadingManager : MonoBehaviour
         {
             yield return 1;
         }
+        GameObject.Instantiate(gameSettingsLoadingRequest._resourceRequest.asset);
         
         var brain = Brain.instance;
 
@@ -127,6 +128,7 @@ public class GameLoadingManager : MonoBehaviour
         {
             yield return 1;
         }
+        GameObject.Instantiate(topBarLoadingRequest._resourceRequest.asset);
 
         if (LoadingBackgroundController._instance != null)
         {

@@ -89,6 +89,7 @@ public class PaylineController : MonoBehaviour
 
 	protected virtual void Awake()
 	{
+		instance = this;
 		// A copy is made so shuffling never reorders the shared palette.
 		_currentColors = new List<Color>(_colorsPrefab._colors8);
 	}

@@ -291,6 +291,27 @@ public class RemoteSaves : MonoBehaviour
 	}
 
 	/// <summary>
+	/// POST /save/put {save}: the player's save (PersistedData JSON with its hash), kept by the
+	/// server for /save/get. The answer is a result code; DEVICEID_GUID_MISMATCH_ERROR_INT means
+	/// another device owns the guid. Nothing is sent while the API is locked.
+	/// </summary>
+	public void UploadSave(PersistedData pd)
+	{
+		if (_ApiLocked || string.IsNullOrEmpty(pd.guid))
+		{
+			return;
+		}
+		pd.SetHash();
+		Post("/save/put", Body("save", JsonWriter.Serialize(pd)), answer =>
+		{
+			if (answer.Trim() == DEVICEID_GUID_MISMATCH_ERROR_INT.ToString())
+			{
+				ShowDeviceGuidConflictScreen();
+			}
+		}, null);
+	}
+
+	/// <summary>
 	/// Forgets what was fetched for the previous data: the next gift check goes to the server.
 	/// </summary>
 	public void ResetData()

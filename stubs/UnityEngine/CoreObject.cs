@@ -137,20 +137,29 @@ namespace UnityEngine
             RefreshActive();
         }
 
-        // Recomputes activeInHierarchy; on a change sends Awake/OnEnable or OnDisable down the hierarchy.
+        // Recomputes activeInHierarchy down the hierarchy first, then sends Awake/OnEnable or OnDisable to
+        // the objects that changed (so an Awake already sees its children active, as in Unity).
         internal void RefreshActive()
+        {
+            List<GameObject> changed = new List<GameObject>();
+            MarkActive(changed);
+            foreach (GameObject g in changed)
+                foreach (Component c in g._components.ToArray())
+                {
+                    MonoBehaviour mb = c as MonoBehaviour;
+                    if (mb == null || mb._destroyed) continue;
+                    if (g._activeInHierarchy) mb.Activate(); else mb.Deactivate();
+                }
+        }
+
+        private void MarkActive(List<GameObject> changed)
         {
             Transform p = _transform._parent;
             bool now = !_destroyed && !_isAsset && _activeSelf && (p == null || p._go._activeInHierarchy);
             if (now == _activeInHierarchy) return;
             _activeInHierarchy = now;
-            foreach (Component c in _components.ToArray())
-            {
-                MonoBehaviour mb = c as MonoBehaviour;
-                if (mb == null || mb._destroyed) continue;
-                if (now) mb.Activate(); else mb.Deactivate();
-            }
-            foreach (Transform child in _transform._children.ToArray()) child._go.RefreshActive();
+            changed.Add(this);
+            foreach (Transform child in _transform._children) child._go.MarkActive(changed);
         }
 
         public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }

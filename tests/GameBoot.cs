@@ -1,0 +1,55 @@
+using System;
+using System.IO;
+using System.Threading;
+using UnityEngine;
+
+/// <summary>
+/// Boots the game as the start does (example/BootScene) with a fresh save folder, against the server
+/// stand-in (started once, in this process, on its own port and data folder), and steps the player loop.
+/// </summary>
+public static class GameBoot
+{
+	public const float FRAME = 1f / 30f;
+	private static readonly string _serverUrl = StartServer();
+
+	private static string StartServer()
+	{
+		int port = new System.Random().Next(20000, 40000);
+		Environment.SetEnvironmentVariable("GAME_SERVER_PORT", port.ToString());
+		Environment.SetEnvironmentVariable("GAME_SERVER_DATA", Path.Combine(Path.GetTempPath(), "game-tests-server-" + port));
+		Type program = Type.GetType("Program, GameServer");
+		new Thread(() => program.GetMethod("Main").Invoke(null, null)) { IsBackground = true }.Start();
+		Thread.Sleep(500);
+		return "http://127.0.0.1:" + port;
+	}
+
+	public static void Start()
+	{
+		Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N")));
+		Environment.SetEnvironmentVariable("GAME_SERVER_URL", _serverUrl);
+		EngineHost.Reset();
+		BootScene.Build();
+		Until(() => Brain._fullyLoaded, 30f);
+	}
+
+	public static void Frames(float seconds)
+	{
+		for (float t = 0; t < seconds; t += FRAME)
+		{
+			EngineHost.Step(FRAME);
+		}
+	}
+
+	public static void Until(Func<bool> done, float seconds)
+	{
+		for (float t = 0; !done(); t += FRAME)
+		{
+			if (t > seconds)
+			{
+				throw new TimeoutException("not reached in " + seconds + " s of game time");
+			}
+			EngineHost.Step(FRAME);
+			Thread.Sleep(2); // lets the server's answers arrive
+		}
+	}
+}

@@ -11,13 +11,7 @@ public static class UITools
     /// </summary>
     public static GameObject AddChild(Transform parent, GameObject prefab)
     {
-        GameObject go = Object.Instantiate(prefab);
-        Transform t = go.transform;
-        Transform p = prefab.transform;
-        t.SetParent(parent, false);
-        t.localPosition = p.localPosition;
-        t.localRotation = p.localRotation;
-        t.localScale = p.localScale;
+        GameObject go = prefab.transform.InstantiateAsChild(parent).gameObject;
         go.layer = parent.gameObject.layer;
         return go;
     }

@@ -1,5 +1,8 @@
 using System;
 using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Reflection.Emit;
 using System.Threading;
 using UnityEngine;
 
@@ -26,10 +29,31 @@ public static class GameBoot
 	public static void Start()
 	{
 		Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N")));
+		Environment.SetEnvironmentVariable("UNITY_DEVICE_ID", Guid.NewGuid().ToString("N"));
 		Environment.SetEnvironmentVariable("GAME_SERVER_URL", _serverUrl);
 		EngineHost.Reset();
+		ReloadGameStatics();
 		BootScene.Build();
 		Until(() => Brain._fullyLoaded, 30f);
+	}
+
+	// What Unity's domain reload does between two plays: the statics of the game and its plug-ins
+	// back to their first values (the engine's own are EngineHost.Reset's).
+	private static void ReloadGameStatics()
+	{
+		foreach (Type type in typeof(Brain).Assembly.GetTypes().Concat(typeof(Prime31.GoogleIAB).Assembly.GetTypes()))
+		{
+			if (type.ContainsGenericParameters || (type.Namespace ?? "").StartsWith("UnityEngine")) continue;
+			foreach (FieldInfo field in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+				if (!field.IsLiteral && !field.IsInitOnly) field.SetValue(null, null);
+			if (type.TypeInitializer == null) continue;
+			// Reflection won't run a type initializer twice; a call from IL does.
+			DynamicMethod rerun = new DynamicMethod("rerun", null, Type.EmptyTypes, type.Module, true);
+			ILGenerator il = rerun.GetILGenerator();
+			il.Emit(OpCodes.Call, type.TypeInitializer);
+			il.Emit(OpCodes.Ret);
+			rerun.Invoke(null, null);
+		}
 	}
 
 	public static void Frames(float seconds)

@@ -110,11 +110,14 @@ namespace UnityEngine
     {
         public static string deviceModel { get { return "Headless"; } }
         public static string operatingSystem { get { return RuntimeInformation.OSDescription; } }
-        // Stable for a machine and user, like Unity's hardware-derived id.
+        // Stable for a machine and user, like Unity's hardware-derived id; the host may set another
+        // with UNITY_DEVICE_ID (a second device).
         public static string deviceUniqueIdentifier
         {
             get
             {
+                string id = Environment.GetEnvironmentVariable("UNITY_DEVICE_ID");
+                if (!string.IsNullOrEmpty(id)) return id;
                 byte[] h = SHA1.HashData(Encoding.UTF8.GetBytes(Environment.MachineName + "/" + Environment.UserName));
                 return Convert.ToHexString(h).ToLowerInvariant();
             }

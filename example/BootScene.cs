@@ -1,6 +1,7 @@
 // The boot scene and the prefabs the game loads by name, built in code: what the game's code reads
 // at boot, with blank placeholders for art. Data comes from the files in Resources/.
 using System;
+using System.IO;
 using System.Linq;
 using Newtonsoft.Json;
 using UnityEngine;
@@ -64,12 +65,13 @@ public static class BootScene
 		{
 			EngineHost.RegisterResource("ThemeSelectorCards/" + theme._id, Prefab("Card " + theme._id, typeof(ThemeSelectorCard)));
 			if (!theme._Download)
-				EngineHost.RegisterResource("slot machine - " + theme._id.ToLower(), Machine(theme._id));
+				EngineHost.RegisterResource("slot machine - " + theme._id.ToLower(), Machine(theme._id, Resources.Load<TextAsset>("Themes/" + theme._id).text, Resources.Load<TextAsset>("Themes/" + theme._id + "_tuning")));
 		}
 		foreach (string promo in new[] { "promos", "promos2" })
 			EngineHost.RegisterResource("ThemeSelectorCards/" + promo, Prefab("Card " + promo, typeof(ThemeSelectorCard)));
 		EngineHost.RegisterResource("LoadableAssets/SLOT MACHINE", SlotMachinePrefab());
 		EngineHost.RegisterResource("Level Up Animation", LevelUpAnimation());
+		EngineHost.BundleAssetBuilder = MachineFromBundle;
 
 		foreach (GameObject g in new[] { loading, cameras, brainGo, glmGo }) g.SetActive(true);
 	}
@@ -297,12 +299,21 @@ public static class BootScene
 	}
 
 	// A theme's machine: its config (data from Resources/Themes/<id>.json, reel strips from <id>_tuning).
-	private static GameObject Machine(string id)
+	// A downloaded machine's bundle holds its theme config ("slot machine - <id>") and its tuning ("<id>_tuning").
+	private static UnityEngine.Object MachineFromBundle(string entry, TextAsset data, AssetBundle bundle)
+	{
+		string name = Path.GetFileNameWithoutExtension(entry);
+		if (!name.StartsWith("slot machine - ")) return null;
+		string id = name.Substring("slot machine - ".Length);
+		return Machine(id, data.text, (TextAsset)bundle.LoadAsset(id + "_tuning", typeof(TextAsset)));
+	}
+
+	private static GameObject Machine(string id, string json, TextAsset tuning)
 	{
 		GameObject go = Prefab("slot machine - " + id.ToLower(), typeof(SlotMachineThemeConfig));
 		SlotMachineThemeConfig config = go.GetComponent<SlotMachineThemeConfig>();
-		JsonConvert.PopulateObject(Resources.Load<TextAsset>("Themes/" + id).text, config);
-		config._tuningConfig = Resources.Load<TextAsset>("Themes/" + id + "_tuning");
+		JsonConvert.PopulateObject(json, config);
+		config._tuningConfig = tuning;
 		config._config = new SlotMachineThemeConfig.NewConfig();
 		config._music = new FCMusicClip();
 		config._reelStart = new FCSoundClip();

@@ -63,6 +63,7 @@ public static class Program
 		}
 		if (!EngineHost.QuitRequested) Application.Quit();
 		EngineHost.Step(FRAME);
+		if (loaded) Player();
 		Say("exit");
 		return 0;
 	}

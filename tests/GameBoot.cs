@@ -26,15 +26,18 @@ public static class GameBoot
 		return "http://127.0.0.1:" + port;
 	}
 
-	public static void Start()
+	// A new player on a new device, or, given one, the device that played before.
+	public static string Start(string deviceId = null)
 	{
+		deviceId = deviceId ?? Guid.NewGuid().ToString("N");
 		Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N")));
-		Environment.SetEnvironmentVariable("UNITY_DEVICE_ID", Guid.NewGuid().ToString("N"));
+		Environment.SetEnvironmentVariable("UNITY_DEVICE_ID", deviceId);
 		Environment.SetEnvironmentVariable("GAME_SERVER_URL", _serverUrl);
 		EngineHost.Reset();
 		ReloadGameStatics();
 		BootScene.Build();
 		Until(() => Brain._fullyLoaded, 30f);
+		return deviceId;
 	}
 
 	// What Unity's domain reload does between two plays: the statics of the game and its plug-ins
@@ -61,6 +64,7 @@ public static class GameBoot
 		for (float t = 0; t < seconds; t += FRAME)
 		{
 			EngineHost.Step(FRAME);
+			Thread.Sleep(2); // lets the server's answers arrive
 		}
 	}
 

@@ -27,4 +27,20 @@ public class SaveTests
 		Assert.Equal(first.numCoins, second.numCoins);
 		Assert.Equal(first.unlockedMachines, second.unlockedMachines);
 	}
+
+	[Fact]
+	public void SaveComesBackFromTheServerWhenTheLocalOneIsGone()
+	{
+		string device = GameBoot.Start();
+		PersistedData played = DataPersister.instance._data;
+		played.numCoins = 4321;
+		DataPersister.instance.SaveData();
+		GameBoot.Frames(1f);
+
+		GameBoot.Start(device);
+		Assert.Equal(played.guid, DataPersister.instance._data.guid);
+		GameBoot.Until(() => DownloadingAndErrorDialog.instanceSave != null && DownloadingAndErrorDialog.instanceSave._onOneButtonPressed != null, 5f);
+		DownloadingAndErrorDialog.instanceSave.GetComponentInChildren<tk2dButton>().SimulateClick();
+		GameBoot.Until(() => DataPersister.instance._data.numCoins == 4321, 10f);
+	}
 }

@@ -131,6 +131,8 @@ namespace UnityEngine
                         b._assets.Add(reg);
                     }
                 }
+                for (int i = 0; EngineHost.BundleAssetBuilder != null && i < b._assets.Count; i++)
+                    if (b._assets[i] is TextAsset) b._assets[i] = EngineHost.BundleAssetBuilder(b._names[i], (TextAsset)b._assets[i], b) ?? b._assets[i];
                 return b;
             }
             catch (InvalidDataException)

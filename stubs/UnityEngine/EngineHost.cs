@@ -25,6 +25,9 @@ namespace UnityEngine
         public static string ResourcesPath { get; set; } = Path.Combine(AppContext.BaseDirectory, "Resources");
         // What Input.touchCount reports.
         public static int TouchCount { get; set; }
+        // What a bundle's entry becomes when it is more than a text asset: Unity reads prefabs out of
+        // bundles, headless the host builds one from the entry's data (null: the entry stays text).
+        public static Func<string, TextAsset, AssetBundle, Object> BundleAssetBuilder { get; set; }
         // Set once the game has called Application.Quit().
         public static bool QuitRequested { get; internal set; }
 

@@ -191,6 +191,26 @@ public static class BootScene
 		ui._screenOptions._pdcvButtonText = Text(options, "PDCV Button Text");
 		ui._screenOptions._themeSpecificPanels = new OptionsScreen.ThemeSpecificPanel[0];
 		TkButton(options, "Close Button", options, "CloseButtonOnClick");
+		// Its buttons: support, FAQ, restore purchases, review, Facebook and invites, the paytable; the admin's debug buttons.
+		ui._screenOptions._feedbackButton = TkButton(options, "Feedback Button", options, "FeedbackButtonPressed").transform;
+		ui._screenOptions._contactUsButtonText = Part<CCText>(TkButton(options, "FAQ Button", options, "FaqButtonPressed").gameObject, "Text");
+		ui._screenOptions._restorePurchasesButton = TkButton(options, "Restore Purchases Button", options, "RestorePurchasesButtonPressed").gameObject;
+		ui._screenOptions._reviewGameButton = TkButton(options, "Review Button", options, "ReviewButtonPressed").gameObject;
+		TkButton(options, "Facebook Button", options, "FacebookButtonPressed");
+		TkButton(options, "Email Friend Button", options, "EmailFriendButtonPressed");
+		TkButton(options, "Text Friend Button", options, "TextFriendButtonPressed");
+		ui._screenOptions._paytableButton = TkButton(options, "Paytable Button", options, "ShowPaytable").gameObject;
+		ui._screenOptions._supportBadge = Part<NotificationBadge>(options, "Support Badge");
+		ui._screenOptions._supportBadge.badgeSprite = ui._screenOptions._supportBadge.gameObject.AddComponent<tk2dSprite>();
+		tk2dFcButtonWrapper notifications = TkButton(options, "Notifications Toggle", null, "ButtonPressed");
+		notifications.GetComponent<tk2dButton>().targetObject = notifications.gameObject;
+		ui._screenOptions._notificationsToggle = notifications.gameObject.AddComponent<ToggleButton>();
+		ui._screenOptions._debugButtons = Child(options, "Debug Buttons");
+		ui._screenOptions._cudlrIP = Text(TkButton(ui._screenOptions._debugButtons, "CUDLR Button", options, "SetupCUDLR").gameObject, "Text");
+		GameObject review = Prefab("Review Screen", typeof(ReviewScreen));
+		ui._reviewScreen = review.GetComponent<ReviewScreen>();
+		TkButton(review, "Rate Button", review, "RateClicked");
+		TkButton(review, "Not Now Button", review, "NotNowClicked");
 		return go;
 	}
 

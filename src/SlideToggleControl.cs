@@ -6,7 +6,7 @@ using UnityEngine;
 /// SetState sets it from saved options, sliding the knob (_knob between _offPosition and
 /// _onPosition) or placing it at once, and raises _onToggle unless silent.
 /// </summary>
-public class SlideToggleControl : MonoBehaviour
+public class SlideToggleControl : MonoBehaviour, UnityEngine.EventSystems.IPointerClickHandler
 {
     public event Action<bool> _onToggle;
 
@@ -36,5 +36,10 @@ public class SlideToggleControl : MonoBehaviour
     public void OnClick()
     {
         SetState(!_state);
+    }
+
+    public void OnPointerClick(UnityEngine.EventSystems.PointerEventData eventData)
+    {
+        OnClick();
     }
 }

@@ -207,11 +207,58 @@ public static class BootScene
 		ui._screenOptions._notificationsToggle = notifications.gameObject.AddComponent<ToggleButton>();
 		ui._screenOptions._debugButtons = Child(options, "Debug Buttons");
 		ui._screenOptions._cudlrIP = Text(TkButton(ui._screenOptions._debugButtons, "CUDLR Button", options, "SetupCUDLR").gameObject, "Text");
+		ui._paytable = PaytablePrefab();
 		GameObject review = Prefab("Review Screen", typeof(ReviewScreen));
 		ui._reviewScreen = review.GetComponent<ReviewScreen>();
 		TkButton(review, "Rate Button", review, "RateClicked");
 		TkButton(review, "Not Now Button", review, "NotNowClicked");
 		return go;
+	}
+
+	// The paytable: pages (one layout each) of symbols with their pays and of paylines, back and forward.
+	private static Paytable PaytablePrefab()
+	{
+		GameObject go = Prefab("Paytable", typeof(Paytable));
+		Paytable pt = go.GetComponent<Paytable>();
+		pt._panelMain = Child(go, "Panel Main", typeof(RectTransform)).GetComponent<RectTransform>();
+		pt._rootPages = Child(pt._panelMain.gameObject, "Pages").transform;
+		pt._caption = Text(go, "Caption");
+		pt._captionDetails = Text(go, "Caption Details");
+		pt._backButton = TkButton(go, "Back Button", go, "BackOnClick").transform;
+		pt._forwardButton = TkButton(go, "Forward Button", go, "ForwardOnClick").transform;
+		TkButton(go, "Close Button", go, "CloseButtonOnClick");
+		PaytablePage page = pt._pagePrefab = Prefab("Paytable Page", typeof(PaytablePage)).GetComponent<PaytablePage>();
+		foreach (System.Reflection.FieldInfo f in typeof(PaytablePage).GetFields())
+			if (typeof(PaytablePage.BaseLayout).IsAssignableFrom(f.FieldType) && f.Name != "_currentLayoutGO")
+				f.SetValue(page, PageLayout(page.gameObject, f.FieldType, f.Name == "_layoutTallSymbolsFull" ? PaytablePage.Layout.TallSymbolsFull : (PaytablePage.Layout)Enum.Parse(typeof(PaytablePage.Layout), f.Name.Substring(7))));
+		page._layoutPaylines._colors = new[] { Color.red, Color.green, Color.blue, Color.yellow, Color.cyan, Color.magenta };
+		PaytableSymbol symbol = pt._symbolPrefab = Prefab("Paytable Symbol", typeof(PaytableSymbol)).GetComponent<PaytableSymbol>();
+		symbol._symbolPosition = Child(symbol.gameObject, "Symbol Position", typeof(RectTransform)).transform;
+		symbol._symbol = Part<tk2dSprite>(symbol._symbolPosition.gameObject, "Symbol");
+		symbol._background = Part<UnityEngine.UI.Image>(symbol.gameObject, "Background");
+		symbol._panelPayouts = Child(symbol.gameObject, "Payouts", typeof(RectTransform)).transform;
+		symbol._line1 = Text(symbol._panelPayouts.gameObject, "Line 1");
+		symbol._line2 = Text(symbol._panelPayouts.gameObject, "Line 2");
+		symbol._line3 = Text(symbol._panelPayouts.gameObject, "Line 3");
+		symbol._line4 = Text(symbol._panelPayouts.gameObject, "Line 4");
+		PaytablePayline line = pt._paylinePrefab = Prefab("Paytable Payline", typeof(PaytablePayline)).GetComponent<PaytablePayline>();
+		line._bg = Part<UnityEngine.UI.Image>(line.gameObject, "Background");
+		line._text = Text(line.gameObject, "Number");
+		line._layouts = new[] { new PaytablePayline.Layout { _config = SlotReelModel.ReelConfigId.Config3x5, _root = Child(line.gameObject, "Config3x5").transform } };
+		line._layouts[0]._parts = Enumerable.Range(0, 15).Select(i => Part<UnityEngine.UI.Image>(line._layouts[0]._root.gameObject, "Cell " + i)).ToArray();
+		return pt;
+	}
+
+	// A paytable page's layout: its group, and a child for each of its transforms and texts.
+	private static PaytablePage.BaseLayout PageLayout(GameObject page, Type type, PaytablePage.Layout layout)
+	{
+		PaytablePage.BaseLayout l = (PaytablePage.BaseLayout)Activator.CreateInstance(type);
+		l._layout = layout;
+		l._t = Child(page, layout.ToString()).transform;
+		foreach (System.Reflection.FieldInfo f in type.GetFields())
+			if (f.FieldType == typeof(Transform) && f.Name != "_t") f.SetValue(l, Child(l._t.gameObject, f.Name).transform);
+			else if (f.FieldType == typeof(TextBoxProxy)) f.SetValue(l, Text(l._t.gameObject, f.Name));
+		return l;
 	}
 
 	// The tiled lobby (UILobby): pages of columns of theme tiles, built by the lobby from these prefabs.

@@ -208,6 +208,15 @@ public static class BootScene
 		ui._screenOptions._debugButtons = Child(options, "Debug Buttons");
 		ui._screenOptions._cudlrIP = Text(TkButton(ui._screenOptions._debugButtons, "CUDLR Button", options, "SetupCUDLR").gameObject, "Text");
 		ui._paytable = PaytablePrefab();
+		GameObject push = Prefab("Incentivized Push Window", typeof(IncentivizedPushWindow));
+		ui._incentivizedPushWindow = push.GetComponent<IncentivizedPushWindow>();
+		ui._incentivizedPushWindow._renderer = Part<MeshRenderer>(push, "Image");
+		TkButton(push, "Yes Button", push, "YesButtonOnClick");
+		TkButton(push, "No Button", push, "NoButtonOnClick");
+		GameObject ageGate = Prefab("Age Gate Screen", typeof(AgeGateScreen));
+		ui._ageGateScreen = ageGate.GetComponent<AgeGateScreen>();
+		TkButton(ageGate, "Of Age Button", ageGate, "OfAgeClicked");
+		TkButton(ageGate, "Under Age Button", ageGate, "UnderAgeClicked");
 		GameObject review = Prefab("Review Screen", typeof(ReviewScreen));
 		ui._reviewScreen = review.GetComponent<ReviewScreen>();
 		TkButton(review, "Rate Button", review, "RateClicked");

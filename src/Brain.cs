@@ -247,6 +247,7 @@ public class Brain : MonoBehaviour
             EtceteraAndroidManager.askForReviewWillOpenMarketEvent += AskForReviewYes;
             EtceteraAndroidManager.alertButtonClickedEvent += AlertButtonClickedEvent;
             EtceteraAndroidManager.alertCancelledEvent += AlertCancelledEvent;
+            SocialNetworkFacebook.FacebookInit();
         }
 
         _loaded = true;

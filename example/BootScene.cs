@@ -29,6 +29,7 @@ public static class BootScene
 		GameObject glmGo = Scene("Game Loading Manager", typeof(GameLoadingManager));
 		GameLoadingManager glm = glmGo.GetComponent<GameLoadingManager>();
 		glm._importantStuff = Prefab("Important Stuff", typeof(TuningDataManager), typeof(FreeGiftManager), typeof(FCHelpshift), typeof(MusicController), typeof(DownloadManager), typeof(BetAmountsDataProvider));
+		glm._importantStuff.AddComponent<FCDownloadManagerSimple>();
 		TextAsset betAmounts = Resources.Load<TextAsset>("Tuning/bet_amounts");
 		glm._importantStuff.GetComponent<BetAmountsDataProvider>()._configs = new[] { 20f, 25f }.Select(lines => new BetAmountsDataProvider.BetAmountsConfig { _data = betAmounts, _numPaylines = lines }).ToArray();
 		glm._audioManager = Prefab("Audio Manager", typeof(AudioPlayer));
@@ -525,7 +526,69 @@ public static class BootScene
 		bonus._displayText = Part<TMPro.TextMeshProUGUI>(bonus.gameObject, "Display Text");
 		bonus._coinSource = Child(bonus.gameObject, "Coin Source");
 		bonus._coinSprite = Child(bonus.gameObject, "Coin Sprite");
+		UnifiedBar(bar);
 		return bar;
+	}
+
+	// The lobby bar's tk2d part (LobbyBottomBarUnified): the gift box and friend bonus tabs, the friend list, the bonus chest,
+	// the promo button, each a prefab named "lobby bottom bar ..." that the bar instantiates beside itself.
+	private static void UnifiedBar(GameObject bar)
+	{
+		LobbyBottomBarUnified unified = Layout(Child(bar, "Lobby Bottom Bar Unified", typeof(UIComponent), typeof(LobbyBottomBarUnified))).GetComponent<LobbyBottomBarUnified>();
+		GameObject tab = BarPart<LobbyBottomBarGiftBoxTab>("gift box tab", typeof(tk2dSlicedSprite));
+		LobbyBottomBarGiftBoxTab giftTab = tab.GetComponent<LobbyBottomBarGiftBoxTab>();
+		giftTab._counter = Layout(Child(tab, "Counter"));
+		giftTab.ForceInit();
+		unified._giftBoxTabPrefab = Parts(giftTab).gameObject;
+		TkButton(tab, "Gift Box Tab Button", tab, "OpenBonusButtonPressed");
+		unified._friendBonusTabPrefab = BarPart<LobbyBottomBarFriendBonusTab>("friend bonus tab");
+		TkButton(unified._friendBonusTabPrefab, "Friend Bonus Tab Button", unified._friendBonusTabPrefab, "OpenFriendButtonPressed");
+		unified._friendListPrefab = BarPart<LobbyBottomBarFriendListController>("friend list");
+		LBBFriendList list = unified._friendListPrefab.GetComponent<LobbyBottomBarFriendListController>()._friendList;
+		list._itemPrefab = Parts(Layout(Prefab("LBB Friend List Item", typeof(LBBFriendListItem), typeof(tk2dButton))).GetComponent<LBBFriendListItem>());
+		TkButton(unified._friendListPrefab.GetComponent<LobbyBottomBarFriendListController>()._unconnected, "Connect Button", unified._friendListPrefab, "ConnectButtonOnPress");
+		unified._bonusChestPrefab = BarPart<LobbyBottomBarBonusPanel>("bonus chest");
+		TkButton(unified._bonusChestPrefab, "Invite Button", unified._bonusChestPrefab, "InviteFriendsButtonPressed");
+		unified._promoPrefab = BarPart<LobbyBottomBarPromo>("promo");
+		unified._notificationPrefab = Parts(Prefab("Lobby Bottom Bar Notification", typeof(LobbyBottomBarNotification)).GetComponent<LobbyBottomBarNotification>()).gameObject;
+		unified._gradient = Layout(Child(unified.gameObject, "Gradient")).AddComponent<tk2dSprite>();
+		Parts(unified);
+	}
+
+	private static GameObject BarPart<T>(string name, params Type[] components) where T : LobbyBottomBarComponent
+	{
+		return Parts(Layout(Prefab("lobby bottom bar " + name, new[] { typeof(T) }.Concat(components).ToArray())).GetComponent<T>()).gameObject;
+	}
+
+	// A tk2d layout object: placed by RelativePosition, sized by SizedObject.
+	private static GameObject Layout(GameObject g)
+	{
+		g.AddComponent<RelativePosition>();
+		g.AddComponent<SizedObject>();
+		return g;
+	}
+
+	// Fills a bar part's unset inspector fields (prefabs aside): each object a child named after the field holding
+	// that component (and its layout), each Transform array two children, each list empty; the game's own parts in turn.
+	private static T Parts<T>(T c) where T : Component
+	{
+		for (Type t = c.GetType(); t != typeof(MonoBehaviour); t = t.BaseType)
+			foreach (System.Reflection.FieldInfo f in t.GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly))
+			{
+				if (f.GetValue(c) != null && !(f.GetValue(c) is UnityEngine.Object && (UnityEngine.Object)f.GetValue(c) == null) || f.Name.EndsWith("Prefab") || f.IsDefined(typeof(HideInInspector), false) || !f.IsPublic && !f.IsDefined(typeof(SerializeField), false)) continue;
+				Type type = f.FieldType;
+				if (type == typeof(Transform[])) f.SetValue(c, new[] { Child(c.gameObject, f.Name + " 0").transform, Child(c.gameObject, f.Name + " 1").transform });
+				else if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(System.Collections.Generic.List<>)) f.SetValue(c, Activator.CreateInstance(type));
+				else if (type == typeof(GameObject)) f.SetValue(c, Layout(Child(c.gameObject, f.Name)));
+				else if (typeof(Component).IsAssignableFrom(type) && !type.IsAbstract)
+				{
+					GameObject g = Layout(Child(c.gameObject, f.Name));
+					Component part = type == typeof(Transform) ? g.transform : type == typeof(RelativePosition) ? g.GetComponent<RelativePosition>() : type == typeof(SizedObject) ? (Component)g.GetComponent<SizedObject>() : g.AddComponent(type);
+					f.SetValue(c, part);
+					if (type.Assembly == typeof(Brain).Assembly && type != typeof(RelativePosition) && type != typeof(SizedObject)) Parts(part);
+				}
+			}
+		return c;
 	}
 
 	private static AnimationCurve Linear { get { return new AnimationCurve(new Keyframe(0f, 0f, 1f, 1f), new Keyframe(1f, 1f, 1f, 1f)); } }

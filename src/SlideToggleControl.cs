@@ -6,7 +6,7 @@ using UnityEngine;
 /// SetState sets it from saved options, sliding the knob (_knob between _offPosition and
 /// _onPosition) or placing it at once, and raises _onToggle unless silent.
 /// </summary>
-public class SlideToggleControl : MonoBehaviour, UnityEngine.EventSystems.IPointerClickHandler
+public class SlideToggleControl : MonoBehaviour
 {
     public event Action<bool> _onToggle;
 
@@ -36,10 +36,5 @@ public class SlideToggleControl : MonoBehaviour, UnityEngine.EventSystems.IPoint
     public void OnClick()
     {
         SetState(!_state);
-    }
-
-    public void OnPointerClick(UnityEngine.EventSystems.PointerEventData eventData)
-    {
-        OnClick();
     }
 }

@@ -535,12 +535,8 @@ public static class BootScene
 	private static void UnifiedBar(GameObject bar)
 	{
 		LobbyBottomBarUnified unified = Layout(Child(bar, "Lobby Bottom Bar Unified", typeof(UIComponent), typeof(LobbyBottomBarUnified))).GetComponent<LobbyBottomBarUnified>();
-		GameObject tab = BarPart<LobbyBottomBarGiftBoxTab>("gift box tab", typeof(tk2dSlicedSprite));
-		LobbyBottomBarGiftBoxTab giftTab = tab.GetComponent<LobbyBottomBarGiftBoxTab>();
-		giftTab._counter = Layout(Child(tab, "Counter"));
-		giftTab.ForceInit();
-		unified._giftBoxTabPrefab = Parts(giftTab).gameObject;
-		TkButton(tab, "Gift Box Tab Button", tab, "OpenBonusButtonPressed");
+		unified._giftBoxTabPrefab = BarPart<LobbyBottomBarGiftBoxTab>("gift box tab", typeof(tk2dSlicedSprite));
+		unified._giftBoxTabPrefab.GetComponent<LobbyBottomBarGiftBoxTab>().ForceInit(); // its Awake skips the base's: saved with the prefab
 		unified._friendBonusTabPrefab = BarPart<LobbyBottomBarFriendBonusTab>("friend bonus tab");
 		TkButton(unified._friendBonusTabPrefab, "Friend Bonus Tab Button", unified._friendBonusTabPrefab, "OpenFriendButtonPressed");
 		unified._friendListPrefab = BarPart<LobbyBottomBarFriendListController>("friend list");
@@ -575,7 +571,8 @@ public static class BootScene
 		for (Type t = c.GetType(); t != typeof(MonoBehaviour); t = t.BaseType)
 			foreach (System.Reflection.FieldInfo f in t.GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly))
 			{
-				if (f.GetValue(c) != null && !(f.GetValue(c) is UnityEngine.Object && (UnityEngine.Object)f.GetValue(c) == null) || f.Name.EndsWith("Prefab") || f.IsDefined(typeof(HideInInspector), false) || !f.IsPublic && !f.IsDefined(typeof(SerializeField), false)) continue;
+				object v = f.GetValue(c);
+				if ((v is UnityEngine.Object ? (UnityEngine.Object)v != null : v != null) || f.Name.EndsWith("Prefab") || f.IsDefined(typeof(HideInInspector), false) || !f.IsPublic && !f.IsDefined(typeof(SerializeField), false)) continue;
 				Type type = f.FieldType;
 				if (type == typeof(Transform[])) f.SetValue(c, new[] { Child(c.gameObject, f.Name + " 0").transform, Child(c.gameObject, f.Name + " 1").transform });
 				else if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(System.Collections.Generic.List<>)) f.SetValue(c, Activator.CreateInstance(type));

@@ -207,6 +207,7 @@ namespace UnityEngine
     }
 
     // Keeps waiting (as a yield) until the request is done; then error is null on success, else a message.
+    // Only this machine answers (the server stand-in); any other host is an error, as offline.
     public class WWW : CustomYieldInstruction
     {
         private static readonly HttpClient _http = new HttpClient();
@@ -247,6 +248,11 @@ namespace UnityEngine
                     string path = url.Substring(7);
                     if (File.Exists(path)) _bytes = await File.ReadAllBytesAsync(path);
                     else _error = "Couldn't open file " + path;
+                }
+                else if (!new Uri(url).IsLoopback)
+                {
+                    // Headless, the network is this machine: an outside service is unreachable.
+                    _error = "Cannot resolve destination host";
                 }
                 else
                 {

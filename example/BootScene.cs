@@ -42,6 +42,9 @@ public static class BootScene
 		glm._slidersTablet = new GameObject[0];
 		glm._educationSliders = new GameObject[0];
 		glm._congrats = Prefab("Congrats", typeof(CongratsScreen));
+		glm._congrats.GetComponent<CongratsScreen>()._customDialogBg = Part<tk2dSprite>(glm._congrats, "Custom Dialog Bg");
+		glm._congrats.GetComponent<CongratsScreen>()._amountText = Text(glm._congrats, "Amount");
+		TkButton(glm._congrats, "Collect Button", glm._congrats, "CollectClicked");
 		glm._paylines = Paylines();
 		glm._spewManager = SpewManagerPrefab();
 		glm._bigWinText = BigWinTextPrefab();
@@ -319,6 +322,43 @@ public static class BootScene
 		config._reelStart = new FCSoundClip();
 		config._reelStop = new FCSoundClip();
 		config._suspenseSound = new FCSoundClip();
+		if (config._symbols.Any(s => s._value == SymbolValue.Hi_Bonus)) config._genericMiniGamePrefab = WhackAMole();
+		return go;
+	}
+
+	// The bonus game of a machine with a bonus symbol: whack-a-mole, a countdown, then targets (buttons,
+	// "Hole <n>/Whack A Mole Target(Clone)") that come up in the setup's slots (hidden pose -> "Up").
+	private static GameObject WhackAMole()
+	{
+		GameObject go = Prefab("Whack A Mole", typeof(WhackAMoleGame), typeof(CountdownAnimator));
+		WhackAMoleGame game = go.GetComponent<WhackAMoleGame>();
+		game._configWeights = Resources.Load<TextAsset>("MiniGames/whackamole_weights");
+		game._configPayout = Resources.Load<TextAsset>("MiniGames/whackamole_payout");
+		game._music = new FCMusicClip();
+		game._ballStart = Child(go, "Ball Start").transform;
+		game._backgroundRoot = Child(go, "Background").transform;
+		game.GetComponent<CountdownAnimator>()._text = Part<tk2dTextMesh>(go, "Countdown");
+		game._totalCoinsCreditBalance = Part<CreditBalance>(go, "Total Coins");
+		game._totalCoinsCreditBalance._type = CreditBalance.CreditBalanceType.Other;
+		game._totalCoinsText = game._totalCoinsCreditBalance._textBox = Text(game._totalCoinsCreditBalance.gameObject, "Text");
+		game._genericCoinPrize = Part<TreasurePrize>(go, "Coin Prize");
+		GameObject setup = Prefab("Whack A Mole Setup", typeof(WhackAMoleSetup));
+		setup.GetComponent<WhackAMoleSetup>()._ballPrefab = Prefab("Whack A Mole Ball", typeof(WhackAMoleBall));
+		GameObject target = Prefab("Whack A Mole Target", typeof(tk2dButton), typeof(WhackAMoleTarget));
+		target.GetComponent<WhackAMoleTarget>()._targetSprite = Part<tk2dSprite>(target, "Sprite");
+		target.GetComponent<WhackAMoleTarget>()._targetHitSprite = Part<tk2dSprite>(target, "Hit Sprite");
+		target.GetComponent<WhackAMoleTarget>()._targetHitSprite.gameObject.SetActive(false);
+		setup.GetComponent<WhackAMoleSetup>()._targetPrefab = target;
+		for (int i = 0; i < 4; i++)
+		{
+			GameObject hole = Child(setup, "Hole " + (i + 1));
+			hole.transform.localPosition = new Vector3(-300f + 200f * i, 0f, 0f);
+			WhackAMoleTargetConfig slot = Part<WhackAMoleTargetConfig>(hole, "Slot");
+			slot.transform.localPosition = new Vector3(0f, -100f, 0f);
+			slot._endTransform = Child(slot.gameObject, "Up").transform;
+			slot._endTransform.localPosition = new Vector3(0f, 100f, 0f);
+		}
+		game._testGameSetup = setup;
 		return go;
 	}
 

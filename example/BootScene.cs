@@ -344,11 +344,11 @@ public static class BootScene
 		game._genericCoinPrize = Part<TreasurePrize>(go, "Coin Prize");
 		GameObject setup = Prefab("Whack A Mole Setup", typeof(WhackAMoleSetup));
 		setup.GetComponent<WhackAMoleSetup>()._ballPrefab = Prefab("Whack A Mole Ball", typeof(WhackAMoleBall));
-		GameObject target = Prefab("Whack A Mole Target", typeof(tk2dButton), typeof(WhackAMoleTarget));
-		target.GetComponent<WhackAMoleTarget>()._targetSprite = Part<tk2dSprite>(target, "Sprite");
-		target.GetComponent<WhackAMoleTarget>()._targetHitSprite = Part<tk2dSprite>(target, "Hit Sprite");
-		target.GetComponent<WhackAMoleTarget>()._targetHitSprite.gameObject.SetActive(false);
-		setup.GetComponent<WhackAMoleSetup>()._targetPrefab = target;
+		WhackAMoleTarget target = Prefab("Whack A Mole Target", typeof(tk2dButton), typeof(WhackAMoleTarget)).GetComponent<WhackAMoleTarget>();
+		target._targetSprite = Part<tk2dSprite>(target.gameObject, "Sprite");
+		target._targetHitSprite = Part<tk2dSprite>(target.gameObject, "Hit Sprite");
+		target._targetHitSprite.gameObject.SetActive(false);
+		setup.GetComponent<WhackAMoleSetup>()._targetPrefab = target.gameObject;
 		for (int i = 0; i < 4; i++)
 		{
 			GameObject hole = Child(setup, "Hole " + (i + 1));

@@ -9,6 +9,7 @@ public class MiniGameTests
 	private static WhackAMoleGame BonusSpin(System.Action beforeSpin)
 	{
 		GameBoot.Start();
+		GameBoot.Until(() => TuningDataManager.instance._tuningDataDownloaded, 10f); // seeds the reels' random
 		UiManager.instance.HideLobbyAndLoadSlotMachine(GameSettings.instance._themes[0]);
 		GameBoot.Until(() => UiManager.instance._state == UiState.SlotMachine && SlotMachine.instance._loaded, 20f);
 		GameBoot.Frames(3f);
@@ -63,10 +64,10 @@ public class MiniGameTests
 		GameBoot.Frames(0.1f);
 		WhackAMoleTarget[] targets = game.GetComponentsInChildren<WhackAMoleTarget>();
 		Assert.Equal(4, targets.Length);
-		Click(targets[0]);
+		Click(targets[0]); // still down (the countdown runs): nothing
 		GameBoot.Until(() => targets.Any(x => x.isVisible && !x._canBeHit), 30f);
 		WhackAMoleTarget miss = targets.First(x => x.isVisible && !x._canBeHit);
-		Click(miss);
+		Click(miss); // up but not hittable: the ball misses
 		GameBoot.Until(() => !miss.isVisible && miss._ball == null, 5f);
 		Assert.Equal(0, game._totalCoinsCreditBalance.GetCredits());
 

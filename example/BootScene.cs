@@ -409,6 +409,7 @@ public static class BootScene
 	{
 		GameObject go = Prefab("Whack A Mole", typeof(WhackAMoleGame), typeof(CountdownAnimator));
 		WhackAMoleGame game = go.GetComponent<WhackAMoleGame>();
+		game._name = "Whack-a-Mole";
 		game._configWeights = Resources.Load<TextAsset>("MiniGames/whackamole_weights");
 		game._configPayout = Resources.Load<TextAsset>("MiniGames/whackamole_payout");
 		game._music = new FCMusicClip();

@@ -432,6 +432,10 @@ public static class BootScene
 		}
 		smUi._xPaysY = Text(ui, "X Pays Y");
 		smUi._youWonX = Text(ui, "You Won X");
+		RegularWinMessages win = sm._regularWinMessagesPrefab = Prefab("Regular Win Messages", typeof(RegularWinMessages)).GetComponent<RegularWinMessages>();
+		win._text = Text(win.gameObject, "Text");
+		win._textMesh = Part<tk2dTextMesh>(win.gameObject, "Text Mesh");
+		win._winAmountPrefab = Prefab("Win Amount", typeof(TMPro.TextMeshPro), typeof(TextBoxProxy)).transform;
 		return go;
 	}
 

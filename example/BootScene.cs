@@ -132,6 +132,17 @@ public static class BootScene
 		top._keyManagerUI._panelT = keys.transform;
 		top._keyManagerUI._posLobby = Child(bar, "Keys Lobby Pos").transform;
 		top._keyManagerUI._posGame = Child(bar, "Keys Game Pos").transform;
+		KeyManagerWindow keyWindow = top._keyManagerUI._keyManagerWindowPrefab = Prefab("Key Manager Window", typeof(KeyManagerWindow)).GetComponent<KeyManagerWindow>();
+		keyWindow._themeIconRoot = Child(keyWindow.gameObject, "Theme Icon").transform;
+		keyWindow._debugObjects = new GameObject[0];
+		keyWindow._unlockedPanel = Child(keyWindow.gameObject, "Unlocked Panel").transform;
+		keyWindow._keyCountText = Text(keyWindow._unlockedPanel.gameObject, "Key Count");
+		keyWindow._smallKeyT = Child(keyWindow._unlockedPanel.gameObject, "Small Key Target").transform;
+		TkButton(keyWindow._unlockedPanel.gameObject, "Buy Button", keyWindow.gameObject, "BuyOnClick");
+		keyWindow._lockedPanel = Child(keyWindow.gameObject, "Locked Panel").transform;
+		keyWindow._lockedTitle = Text(keyWindow._lockedPanel.gameObject, "Title");
+		top._keyManagerUI._smallKeyPreafab = Prefab("Small Key").transform;
+		TkButton(keyWindow.gameObject, "Close Button", keyWindow.gameObject, "CloseButtonOnClick");
 		ExpManager xp = Part<ExpManager>(bar, "Exp Bar");
 		xp._progressBar = Part<ProgressBarControl>(xp.gameObject, "Progress Bar");
 		xp._progressBar._fill = Child(xp._progressBar.gameObject, "Fill").transform;

@@ -15,6 +15,14 @@ public class LobbyTests
 		Tile(theme).OnPointerClick(new PointerEventData(null));
 	}
 
+	// A locked tile's click opens the key window; the player reads it before pressing.
+	private static void OpenKeyWindow(string theme)
+	{
+		Click(theme);
+		GameBoot.Until(() => UiManager.instance._currentFullScreenWindow is KeyManagerWindow, 5f);
+		GameBoot.Frames(1f);
+	}
+
 	private static bool InMachine(string theme)
 	{
 		return UiManager.instance._state == UiState.SlotMachine && SlotMachine.instance._loaded && SlotMachine.instance._themeConfig._id == theme;
@@ -53,18 +61,20 @@ public class LobbyTests
 		UILobby.instance.ResetLockedStatus();
 		Assert.True(Tile("Zeus")._lockObject.activeSelf);
 
-		Click("Zeus");
-		GameBoot.Frames(4f);
-		Assert.Equal(UiState.Lobby, UiManager.instance._state);
-
+		// One key, five needed: the key window says so and paying is refused; the machine stays shut.
+		OpenKeyWindow("Zeus");
+		Assert.Equal("Requires 5 keys", KeyManagerWindow.instance._lockedTitle.text);
 		Assert.False(keys.PayAndUnlockTheme("Zeus"));
 		Assert.Equal(1, keys._keys);
+		EngineHost.PressKey(KeyCode.Escape);
+		GameBoot.Until(() => UiManager.instance._state == UiState.Lobby, 5f);
 		Assert.True(Tile("Zeus")._isLocked);
 
 		keys.SetKeys(7);
-		Assert.True(keys.PayAndUnlockTheme("Zeus"));
+		OpenKeyWindow("Zeus");
+		KeyManagerWindow.instance.BuyOnClick();
 		Assert.Equal(7 - 5, keys._keys);
-		Assert.False(Tile("Zeus")._lockObject.activeSelf);
+		GameBoot.Until(() => UiManager.instance._state == UiState.Lobby && !Tile("Zeus")._lockObject.activeSelf, 10f);
 		Click("Zeus");
 		GameBoot.Until(() => InMachine("Zeus"), 30f);
 	}

@@ -410,7 +410,7 @@ public static class BootScene
 		sm._BOUNCE_BACK_PERCENTAGE_OF_SYMBOL_HEIGHT = 0.2f;
 		sm._BOUNCE_BACK_TIME_SECONDS = 0.15f;
 		sm._BOUNCE_BACK_TIME_SECONDS_SUDDEN_STOP = 0.1f;
-		sm._REEL_SPEED_SUDDEN_STOP_TUNER = 20;
+		sm._REEL_SPEED_SUDDEN_STOP_TUNER = 5; // a quick stop passes at most one symbol a frame at 30 fps, as SlotReelDistance cycles one a frame
 		sm._DISTANCE_ALGO_EASE = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(1f, 1f));
 		sm._DISTANCE_ALGO_EASE_PER_REEL = sm._DISTANCE_ALGO_EASE_PER_REEL_SUSPENSE = new AnimationCurve[0];
 		sm._REEL_PADDING = SlotMachine._DEFAULT_REEL_PADDING;

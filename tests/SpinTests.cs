@@ -17,6 +17,7 @@ public class SpinTests
 
 		Assert.Equal(coins - SlotMachine.instance._model._lastBetAmount + SlotMachine.instance._model._currentSpinResultSummary._totalPayout, pd.numCoins, 3);
 		Assert.True(pd.xpAmount > 0);
+		AssertReelsShowTheFinalBoard();
 		Assert.Equal(SlotMachine.instance._model._currentSpinResultSummary._totalPayout > 0, !string.IsNullOrEmpty(RegularWinMessages.instance._text.text));
 	}
 
@@ -29,6 +30,14 @@ public class SpinTests
 		GameBoot.Until(() => UiManager.instance._state == UiState.SlotMachine && SlotMachine.instance._loaded, 20f);
 		GameBoot.Frames(3f);
 		return SlotMachine.instance._model;
+	}
+
+	private static void AssertReelsShowTheFinalBoard()
+	{
+		SlotMachine sm = SlotMachine.instance;
+		for (int r = 0; r < sm._reels.Count; r++)
+			for (int row = 0; row < sm._reels[r]._model._numSymbolsVisible; row++)
+				Assert.Equal(sm.GetFinalBoardSymbolData(r, row)._symbolValue, sm._reels[r]._symbolsFromTopToBottom[row + 1]._symbolValue);
 	}
 
 	[Fact]
@@ -76,6 +85,7 @@ public class SpinTests
 		Assert.True(SlotMachine.instance._didQuickStop);
 		Assert.Equal(1, pd.numSpins);
 		GameBoot.Frames(6f);
+		AssertReelsShowTheFinalBoard();
 
 		typeof(TuningDataManager).GetProperty("_tuningDataDownloaded").SetValue(TuningDataManager.instance, false);
 		double coins = pd.numCoins;

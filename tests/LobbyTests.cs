@@ -45,7 +45,7 @@ public class LobbyTests
 		EngineHost.PressKey(KeyCode.Escape);
 		GameBoot.Until(() => UiManager.instance._state == UiState.Lobby && !UiManager.instance._inStateTransition, 10f);
 
-		// The second visit takes the copy cached on disk: no download is waited for.
+		// The second visit takes the downloaded copy: no download is waited for.
 		Click("Zeus");
 		Assert.False(Tile("Zeus")._waitingForDownload);
 		GameBoot.Until(() => InMachine("Zeus"), 10f);
@@ -61,19 +61,21 @@ public class LobbyTests
 		UILobby.instance.ResetLockedStatus();
 		Assert.True(Tile("Zeus")._lockObject.activeSelf);
 
-		// One key, five needed: the key window says so and paying is refused; the machine stays shut.
+		// Four keys, five needed (an unlock below the initial themes' count costs 5): the key window
+		// says so and paying is refused; the machine stays shut.
+		keys.SetKeys(4);
 		OpenKeyWindow("Zeus");
 		Assert.Equal("Requires 5 keys", KeyManagerWindow.instance._lockedTitle.text);
 		Assert.False(keys.PayAndUnlockTheme("Zeus"));
-		Assert.Equal(1, keys._keys);
+		Assert.Equal(4, keys._keys);
 		EngineHost.PressKey(KeyCode.Escape);
 		GameBoot.Until(() => UiManager.instance._state == UiState.Lobby, 5f);
 		Assert.True(Tile("Zeus")._isLocked);
 
-		keys.SetKeys(7);
+		keys.SetKeys(5);
 		OpenKeyWindow("Zeus");
 		KeyManagerWindow.instance.BuyOnClick();
-		Assert.Equal(7 - 5, keys._keys);
+		Assert.Equal(0, keys._keys);
 		GameBoot.Until(() => UiManager.instance._state == UiState.Lobby && !Tile("Zeus")._lockObject.activeSelf, 10f);
 		Click("Zeus");
 		GameBoot.Until(() => InMachine("Zeus"), 30f);

@@ -136,6 +136,17 @@ public static class BootScene
 		top._keyManagerUI._panelT = keys.transform;
 		top._keyManagerUI._posLobby = Child(bar, "Keys Lobby Pos").transform;
 		top._keyManagerUI._posGame = Child(bar, "Keys Game Pos").transform;
+		KeyManagerWindow keyWindow = top._keyManagerUI._keyManagerWindowPrefab = Prefab("Key Manager Window", typeof(KeyManagerWindow)).GetComponent<KeyManagerWindow>();
+		keyWindow._themeIconRoot = Child(keyWindow.gameObject, "Theme Icon").transform;
+		keyWindow._debugObjects = new GameObject[0];
+		keyWindow._unlockedPanel = Child(keyWindow.gameObject, "Unlocked Panel").transform;
+		keyWindow._keyCountText = Text(keyWindow._unlockedPanel.gameObject, "Key Count");
+		keyWindow._smallKeyT = Child(keyWindow._unlockedPanel.gameObject, "Small Key Target").transform;
+		TkButton(keyWindow._unlockedPanel.gameObject, "Buy Button", keyWindow.gameObject, "BuyOnClick");
+		keyWindow._lockedPanel = Child(keyWindow.gameObject, "Locked Panel").transform;
+		keyWindow._lockedTitle = Text(keyWindow._lockedPanel.gameObject, "Title");
+		top._keyManagerUI._smallKeyPreafab = Prefab("Small Key").transform;
+		TkButton(keyWindow.gameObject, "Close Button", keyWindow.gameObject, "CloseButtonOnClick");
 		ExpManager xp = Part<ExpManager>(bar, "Exp Bar");
 		xp._progressBar = Part<ProgressBarControl>(xp.gameObject, "Progress Bar");
 		xp._progressBar._fill = Child(xp._progressBar.gameObject, "Fill").transform;
@@ -517,7 +528,7 @@ public static class BootScene
 		sm._BOUNCE_BACK_PERCENTAGE_OF_SYMBOL_HEIGHT = 0.2f;
 		sm._BOUNCE_BACK_TIME_SECONDS = 0.15f;
 		sm._BOUNCE_BACK_TIME_SECONDS_SUDDEN_STOP = 0.1f;
-		sm._REEL_SPEED_SUDDEN_STOP_TUNER = 20;
+		sm._REEL_SPEED_SUDDEN_STOP_TUNER = 5; // a quick stop passes at most one symbol a frame at 30 fps, as SlotReelDistance cycles one a frame
 		sm._DISTANCE_ALGO_EASE = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(1f, 1f));
 		sm._DISTANCE_ALGO_EASE_PER_REEL = sm._DISTANCE_ALGO_EASE_PER_REEL_SUSPENSE = new AnimationCurve[0];
 		sm._REEL_PADDING = SlotMachine._DEFAULT_REEL_PADDING;
@@ -550,6 +561,10 @@ public static class BootScene
 		}
 		smUi._xPaysY = Text(ui, "X Pays Y");
 		smUi._youWonX = Text(ui, "You Won X");
+		RegularWinMessages win = sm._regularWinMessagesPrefab = Prefab("Regular Win Messages", typeof(RegularWinMessages)).GetComponent<RegularWinMessages>();
+		win._text = Text(win.gameObject, "Text");
+		win._textMesh = Part<tk2dTextMesh>(win.gameObject, "Text Mesh");
+		win._winAmountPrefab = Prefab("Win Amount", typeof(TMPro.TextMeshPro), typeof(TextBoxProxy)).transform;
 		return go;
 	}
 

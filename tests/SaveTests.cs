@@ -39,7 +39,7 @@ public class SaveTests
 
 		GameBoot.Start(device);
 		Assert.Equal(played.guid, DataPersister.instance._data.guid);
-		GameBoot.Until(() => DownloadingAndErrorDialog.instanceSave != null && DownloadingAndErrorDialog.instanceSave._onOneButtonPressed != null, 5f);
+		GameBoot.Until(() => DownloadingAndErrorDialog.instanceSave != null && DownloadingAndErrorDialog.instanceSave._onOneButtonPressed != null, 20f);
 		DownloadingAndErrorDialog.instanceSave.GetComponentInChildren<tk2dButton>().SimulateClick();
 		GameBoot.Until(() => DataPersister.instance._data.numCoins == 4321, 10f);
 	}

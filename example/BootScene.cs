@@ -191,7 +191,46 @@ public static class BootScene
 		ui._screenOptions._pdcvButtonText = Text(options, "PDCV Button Text");
 		ui._screenOptions._themeSpecificPanels = new OptionsScreen.ThemeSpecificPanel[0];
 		TkButton(options, "Close Button", options, "CloseButtonOnClick");
+		TournamentScreens(ui);
 		return go;
+	}
+
+	// The tournament windows: the bet offer on entering a machine, the identity choice, the
+	// ranking, the result with its prize (Collect) and the history.
+	private static void TournamentScreens(UiManager ui)
+	{
+		GameObject bet = Prefab("Tournament Bet Interstitial", typeof(TournamentBetInterstitial));
+		ui._tournamentBetInterstitial = bet.GetComponent<TournamentBetInterstitial>();
+		ui._tournamentBetInterstitial._minBetText = Text(TkButton(bet, "Min Bet Button", bet, "MinBetClicked").gameObject, "Text");
+		ui._tournamentBetInterstitial._midBetText = Text(TkButton(bet, "Mid Bet Button", bet, "MidBetClicked").gameObject, "Text");
+		TkButton(bet, "No Thanks Button", bet, "NoThanksClicked");
+		GameObject id = Prefab("Tournament Facebook Identity Screen", typeof(TournamentFacebookIdentityScreen));
+		TournamentFacebookIdentityScreen identity = ui._tournamentFacebookIdentityScreenPrefab = id.GetComponent<TournamentFacebookIdentityScreen>();
+		identity._guestPicture = Part<tk2dSprite>(id, "Guest Picture");
+		identity._guestPicture.Collection = identity._guestPicture.gameObject.AddComponent<tk2dSpriteCollectionData>();
+		identity._facebookHolder = Part<tk2dSprite>(id, "Facebook Holder");
+		identity._guestName = Part<tk2dTextMesh>(id, "Guest Name");
+		identity._facebookName = Part<tk2dTextMesh>(id, "Facebook Name");
+		identity._facebookTitle = Part<tk2dTextMesh>(id, "Facebook Title");
+		identity._guestTitle = Part<tk2dTextMesh>(id, "Guest Title");
+		identity._normalTitle = Part<tk2dTextMesh>(id, "Normal Title");
+		identity._alreadyConnectedTitle = Part<tk2dTextMesh>(id, "Already Connected Title");
+		identity._playAsGuestButton = TkButton(id, "Play As Guest Button", id, "PlayAsGuest").gameObject;
+		identity._continueButton = TkButton(id, "Continue Button", id, "PlayAsGuest").gameObject;
+		identity._facebookButton = TkButton(id, "Facebook Button", id, "ConnectToFacebook").gameObject;
+		GameObject ranking = Prefab("Tournament Ranking Screen", typeof(TournamentRankingScreen));
+		ui._tournamentRankingScreen = ranking.GetComponent<TournamentRankingScreen>();
+		ui._tournamentRankingScreen._ranksText = Text(ranking, "Ranks");
+		TkButton(ranking, "Close Button", ranking, "CloseButtonOnClick");
+		GameObject results = Prefab("Tournament Results Screen", typeof(TournamentResultsScreenFCE));
+		ui._tournamentResultsScreen = results.GetComponent<TournamentResultsScreenFCE>();
+		ui._tournamentResultsScreen._coinPrizeText = Text(results, "Coin Prize");
+		ui._tournamentResultsScreen._xpPrizeText = Text(results, "Xp Prize");
+		TkButton(results, "Collect Button", results, "CollectClicked");
+		GameObject history = Prefab("Tournament History Screen", typeof(TournamentHistoryScreen));
+		ui._tournamentHistoryScreen = history.GetComponent<TournamentHistoryScreen>();
+		ui._tournamentHistoryScreen._historyText = Text(history, "History");
+		TkButton(history, "Close Button", history, "CloseButtonOnClick");
 	}
 
 	// The tiled lobby (UILobby): pages of columns of theme tiles, built by the lobby from these prefabs.
@@ -432,7 +471,30 @@ public static class BootScene
 		}
 		smUi._xPaysY = Text(ui, "X Pays Y");
 		smUi._youWonX = Text(ui, "You Won X");
+		TournamentUi(go);
 		return go;
+	}
+
+	// The tournament beside the reels: players, prize pool, time left, the ranking rows, and the
+	// overlay that dims the reels while the bet is too low to count.
+	private static void TournamentUi(GameObject machine)
+	{
+		TournamentGameUiFCE t = Part<TournamentGameUiFCE>(machine, "Tournament UI");
+		GameObject go = t.gameObject;
+		t._messagePanel = Child(go, "Message Panel");
+		t._tournamentPanel = Child(go, "Tournament Panel");
+		t._tournamentPlayers = Text(t._tournamentPanel, "Players");
+		t._tournamentPrizePool = Text(t._tournamentPanel, "Prize Pool");
+		t._tournamentTime = Part<CountdownTimer>(t._tournamentPanel, "Time");
+		t._tournamentTime._timerText = Text(t._tournamentTime.gameObject, "Text");
+		t._slotsGroup = machine.AddComponent<CanvasGroup>();
+		t._overlay = Child(go, "Overlay").transform;
+		t._overlayText = Text(t._overlay.gameObject, "Text");
+		TournamentGameUiRankingSection ranking = t._rankingSection = Part<TournamentGameUiRankingSection>(go, "Ranking");
+		ranking._rows = Enumerable.Range(1, 7).Select(i => Text(ranking.gameObject, "Row " + i)).ToArray();
+		ranking._playerScore = Text(ranking.gameObject, "Player Score");
+		ranking._loadingSlot = Child(ranking.gameObject, "Loading");
+		ranking._pointsHitTarget = Child(ranking.gameObject, "Points Hit Target").transform;
 	}
 
 	// The lobby's bottom bar (uGUI): the timed bonus.

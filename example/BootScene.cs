@@ -495,6 +495,7 @@ public static class BootScene
 		ranking._playerScore = Text(ranking.gameObject, "Player Score");
 		ranking._loadingSlot = Child(ranking.gameObject, "Loading");
 		ranking._pointsHitTarget = Child(ranking.gameObject, "Points Hit Target").transform;
+		TkButton(ranking.gameObject, "Ranking Button", ranking.gameObject, "RankingButtonPressed");
 	}
 
 	// The lobby's bottom bar (uGUI): the timed bonus.

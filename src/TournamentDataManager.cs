@@ -913,6 +913,7 @@ public class TournamentDataManager : MonoBehaviour
 
         _response = response;
         _newResponse = true;
+        TournamentGameUiFCE.instance.UpdateUi(response);
         if (response.e > 0)
         {
             // response.e is seconds remaining; it is anchored on UTC now and then converted to

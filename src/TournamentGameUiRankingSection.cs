@@ -4,7 +4,7 @@ using UnityEngine;
 /// <summary>
 /// The leaderboard rows beside the reels during a tournament: one row per rank around the player
 /// (_rows, written "rank. name score"), the player's own score, a loading slot shown while the
-/// ranking is on its way, and the point the earned points fly to.
+/// ranking is on its way, the point the earned points fly to, and the button to the full ranking.
 /// </summary>
 public class TournamentGameUiRankingSection : MonoBehaviour
 {
@@ -35,8 +35,8 @@ public class TournamentGameUiRankingSection : MonoBehaviour
             if (_rows[i] == null)
                 continue;
             LeaderboardRank rank = i < ranks.Count ? ranks[i] : null;
-            // The server counts ranks from zero.
-            _rows[i].text = rank != null ? string.Format("{0}. {1}  {2:N0}", rank.r + 1, rank.n, rank.s) : string.Empty;
+            // TournamentDataManager has made the server's ranks count from one.
+            _rows[i].text = rank != null ? string.Format("{0}. {1}  {2:N0}", rank.r, rank.n, rank.s) : string.Empty;
             if (rank != null && rank.IsCurrentPlayer())
                 UpdatePlayerScore(rank.s);
         }
@@ -46,6 +46,11 @@ public class TournamentGameUiRankingSection : MonoBehaviour
     {
         if (_playerScore != null)
             _playerScore.text = score.ToString("N0");
+    }
+
+    public void RankingButtonPressed()
+    {
+        TournamentDataManager.instance.ShowRankingScreen();
     }
 
     public Transform GetPointsHitTransform()

@@ -3,7 +3,8 @@ using UnityEngine;
 
 /// <summary>
 /// The result of an ended tournament: shows the coin and experience prizes, and on collect gives
-/// them, claims the tournament's prize gifts and drops the result from the unclaimed list.
+/// them, claims the tournament's prize gifts and drops the result from the unclaimed list. Opened
+/// without a result (as the tournament's time runs out), it shows the final score once it is back.
 /// </summary>
 public class TournamentResultsScreenFCE : FullScreenWindow
 {
@@ -27,17 +28,15 @@ public class TournamentResultsScreenFCE : FullScreenWindow
         DoneLoading();
     }
 
-    /// <summary>
-    /// Sets the result shown. Called on the prefab after the screen was made from it, so it is
-    /// handed on to the screen that is up.
-    /// </summary>
+    void Update()
+    {
+        TournamentDataManager tdm = TournamentDataManager.instance;
+        if (_data == null && !_collected && tdm._finalUserScore != null && !tdm._awaitingFinalResponse)
+            SetData(tdm._finalUserScore);
+    }
+
     public void SetData(TournamentUserScore data)
     {
-        if (instance != null && instance != this)
-        {
-            instance.SetData(data);
-            return;
-        }
         _data = data;
         if (data == null)
             return;

@@ -1035,8 +1035,7 @@ public class UiManager : MonoBehaviour
 
 		if(TryShowingFullscreenWindow())
 		{
-			Instantiate(_tournamentResultsScreen);
-			_tournamentResultsScreen.SetData(data);
+			Instantiate(_tournamentResultsScreen).SetData(data);
 			return true;
 		}
 		FC.Debug.LogWarning("TRY SHOWING FULLSCREEN WINDOW FAILED FOR TOURNAMENT RESULTS SCREEN");
@@ -1045,6 +1044,7 @@ public class UiManager : MonoBehaviour
 	
 	public bool ShowTournamentsUnlockedScreen()
 	{
+		DataPersister.instance._log.seenTournamentUnlockedDialog = true;
 		return true;
 	}
 	

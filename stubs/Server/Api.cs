@@ -386,9 +386,22 @@ public class Api
 
 	// ------------------------------------------------------------------ tournaments
 
+	/// <summary>
+	/// The tournaments' clock: UTC, set ahead by GAME_SERVER_CLOCK_HOURS when given (to see a round end).
+	/// </summary>
+	private static DateTime Now
+	{
+		get
+		{
+			double hours;
+			double.TryParse(Environment.GetEnvironmentVariable("GAME_SERVER_CLOCK_HOURS"), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out hours);
+			return DateTime.UtcNow.AddHours(hours);
+		}
+	}
+
 	private static long CurrentRound(Round t)
 	{
-		return (long)Math.Floor((DateTime.UtcNow - DateTime.UnixEpoch).TotalHours / t.hours);
+		return (long)Math.Floor((Now - DateTime.UnixEpoch).TotalHours / t.hours);
 	}
 
 	private static DateTime StartOf(Round t, long round)
@@ -405,7 +418,7 @@ public class Api
 
 	private bool Ended(string key)
 	{
-		return DateTime.UtcNow >= EndOf(key);
+		return Now >= EndOf(key);
 	}
 
 	private DateTime EndOf(string key)
@@ -457,14 +470,25 @@ public class Api
 	}
 
 	/// <summary>
-	/// The player's result: final once the round has ended, with the prize of its rank.
+	/// The player's result: final once the round has ended, with the prize of its rank, which comes
+	/// as two tournament gifts (coins and XP, giftSource the key) made once among the player's gifts.
 	/// </summary>
 	private TournamentUserScore Result(string key, string guid)
 	{
 		bool final = Ended(key);
 		LeaderboardRank me = Board(key, RoundOf(key)).FirstOrDefault(x => x.g == guid);
 		Payout pay = final && me != null ? RoundOf(key).payouts.OrderBy(p => p.rank).FirstOrDefault(p => p.rank >= me.r) : null;
-		var gifts = new FreeGiftResponse { guid = guid, freeGifts = new List<FreeGifts>() };
+		if (!_gifts.ContainsKey(guid))
+		{
+			_gifts[guid] = new List<FreeGifts>();
+		}
+		if (pay != null && !_gifts[guid].Any(g => g.isTournament && g.giftSource == key))
+		{
+			_gifts[guid].Add(new FreeGifts { guid = guid, giftGuid = Guid.NewGuid().ToString("N"), prizeId = (int)TreasurePrizeType.CoinVariableAmount, quantity = (ulong)pay.coins, isTournament = true, giftSource = key, giftDescription = "Tournament prize" });
+			_gifts[guid].Add(new FreeGifts { guid = guid, giftGuid = Guid.NewGuid().ToString("N"), prizeId = (int)TreasurePrizeType.ExperienceVariableAmount, quantity = (ulong)pay.xp, isTournament = true, giftSource = key, giftDescription = "Tournament prize" });
+			Write("gifts.json", _gifts);
+		}
+		var gifts = new FreeGiftResponse { guid = guid, freeGifts = _gifts[guid].Where(g => g.isTournament && g.giftSource == key).ToList() };
 		return new TournamentUserScore { key = key, final = final, coinPrize = pay == null ? 0 : pay.coins, xpPrize = pay == null ? 0 : pay.xp, gifts = JsonWriter.Serialize(gifts) };
 	}
 
@@ -506,7 +530,7 @@ public class Api
 			return JsonWriter.Serialize(Result(r.key, r.guid));
 		}
 		List<LeaderboardRank> board = Board(r.key, t);
-		long left = Math.Max(0, (long)(EndOf(r.key) - DateTime.UtcNow).TotalSeconds);
+		long left = Math.Max(0, (long)(EndOf(r.key) - Now).TotalSeconds);
 		return JsonWriter.Serialize(new LeaderboardResponse { k = r.key, c = board.Count, p = t.prizePool, e = left, r = Around(board, r.guid, 3, 3) });
 	}
 

@@ -175,6 +175,7 @@ public static class BootScene
 		ui._black = Part<UnityEngine.UI.Image>(ui._canvas.gameObject, "Black");
 		ui._black.gameObject.AddComponent<UnityEngine.UI.Button>();
 		ui._mainScreenMiddle = Part<UIComponent>(go, "Main Screen Middle");
+		TournamentScreens(ui);
 		GameObject dialog = Prefab("Generic Dialog", typeof(GenericDialog));
 		GenericDialog generic = ui._genericDialog = dialog.GetComponent<GenericDialog>();
 		generic._title1 = Text(dialog, "Title");
@@ -191,46 +192,7 @@ public static class BootScene
 		ui._screenOptions._pdcvButtonText = Text(options, "PDCV Button Text");
 		ui._screenOptions._themeSpecificPanels = new OptionsScreen.ThemeSpecificPanel[0];
 		TkButton(options, "Close Button", options, "CloseButtonOnClick");
-		TournamentScreens(ui);
 		return go;
-	}
-
-	// The tournament windows: the bet offer on entering a machine, the identity choice, the
-	// ranking, the result with its prize (Collect) and the history.
-	private static void TournamentScreens(UiManager ui)
-	{
-		GameObject bet = Prefab("Tournament Bet Interstitial", typeof(TournamentBetInterstitial));
-		ui._tournamentBetInterstitial = bet.GetComponent<TournamentBetInterstitial>();
-		ui._tournamentBetInterstitial._minBetText = Text(TkButton(bet, "Min Bet Button", bet, "MinBetClicked").gameObject, "Text");
-		ui._tournamentBetInterstitial._midBetText = Text(TkButton(bet, "Mid Bet Button", bet, "MidBetClicked").gameObject, "Text");
-		TkButton(bet, "No Thanks Button", bet, "NoThanksClicked");
-		GameObject id = Prefab("Tournament Facebook Identity Screen", typeof(TournamentFacebookIdentityScreen));
-		TournamentFacebookIdentityScreen identity = ui._tournamentFacebookIdentityScreenPrefab = id.GetComponent<TournamentFacebookIdentityScreen>();
-		identity._guestPicture = Part<tk2dSprite>(id, "Guest Picture");
-		identity._guestPicture.Collection = identity._guestPicture.gameObject.AddComponent<tk2dSpriteCollectionData>();
-		identity._facebookHolder = Part<tk2dSprite>(id, "Facebook Holder");
-		identity._guestName = Part<tk2dTextMesh>(id, "Guest Name");
-		identity._facebookName = Part<tk2dTextMesh>(id, "Facebook Name");
-		identity._facebookTitle = Part<tk2dTextMesh>(id, "Facebook Title");
-		identity._guestTitle = Part<tk2dTextMesh>(id, "Guest Title");
-		identity._normalTitle = Part<tk2dTextMesh>(id, "Normal Title");
-		identity._alreadyConnectedTitle = Part<tk2dTextMesh>(id, "Already Connected Title");
-		identity._playAsGuestButton = TkButton(id, "Play As Guest Button", id, "PlayAsGuest").gameObject;
-		identity._continueButton = TkButton(id, "Continue Button", id, "PlayAsGuest").gameObject;
-		identity._facebookButton = TkButton(id, "Facebook Button", id, "ConnectToFacebook").gameObject;
-		GameObject ranking = Prefab("Tournament Ranking Screen", typeof(TournamentRankingScreen));
-		ui._tournamentRankingScreen = ranking.GetComponent<TournamentRankingScreen>();
-		ui._tournamentRankingScreen._ranksText = Text(ranking, "Ranks");
-		TkButton(ranking, "Close Button", ranking, "CloseButtonOnClick");
-		GameObject results = Prefab("Tournament Results Screen", typeof(TournamentResultsScreenFCE));
-		ui._tournamentResultsScreen = results.GetComponent<TournamentResultsScreenFCE>();
-		ui._tournamentResultsScreen._coinPrizeText = Text(results, "Coin Prize");
-		ui._tournamentResultsScreen._xpPrizeText = Text(results, "Xp Prize");
-		TkButton(results, "Collect Button", results, "CollectClicked");
-		GameObject history = Prefab("Tournament History Screen", typeof(TournamentHistoryScreen));
-		ui._tournamentHistoryScreen = history.GetComponent<TournamentHistoryScreen>();
-		ui._tournamentHistoryScreen._historyText = Text(history, "History");
-		TkButton(history, "Close Button", history, "CloseButtonOnClick");
 	}
 
 	// The tiled lobby (UILobby): pages of columns of theme tiles, built by the lobby from these prefabs.
@@ -284,6 +246,44 @@ public static class BootScene
 			pc._symbolHighlights.Add(highlight);
 		}
 		return go;
+	}
+
+	// The tournament windows: the bet offer on entering a machine, the identity choice, the
+	// ranking, the result with its prize (Collect) and the history.
+	private static void TournamentScreens(UiManager ui)
+	{
+		GameObject bet = Prefab("Tournament Bet Interstitial", typeof(TournamentBetInterstitial));
+		ui._tournamentBetInterstitial = bet.GetComponent<TournamentBetInterstitial>();
+		ui._tournamentBetInterstitial._minBetText = Text(TkButton(bet, "Min Bet Button", bet, "MinBetClicked").gameObject, "Text");
+		ui._tournamentBetInterstitial._midBetText = Text(TkButton(bet, "Mid Bet Button", bet, "MidBetClicked").gameObject, "Text");
+		TkButton(bet, "No Thanks Button", bet, "NoThanksClicked");
+		GameObject id = Prefab("Tournament Facebook Identity Screen", typeof(TournamentFacebookIdentityScreen));
+		TournamentFacebookIdentityScreen identity = ui._tournamentFacebookIdentityScreenPrefab = id.GetComponent<TournamentFacebookIdentityScreen>();
+		identity._guestPicture = Part<tk2dSprite>(id, "Guest Picture");
+		identity._guestPicture.Collection = identity._guestPicture.gameObject.AddComponent<tk2dSpriteCollectionData>();
+		identity._facebookHolder = Part<tk2dSprite>(id, "Facebook Holder");
+		identity._guestName = Part<tk2dTextMesh>(id, "Guest Name");
+		identity._facebookName = Part<tk2dTextMesh>(id, "Facebook Name");
+		identity._facebookTitle = Part<tk2dTextMesh>(id, "Facebook Title");
+		identity._guestTitle = Part<tk2dTextMesh>(id, "Guest Title");
+		identity._normalTitle = Part<tk2dTextMesh>(id, "Normal Title");
+		identity._alreadyConnectedTitle = Part<tk2dTextMesh>(id, "Already Connected Title");
+		identity._playAsGuestButton = TkButton(id, "Play As Guest Button", id, "PlayAsGuest").gameObject;
+		identity._continueButton = TkButton(id, "Continue Button", id, "PlayAsGuest").gameObject;
+		identity._facebookButton = TkButton(id, "Facebook Button", id, "ConnectToFacebook").gameObject;
+		GameObject ranking = Prefab("Tournament Ranking Screen", typeof(TournamentRankingScreen));
+		ui._tournamentRankingScreen = ranking.GetComponent<TournamentRankingScreen>();
+		ui._tournamentRankingScreen._ranksText = Text(ranking, "Ranks");
+		TkButton(ranking, "Close Button", ranking, "CloseButtonOnClick");
+		GameObject results = Prefab("Tournament Results Screen", typeof(TournamentResultsScreenFCE));
+		ui._tournamentResultsScreen = results.GetComponent<TournamentResultsScreenFCE>();
+		ui._tournamentResultsScreen._coinPrizeText = Text(results, "Coin Prize");
+		ui._tournamentResultsScreen._xpPrizeText = Text(results, "Xp Prize");
+		TkButton(results, "Collect Button", results, "CollectClicked");
+		GameObject history = Prefab("Tournament History Screen", typeof(TournamentHistoryScreen));
+		ui._tournamentHistoryScreen = history.GetComponent<TournamentHistoryScreen>();
+		ui._tournamentHistoryScreen._historyText = Text(history, "History");
+		TkButton(history, "Close Button", history, "CloseButtonOnClick");
 	}
 
 	// Coins, stars and tournament symbols that fly to the balances.

@@ -493,8 +493,9 @@ public class Api
 	}
 
 	/// <summary>
-	/// Keeps the player's score (only while the round runs) and answers the board around it, or for
-	/// the final post the player's result.
+	/// Keeps the player's score (while the round runs, and the final post sent as its time runs out
+	/// while the result is not yet told) and answers the board around it, or for the final post the
+	/// player's result.
 	/// </summary>
 	private string PostScore(Req r, bool final)
 	{
@@ -515,7 +516,7 @@ public class Api
 		}
 		if (s != null)
 		{
-			if (!ended)
+			if (!ended || (final && !s.reported))
 			{
 				s.s = r.score;
 				s.b = r.bet;

@@ -431,6 +431,7 @@ public static class BootScene
 		sm._symbolCollectionManager._starSymbol = new Symbol { _value = SymbolValue.Xp_Star, _name = "Star" };
 		sm._reelsHolder = Child(go, "Reels").transform;
 		sm._baseUiZTransform = Child(go, "Base UI Z").transform;
+		TournamentUi(go);
 		// The reels' feel (times in seconds), chosen for the stand-in: a 2 s spin, reels stopping from 1 s.
 		sm._REEL_TOTAL_SPIN_TIME = 2f;
 		sm._TIME_BEFORE_FIRST_REEL_STOPS = 1f;
@@ -471,7 +472,6 @@ public static class BootScene
 		}
 		smUi._xPaysY = Text(ui, "X Pays Y");
 		smUi._youWonX = Text(ui, "You Won X");
-		TournamentUi(go);
 		return go;
 	}
 

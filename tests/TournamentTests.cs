@@ -53,18 +53,20 @@ public class TournamentTests
 		Assert.True(payout > 0);
 		Assert.Equal(payout * 100 / TournamentDataManager._data.minBetAmount, tdm._pendingPoints, 3);
 		Assert.Equal(3 * model.GetBetAmount(), tdm._pendingBet, 3);
-		// The first score's answer ranks the player beside the reels (ranks from one, the player last of five).
-		Assert.Equal(5, tdm._currentPlayerRank.r);
-		Assert.Contains(TournamentGameUiFCE.instance._rankingSection._rows, row => row.text.StartsWith("5. Guest"));
+		// The first score's answer ranks the player beside the reels: ranks from one, the player (no
+		// score yet) last.
+		long rank = tdm._currentPlayerRank.r;
+		Assert.Equal(TournamentDataManager._data.numPlayers, rank);
+		Assert.Contains(TournamentGameUiFCE.instance._rankingSection._rows, row => row.text.StartsWith(rank + ". Guest"));
 
 		Click("Ranking Button");
-		GameBoot.Until(() => UnityEngine.Object.FindObjectOfType<TournamentRankingScreen>()._ranksText.text.Contains("> 5. Guest"), 5f);
+		GameBoot.Until(() => UnityEngine.Object.FindObjectOfType<TournamentRankingScreen>()._ranksText.text.Contains("> " + rank + ". Guest"), 5f);
 		Click("Close Button");
 		GameBoot.Frames(1f);
 
 		// Back in the lobby the score goes out. The round ends (the server's clock a day on): the gift
-		// check brings the result with its prize gifts, the lobby shows it, Collect pays the last
-		// rank's 100,000 coins, once.
+		// check brings the result with its prize gifts, the lobby shows it, Collect pays the prize of
+		// its rank (4th to 10th: 100,000 coins), once.
 		EngineHost.PressKey(KeyCode.Escape);
 		GameBoot.Until(() => UiManager.IsInLobby() && !tdm.InTournament(), 10f);
 		GameBoot.Frames(2f);
@@ -101,7 +103,10 @@ public class TournamentTests
 		TournamentDataManager tdm = EnterZeus();
 		Click("Min Bet Button");
 		Click("Play As Guest Button");
-		Spin();
+		for (int i = 0; i < 3; i++)
+		{
+			Spin();
+		}
 		Environment.SetEnvironmentVariable("GAME_SERVER_CLOCK_HOURS", "24");
 		try
 		{

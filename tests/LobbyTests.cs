@@ -41,6 +41,8 @@ public class LobbyTests
 		GameBoot.Until(() => InMachine("Zeus"), 30f);
 		Assert.Equal(20, SlotMachine.instance._model._spinResolver._payLines.Count);
 		GameBoot.Frames(2f);
+		EngineHost.PressKey(KeyCode.Escape); // closes Zeus's tournament bet offer
+		GameBoot.Frames(1f);
 
 		EngineHost.PressKey(KeyCode.Escape);
 		GameBoot.Until(() => UiManager.instance._state == UiState.Lobby && !UiManager.instance._inStateTransition, 10f);

@@ -191,6 +191,9 @@ public static class BootScene
 		ui._screenOptions._pdcvButtonText = Text(options, "PDCV Button Text");
 		ui._screenOptions._themeSpecificPanels = new OptionsScreen.ThemeSpecificPanel[0];
 		TkButton(options, "Close Button", options, "CloseButtonOnClick");
+		GameObject conflict = Prefab("Device Guid Conflict Dialog", typeof(DeviceGuidConflictDialog));
+		ui._deviceGuidConflictDialog = conflict.GetComponent<DeviceGuidConflictDialog>();
+		TkButton(conflict, "Use This Device Button", conflict, "Retry");
 		return go;
 	}
 
@@ -474,6 +477,7 @@ public static class BootScene
 	{
 		SlideToggleControl toggle = Part<SlideToggleControl>(parent, name);
 		toggle._knob = Child(toggle.gameObject, "Knob").transform;
+		TkButton(toggle.gameObject, name + " Switch", toggle.gameObject, "OnClick");
 		return toggle;
 	}
 

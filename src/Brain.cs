@@ -408,6 +408,8 @@ public class Brain : MonoBehaviour
 
             IAPManager.instance.AfterLoaded();
 
+            PersistedDataChangeManager.instance.AfterLoaded();
+
             TrackingEvent startupTimeData = new TrackingEvent(TrackingEventCategory.debug) { 
                 sub1 = TrackingEventSub1.startup_time, 
                 val = Brain._gameStartLoadingTime, 

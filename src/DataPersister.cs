@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using JsonFx.Json;
 using UnityEngine;
 
@@ -65,6 +66,12 @@ public class DataPersister
 		if (_data == null)
 		{
 			SetupNewData();
+		}
+		else if (_data.unlockedMachines.Any(theme => int.TryParse(theme, out int legacyId)))
+		{
+			// a save from before themes had names: its themes and day are brought up to date
+			Migrations.UpdateLastPlayedAndUnlockedThemes(_data);
+			Migrations.UpdateLastDayPlayed(_data);
 		}
 
 		PersistedDataChangeManager changeManager = PersistedDataChangeManager.instance;

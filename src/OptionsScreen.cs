@@ -714,6 +714,7 @@ public class OptionsScreen : FullScreenWindow
     void MusicTogglePressed(bool status)
     {
         DataPersister.instance._data.music = status;
+        PersistedDataChangeManager.instance.AddChange(new PersistedDataChangeInfoModifyOptions { _music = status, _sounds = DataPersister.instance._data.sounds });
         
         MusicController.instance.FadeMusic(0f, 0f);
 
@@ -740,6 +741,7 @@ public class OptionsScreen : FullScreenWindow
 	void SoundTogglePressed(bool status)
 	{
         DataPersister.instance._data.sounds = status;
+        PersistedDataChangeManager.instance.AddChange(new PersistedDataChangeInfoModifyOptions { _music = DataPersister.instance._data.music, _sounds = status });
         // Saved state is written first so the click below is played only once sounds are on.
         AudioPlayer.instance.SetSoundStatus(1f, status, false);
 		if (status)

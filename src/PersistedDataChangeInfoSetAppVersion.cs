@@ -20,11 +20,12 @@ public class PersistedDataChangeInfoSetAppVersion : PersistedDataChangeInfoBase
 
 	public static void Commit( PersistedData pd)
 	{
-		// Each commit counts one more session.
+		// Each commit counts one more session and adds the session record to the change log.
 		pd.gameVersion = AppVersion.buildDateInt;
 		pd.clientGameVersion = 51;
 		pd.deviceId = HelperMethods.DeviceId;
 		pd.platform = DataPersister.GetPlatform();
 		pd.numSessions++;
+		PersistedDataChangeManager.instance.AddChange(new PersistedDataChangeInfoSetAppVersion { gameVersion = pd.gameVersion, clientGameVersion = pd.clientGameVersion, deviceId = pd.deviceId, numSessions = pd.numSessions, platform = pd.platform });
 	}	
 }

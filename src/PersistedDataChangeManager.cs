@@ -230,10 +230,24 @@ public class PersistedDataChangeManager : MonoBehaviour
 	
 	public void AddChange(PersistedDataChangeInfoBase change)
 	{
+		if (!ReadyForChanges)
+		{
+			(_preloadedChanges = _preloadedChanges ?? new List<PersistedDataChangeInfoBase>()).Add(change);
+			return;
+		}
+
 		//this should really NEVER happen. in cases where we're really confused it could, but.
 		if (Brain.instance._secureRnd == null)
 		{
 			GenerateRng();
+		}
+
+		_currentChange = _currentChange ?? new PersistedDataChangeSet(_nextChangeId++);
+
+		if (!_currentChange.AddChange(change))
+		{
+			CommitAndVerifyChanges();
+			AddChange(change);
 		}
 	}
 

@@ -257,15 +257,22 @@ public class RemoteSaves : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Locks the API and asks the player to resolve the device/guid conflict.
+	/// Locks the API and asks the player to resolve the device/guid conflict once the game is
+	/// loaded.
 	/// </summary>
 	public void ShowDeviceGuidConflictScreen()
 	{
 		_ApiLocked = true;
-		if (UiManager.instance != null)
+		StartCoroutine(ShowDeviceGuidConflictScreenCor());
+	}
+
+	private IEnumerator ShowDeviceGuidConflictScreenCor()
+	{
+		while (!Brain.FullyLoaded)
 		{
-			UiManager.instance.ShowDeviceGuidConflictScreen();
+			yield return null;
 		}
+		UiManager.instance.ShowDeviceGuidConflictScreen();
 	}
 
 	/// <summary>

@@ -26,11 +26,11 @@ public static class GameBoot
 		return "http://127.0.0.1:" + port;
 	}
 
-	// A new player on a new device, or, given one, the device that played before.
-	public static string Start(string deviceId = null)
+	// A new player on a new device, or, given one, the device that played before (given a save folder, with that save).
+	public static string Start(string deviceId = null, string saveFolder = null)
 	{
 		deviceId = deviceId ?? Guid.NewGuid().ToString("N");
-		Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N")));
+		Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", saveFolder ?? Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N")));
 		Environment.SetEnvironmentVariable("UNITY_DEVICE_ID", deviceId);
 		Environment.SetEnvironmentVariable("GAME_SERVER_URL", _serverUrl);
 		EngineHost.Reset();

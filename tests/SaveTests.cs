@@ -38,6 +38,7 @@ public class SaveTests
 		GameBoot.Frames(1f);
 
 		GameBoot.Start(device);
+		GameBoot.Until(() => DataPersister.instance._data.guid != null, 5f);
 		Assert.Equal(played.guid, DataPersister.instance._data.guid);
 		GameBoot.Until(() => DownloadingAndErrorDialog.instanceSave != null && DownloadingAndErrorDialog.instanceSave._onOneButtonPressed != null, 5f);
 		DownloadingAndErrorDialog.instanceSave.GetComponentInChildren<tk2dButton>().SimulateClick();

@@ -235,8 +235,9 @@ public class Api
 	/// <summary>
 	/// A change set (EncryptedMessage bytes of PersistedDataChangeSet). The server does not replay
 	/// the changes: it checks the set's hash and that its last checksum change is the hash of the
-	/// save the set carries (its snapshot) or else of the kept save. Accepted, the set is kept and
-	/// its snapshot becomes the kept save; refused, the answer is OOS with the kept save (signed with
+	/// save the set carries (its snapshot) or else of the kept save, and that a snapshot continues the
+	/// kept save (same creation date). Accepted, the set is kept and the kept save (or, with none yet,
+	/// the snapshot) counts its changes; refused, the answer is OOS with the kept save (signed with
 	/// the set's rid) for the client to go back to; another device's guid gives the mismatch code.
 	/// </summary>
 	private string Verify(byte[] body)
@@ -249,6 +250,7 @@ public class Api
 		}
 		var resp = new PersistedDataVerifyResponse { _guid = set._guid, _deviceId = set._deviceId, _changeId = Math.Max(set._minChangeId, set._maxChangeId) };
 		string kept = ReadText(SavePath(set._guid));
+		PersistedData keptPd = HelperMethods.ParseJson<PersistedData>(kept);
 		PersistedData pd = HelperMethods.ParseJson<PersistedData>(set._pdSnapshot ?? kept);
 		int last = set._changeTypes == null ? -1 : Array.LastIndexOf(set._changeTypes, typeof(PersistedDataChangeInfoChecksum).ToString());
 		PersistedDataChangeInfoChecksum checksum = last < 0 ? null : HelperMethods.ParseJson<PersistedDataChangeInfoChecksum>(set._changes[last]);
@@ -257,13 +259,12 @@ public class Api
 		{
 			resp._result = RESULT_MISMATCH;
 		}
-		else if (!set.ValidateMessage() || pd == null || checksum == null || checksum._checksum != pd.GetHash())
+		else if (!set.ValidateMessage() || pd == null || checksum == null || checksum._checksum != pd.GetHash() || (keptPd != null && keptPd.createdDate != pd.createdDate))
 		{
 			resp._result = RESULT_OOS;
 			resp._clientError = "checksum mismatch";
 			resp._doDumpException = true;
 			resp._serverPd = kept;
-			PersistedData keptPd = HelperMethods.ParseJson<PersistedData>(kept);
 			resp._verifedPd = keptPd == null ? null : Signed(keptPd, set.rid);
 		}
 		else
@@ -272,6 +273,7 @@ public class Api
 			File.AppendAllText(Path.Combine(DataFolder, "changes", set._guid + ".json"), json + "\n");
 			if (set._pdSnapshot != null)
 			{
+				pd = keptPd ?? pd;
 				pd.numChanges = resp._changeId + 1;
 				File.WriteAllText(SavePath(set._guid), JsonWriter.Serialize(pd));
 			}

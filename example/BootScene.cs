@@ -194,6 +194,15 @@ public static class BootScene
 		GameObject conflict = Prefab("Device Guid Conflict Dialog", typeof(DeviceGuidConflictDialog));
 		ui._deviceGuidConflictDialog = conflict.GetComponent<DeviceGuidConflictDialog>();
 		TkButton(conflict, "Use This Device Button", conflict, "Retry");
+		GameObject version = Prefab("New Version Available Dialog", typeof(NewVersionAvailableDialog));
+		NewVersionAvailableDialog upgrade = ui._screenNewVersionAvailableRequired = version.GetComponent<NewVersionAvailableDialog>();
+		upgrade._hiddenSectionIos = Child(version, "Hidden Section iOS");
+		upgrade._hiddenSectionAndroid = Child(version, "Hidden Section Android");
+		upgrade._bottomSection = Child(version, "Bottom Section");
+		upgrade._topText = Child(version, "Top Text").transform;
+		upgrade._upgradeButton = TkButton(version, "Upgrade Button", version, "UpgradeClicked").transform;
+		upgrade._noThanksButton = TkButton(version, "No Thanks Button", version, "NoThanksButtonClicked").gameObject;
+		upgrade._closeButton = TkButton(version, "Close Version Button", version, "NoThanksButtonClicked").gameObject;
 		return go;
 	}
 

@@ -101,8 +101,22 @@ public class RemoteSaves : MonoBehaviour
 		public DateTime time;
 	}
 
+	/// <summary>
+	/// Checks at once, and again when the game is loaded, so that a version the server requires is
+	/// asked for.
+	/// </summary>
 	void Start()
 	{
+		CheckConnection(null);
+		StartCoroutine(CheckConnectionWhenLoadedCor());
+	}
+
+	private IEnumerator CheckConnectionWhenLoadedCor()
+	{
+		while (!Brain.FullyLoaded)
+		{
+			yield return null;
+		}
 		CheckConnection(null);
 	}
 

@@ -183,14 +183,6 @@ public static class BootScene
 		generic._noButton = TkButton(dialog, "No Button", dialog, "NoButtonClicked").gameObject;
 		generic._yesButtonText = Text(generic._yesButton, "Text");
 		generic._noButtonText = Text(generic._noButton, "Text");
-		GameObject options = Prefab("Options Screen", typeof(OptionsScreen));
-		ui._screenOptions = options.GetComponent<OptionsScreen>();
-		ui._screenOptions._musicToggle = Toggle(options, "Music Toggle");
-		ui._screenOptions._soundEffectToggle = Toggle(options, "Sound Effect Toggle");
-		ui._screenOptions._version = Text(options, "Version");
-		ui._screenOptions._pdcvButtonText = Text(options, "PDCV Button Text");
-		ui._screenOptions._themeSpecificPanels = new OptionsScreen.ThemeSpecificPanel[0];
-		TkButton(options, "Close Button", options, "CloseButtonOnClick");
 		GameObject conflict = Prefab("Device Guid Conflict Dialog", typeof(DeviceGuidConflictDialog));
 		ui._deviceGuidConflictDialog = conflict.GetComponent<DeviceGuidConflictDialog>();
 		TkButton(conflict, "Use This Device Button", conflict, "Retry");
@@ -203,6 +195,14 @@ public static class BootScene
 		upgrade._upgradeButton = TkButton(version, "Upgrade Button", version, "UpgradeClicked").transform;
 		upgrade._noThanksButton = TkButton(version, "No Thanks Button", version, "NoThanksButtonClicked").gameObject;
 		upgrade._closeButton = TkButton(version, "Close Version Button", version, "NoThanksButtonClicked").gameObject;
+		GameObject options = Prefab("Options Screen", typeof(OptionsScreen));
+		ui._screenOptions = options.GetComponent<OptionsScreen>();
+		ui._screenOptions._musicToggle = Toggle(options, "Music Toggle");
+		ui._screenOptions._soundEffectToggle = Toggle(options, "Sound Effect Toggle");
+		ui._screenOptions._version = Text(options, "Version");
+		ui._screenOptions._pdcvButtonText = Text(options, "PDCV Button Text");
+		ui._screenOptions._themeSpecificPanels = new OptionsScreen.ThemeSpecificPanel[0];
+		TkButton(options, "Close Button", options, "CloseButtonOnClick");
 		return go;
 	}
 
@@ -486,7 +486,6 @@ public static class BootScene
 	{
 		SlideToggleControl toggle = Part<SlideToggleControl>(parent, name);
 		toggle._knob = Child(toggle.gameObject, "Knob").transform;
-		TkButton(toggle.gameObject, name + " Switch", toggle.gameObject, "OnClick");
 		return toggle;
 	}
 

@@ -16,7 +16,7 @@ public class SaveSyncTests
 		UiManager.instance.OptionsButtonPressed();
 		GameBoot.Until(() => OptionsScreen.instance != null, 5f);
 		GameBoot.Frames(1f);
-		OptionsScreen.instance._musicToggle.GetComponentInChildren<tk2dButton>().SimulateClick();
+		OptionsScreen.instance._musicToggle.OnClick();
 	}
 
 	[Fact]

@@ -144,6 +144,7 @@ public class KeyManager : FCMonoBehaviour
 		
 		// Add to list of unlocked themes
 		pd.unlockedMachines.Add(themeType);
+		PersistedDataChangeManager.instance.AddChange(new PersistedDataChangeInfoThemeUnlock { _themeType = themeType });
 		
 		if (onThemeUnlock != null)
 		{

@@ -296,6 +296,7 @@ public class Tracking
 
     Debug.Log("CompleteObjective: " + objective);
     _completedObjectives.Add((int)objective);
+    PersistedDataChangeManager.instance.AddChange(new PersistedDataChangeInfoTrackingObjective { objective = (int)objective });
     // No second argument is passed, so sendToOurTrackingSystem defaults to true and this event
     // goes to the game server too.
     TrackingEngine.UploadEvent(new TrackingEvent(TrackingEventCategory.ftue) {

@@ -51,8 +51,8 @@ public class DataPersister
 	}
 
 	/// <summary>
-	/// Reads the saved log, player and pending changes (a new player when there is no save) and
-	/// runs the loaded callbacks.
+	/// Reads the saved log, player and pending changes (a new player when there is no save, an older
+	/// save migrated) and runs the loaded callbacks.
 	/// </summary>
 	public void Start()
 	{
@@ -69,7 +69,6 @@ public class DataPersister
 		}
 		else if (_data.unlockedMachines.Any(theme => int.TryParse(theme, out int legacyId)))
 		{
-			// a save from before themes had names: its themes and day are brought up to date
 			Migrations.UpdateLastPlayedAndUnlockedThemes(_data);
 			Migrations.UpdateLastDayPlayed(_data);
 		}

@@ -67,7 +67,7 @@ public class DataPersister
 		{
 			SetupNewData();
 		}
-		else if (_data.unlockedMachines.Any(theme => int.TryParse(theme, out int legacyId)))
+		else if (_data.unlockedMachines.Any(theme => int.TryParse(theme, out _)))
 		{
 			Migrations.UpdateLastPlayedAndUnlockedThemes(_data);
 			Migrations.UpdateLastDayPlayed(_data);

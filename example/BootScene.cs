@@ -199,6 +199,18 @@ public static class BootScene
 		generic._noButton = TkButton(dialog, "No Button", dialog, "NoButtonClicked").gameObject;
 		generic._yesButtonText = Text(generic._yesButton, "Text");
 		generic._noButtonText = Text(generic._noButton, "Text");
+		GameObject conflict = Prefab("Device Guid Conflict Dialog", typeof(DeviceGuidConflictDialog));
+		ui._deviceGuidConflictDialog = conflict.GetComponent<DeviceGuidConflictDialog>();
+		TkButton(conflict, "Use This Device Button", conflict, "Retry");
+		GameObject version = Prefab("New Version Available Dialog", typeof(NewVersionAvailableDialog));
+		NewVersionAvailableDialog upgrade = ui._screenNewVersionAvailableRequired = version.GetComponent<NewVersionAvailableDialog>();
+		upgrade._hiddenSectionIos = Child(version, "Hidden Section iOS");
+		upgrade._hiddenSectionAndroid = Child(version, "Hidden Section Android");
+		upgrade._bottomSection = Child(version, "Bottom Section");
+		upgrade._topText = Child(version, "Top Text").transform;
+		upgrade._upgradeButton = TkButton(version, "Upgrade Button", version, "UpgradeClicked").transform;
+		upgrade._noThanksButton = TkButton(version, "No Thanks Button", version, "NoThanksButtonClicked").gameObject;
+		upgrade._closeButton = TkButton(version, "Close Version Button", version, "NoThanksButtonClicked").gameObject;
 		GameObject options = Prefab("Options Screen", typeof(OptionsScreen));
 		ui._screenOptions = options.GetComponent<OptionsScreen>();
 		ui._screenOptions._musicToggle = Toggle(options, "Music Toggle");

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using JsonFx.Json;
 using UnityEngine;
 
@@ -50,8 +51,8 @@ public class DataPersister
 	}
 
 	/// <summary>
-	/// Reads the saved log, player and pending changes (a new player when there is no save) and
-	/// runs the loaded callbacks.
+	/// Reads the saved log, player and pending changes (a new player when there is no save, an older
+	/// save migrated) and runs the loaded callbacks.
 	/// </summary>
 	public void Start()
 	{
@@ -65,6 +66,11 @@ public class DataPersister
 		if (_data == null)
 		{
 			SetupNewData();
+		}
+		else if (_data.unlockedMachines.Any(theme => int.TryParse(theme, out _)))
+		{
+			Migrations.UpdateLastPlayedAndUnlockedThemes(_data);
+			Migrations.UpdateLastDayPlayed(_data);
 		}
 
 		PersistedDataChangeManager changeManager = PersistedDataChangeManager.instance;

@@ -101,8 +101,22 @@ public class RemoteSaves : MonoBehaviour
 		public DateTime time;
 	}
 
+	/// <summary>
+	/// Checks at once, and again when the game is loaded, so that a version the server requires is
+	/// asked for.
+	/// </summary>
 	void Start()
 	{
+		CheckConnection(null);
+		StartCoroutine(CheckConnectionWhenLoadedCor());
+	}
+
+	private IEnumerator CheckConnectionWhenLoadedCor()
+	{
+		while (!Brain.FullyLoaded)
+		{
+			yield return null;
+		}
 		CheckConnection(null);
 	}
 
@@ -257,15 +271,22 @@ public class RemoteSaves : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Locks the API and asks the player to resolve the device/guid conflict.
+	/// Locks the API and asks the player to resolve the device/guid conflict once the game is
+	/// loaded.
 	/// </summary>
 	public void ShowDeviceGuidConflictScreen()
 	{
 		_ApiLocked = true;
-		if (UiManager.instance != null)
+		StartCoroutine(ShowDeviceGuidConflictScreenCor());
+	}
+
+	private IEnumerator ShowDeviceGuidConflictScreenCor()
+	{
+		while (!Brain.FullyLoaded)
 		{
-			UiManager.instance.ShowDeviceGuidConflictScreen();
+			yield return null;
 		}
+		UiManager.instance.ShowDeviceGuidConflictScreen();
 	}
 
 	/// <summary>

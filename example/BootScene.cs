@@ -449,7 +449,50 @@ public static class BootScene
 		bonus._displayText = Part<TMPro.TextMeshProUGUI>(bonus.gameObject, "Display Text");
 		bonus._coinSource = Child(bonus.gameObject, "Coin Source");
 		bonus._coinSprite = Child(bonus.gameObject, "Coin Sprite");
+		// The daily gift shares the bonus's display; a touch on it opens the tally window of the one that is ready.
+		Fill(bonus.gameObject.AddComponent<DailyGiftController>());
+		Fill(bonus.gameObject.AddComponent<DailyHourlyGiftController>(), WindowPrefab<DailyHourlyWindow>("Daily Hourly Window", "CloseDailyHourlyWindow").gameObject);
+		tk2dButton collect = bonus._displayButton.gameObject.AddComponent<tk2dButton>();
+		collect.targetObject = bonus.gameObject;
+		collect.messageName = "CollectBonuses";
 		return bar;
+	}
+
+	// A window prefab: its parts (Fill), and its Collect button that sends message.
+	private static T WindowPrefab<T>(string name, string message) where T : Component
+	{
+		GameObject go = Prefab(name, typeof(RectTransform), typeof(T));
+		TkButton(go, "Collect Button", go, message);
+		return Fill(go.GetComponent<T>());
+	}
+
+	// Sets a component's own unset inspector fields: a given object of the field's type, else the
+	// object's own component of that type, else the child named after the field ("_collectButton":
+	// "Collect Button"), made when missing, with a component of that type.
+	private static T Fill<T>(T c, params UnityEngine.Object[] given) where T : Component
+	{
+		foreach (System.Reflection.FieldInfo f in c.GetType().GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly))
+		{
+			Type type = f.FieldType;
+			if (!typeof(UnityEngine.Object).IsAssignableFrom(type) || f.GetValue(c) as UnityEngine.Object != null || !(f.IsPublic || f.IsDefined(typeof(SerializeField), false))) continue;
+			UnityEngine.Object value = given.FirstOrDefault(type.IsInstanceOfType);
+			if (value == null && !typeof(Transform).IsAssignableFrom(type))
+				value = Own(c.gameObject, type);
+			if (value == null && (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type)))
+			{
+				string name = System.Text.RegularExpressions.Regex.Replace(f.Name.TrimStart('_'), "(?<=[a-z0-9])([A-Z])", " $1");
+				name = char.ToUpper(name[0]) + name.Substring(1);
+				GameObject g = Enumerable.Range(0, c.transform.childCount).Select(i => c.transform.GetChild(i).gameObject).FirstOrDefault(x => x.name == name) ?? Child(c.gameObject, name, typeof(RectTransform));
+				value = type == typeof(GameObject) ? g : Own(g, type) ?? g.AddComponent(type);
+			}
+			if (value != null) f.SetValue(c, value);
+		}
+		return c;
+	}
+
+	private static Component Own(GameObject g, Type type)
+	{
+		return g.GetComponentsInChildren<Component>(true).FirstOrDefault(x => x.gameObject == g && type.IsInstanceOfType(x));
 	}
 
 	private static AnimationCurve Linear { get { return new AnimationCurve(new Keyframe(0f, 0f, 1f, 1f), new Keyframe(1f, 1f, 1f, 1f)); } }

@@ -35,6 +35,7 @@ public static class BootScene
 		glm._bottomBar = BottomBar();
 		glm._promo = Prefab("Promo", typeof(PromoWindow));
 		glm._promo.GetComponent<PromoWindow>()._showImmediately = false;
+		glm._promo.GetComponent<PromoWindow>()._readyForBonusWheel = true;
 		glm._uiManager = UiManagerPrefab();
 		glm._themeSelector = ThemeSelector();
 		glm._sliders = new GameObject[0];
@@ -191,6 +192,8 @@ public static class BootScene
 		ui._screenOptions._pdcvButtonText = Text(options, "PDCV Button Text");
 		ui._screenOptions._themeSpecificPanels = new OptionsScreen.ThemeSpecificPanel[0];
 		TkButton(options, "Close Button", options, "CloseButtonOnClick");
+		ui._bonusWheelWindow = WindowPrefab<BonusWheelWindow>("Bonus Wheel Window", "Spin Button", "SpinClicked");
+		ui._bonusWheelWindow._prizeTable = Resources.Load<TextAsset>("Tuning/bonus_wheel_prizes");
 		return go;
 	}
 
@@ -451,18 +454,18 @@ public static class BootScene
 		bonus._coinSprite = Child(bonus.gameObject, "Coin Sprite");
 		// The daily gift shares the bonus's display; a touch on it opens the tally window of the one that is ready.
 		Fill(bonus.gameObject.AddComponent<DailyGiftController>());
-		Fill(bonus.gameObject.AddComponent<DailyHourlyGiftController>(), WindowPrefab<DailyHourlyWindow>("Daily Hourly Window", "CloseDailyHourlyWindow").gameObject);
+		Fill(bonus.gameObject.AddComponent<DailyHourlyGiftController>(), WindowPrefab<DailyHourlyWindow>("Daily Hourly Window", "Collect Button", "CloseDailyHourlyWindow").gameObject);
 		tk2dButton collect = bonus._displayButton.gameObject.AddComponent<tk2dButton>();
 		collect.targetObject = bonus.gameObject;
 		collect.messageName = "CollectBonuses";
 		return bar;
 	}
 
-	// A window prefab: its parts (Fill), and its Collect button that sends message.
-	private static T WindowPrefab<T>(string name, string message) where T : Component
+	// A window prefab: its parts (Fill), and its button that sends message.
+	private static T WindowPrefab<T>(string name, string button, string message) where T : Component
 	{
 		GameObject go = Prefab(name, typeof(RectTransform), typeof(T));
-		TkButton(go, "Collect Button", go, message);
+		TkButton(go, button, go, message);
 		return Fill(go.GetComponent<T>());
 	}
 

@@ -59,7 +59,7 @@ public class BonusModel
 
 	private float[] GetTuning()
 	{
-		return null;
+		return _tuningData.bonusTuning;
 	}
 
 	public bool GetFbLoggedIn()
@@ -76,7 +76,6 @@ public class BonusModel
 
 	public int GetTotalFriendsCapped()
 	{
-		// GetTuning returns null here, so this and the methods below that index it throw.
 		return Mathf.Min(GetTotalFriends(), Mathf.RoundToInt(GetTuning()[10]));
 	}
 

@@ -10,6 +10,8 @@ public class TuningData
 	public int rng;
 	public string xpLevels = string.Empty;
 	public string hourlyBonus = string.Empty;
+	// BonusModel's progression bonus: [5] fixed, [6] Facebook extra, [7] level divisor, [8] per level, [9] curve, [10] friends cap
+	public float[] bonusTuning;
 	public string forceResults = string.Empty;
 	public string jackpotPrizesPick2 = string.Empty;
 	public List<float> coinPurchaseData;

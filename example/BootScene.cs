@@ -8,6 +8,8 @@ using UnityEngine;
 
 public static class BootScene
 {
+	private static readonly TreasurePrizeType[] PrizeTypes = { TreasurePrizeType.CoinVariableAmount, TreasurePrizeType.ExperienceVariableAmount, TreasurePrizeType.Key, TreasurePrizeType.VIPPoints, TreasurePrizeType.MaxBet };
+
 	public static void Build()
 	{
 		// The scene's objects, built inactive and woken in order (Unity fills fields before Awake).
@@ -54,8 +56,8 @@ public static class BootScene
 		glm._prizeDef._prizes = new TreasurePrize[5];
 		for (int i = 0; i < 5; i++)
 		{
-			glm._prizeDef._prizes[i] = Part<TreasurePrize>(glm._prizeDef.gameObject, "Prize " + (TreasurePrizeType)(i + 1));
-			glm._prizeDef._prizes[i]._type = (TreasurePrizeType)(i + 1);
+			glm._prizeDef._prizes[i] = Part<TreasurePrize>(glm._prizeDef.gameObject, "Prize " + PrizeTypes[i]);
+			glm._prizeDef._prizes[i]._type = PrizeTypes[i];
 		}
 
 		GameObject settings = Prefab("game-settings", typeof(GameSettings), typeof(AudioPlayerGlobalAudio));
@@ -194,6 +196,9 @@ public static class BootScene
 		TkButton(options, "Close Button", options, "CloseButtonOnClick");
 		ui._bonusWheelWindow = WindowPrefab<BonusWheelWindow>("Bonus Wheel Window", "Spin Button", "SpinClicked");
 		ui._bonusWheelWindow._prizeTable = Resources.Load<TextAsset>("Tuning/bonus_wheel_prizes");
+		GameObject giftRow = Prefab("Gift Box Row", typeof(RectTransform), typeof(GiftBoxRow));
+		TkButton(giftRow, "Collect Gift Button", giftRow, "CollectOnClick");
+		ui._giftBoxWindow = WindowPrefab<GiftBoxWindow>("Gift Box Window", "Close Button", "CloseButtonOnClick", Fill(giftRow.GetComponent<GiftBoxRow>()));
 		return go;
 	}
 
@@ -361,8 +366,8 @@ public static class BootScene
 		levelUp._prizeViewPrefabs = new System.Collections.Generic.List<TreasurePrizeAnimator>();
 		for (int i = 1; i <= 5; i++)
 		{
-			TreasurePrizeAnimator view = Prefab("Prize View " + (TreasurePrizeType)i, typeof(TreasurePrizeAnimator)).GetComponent<TreasurePrizeAnimator>();
-			view._type = (TreasurePrizeType)i;
+			TreasurePrizeAnimator view = Prefab("Prize View " + PrizeTypes[i - 1], typeof(TreasurePrizeAnimator)).GetComponent<TreasurePrizeAnimator>();
+			view._type = PrizeTypes[i - 1];
 			view._sprite = view.gameObject.AddComponent<tk2dSprite>();
 			levelUp._prizeViewPrefabs.Add(view);
 		}
@@ -458,15 +463,16 @@ public static class BootScene
 		tk2dButton collect = bonus._displayButton.gameObject.AddComponent<tk2dButton>();
 		collect.targetObject = bonus.gameObject;
 		collect.messageName = "CollectBonuses";
+		TkButton(bar, "Gift Box Button", Child(bar, "Gift Box", typeof(DailyGiftBoxButton)), "ClickGiftBoxButton");
 		return bar;
 	}
 
 	// A window prefab: its parts (Fill), and its button that sends message.
-	private static T WindowPrefab<T>(string name, string button, string message) where T : Component
+	private static T WindowPrefab<T>(string name, string button, string message, params UnityEngine.Object[] given) where T : Component
 	{
 		GameObject go = Prefab(name, typeof(RectTransform), typeof(T));
 		TkButton(go, button, go, message);
-		return Fill(go.GetComponent<T>());
+		return Fill(go.GetComponent<T>(), given);
 	}
 
 	// Sets a component's own unset inspector fields: a given object of the field's type, else the
@@ -477,6 +483,8 @@ public static class BootScene
 		foreach (System.Reflection.FieldInfo f in c.GetType().GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly))
 		{
 			Type type = f.FieldType;
+			if (type.IsArray && f.GetValue(c) == null && (f.IsPublic || f.IsDefined(typeof(SerializeField), false)))
+				f.SetValue(c, Array.CreateInstance(type.GetElementType(), 0)); // a serialized array is never null
 			if (!typeof(UnityEngine.Object).IsAssignableFrom(type) || f.GetValue(c) as UnityEngine.Object != null || !(f.IsPublic || f.IsDefined(typeof(SerializeField), false))) continue;
 			UnityEngine.Object value = given.FirstOrDefault(type.IsInstanceOfType);
 			if (value == null && !typeof(Transform).IsAssignableFrom(type))

@@ -35,6 +35,7 @@ public static class BootScene
 		glm._importantStuff.GetComponent<BetAmountsDataProvider>()._configs = new[] { 20f, 25f }.Select(lines => new BetAmountsDataProvider.BetAmountsConfig { _data = betAmounts, _numPaylines = lines }).ToArray();
 		glm._audioManager = Prefab("Audio Manager", typeof(AudioPlayer));
 		glm._bottomBar = BottomBar();
+		glm._vipManagerView = glm._vipManagerWidescreen = VipManagerViewPrefab();
 		glm._promo = Prefab("Promo", typeof(PromoWindow));
 		glm._promo.GetComponent<PromoWindow>()._showImmediately = false;
 		glm._promo.GetComponent<PromoWindow>()._readyForBonusWheel = true;
@@ -467,6 +468,19 @@ public static class BootScene
 		return bar;
 	}
 
+	// The VIP badge: crowns per level, the points bar; a touch opens the VIP window; level-ups show a pop-up.
+	private static GameObject VipManagerViewPrefab()
+	{
+		GameObject go = Prefab("VIP Manager View", typeof(VipManagerView));
+		VipManagerView view = go.GetComponent<VipManagerView>();
+		view._vipBigSprites = Enumerable.Range(0, 6).Select(i => Resources.Load<Sprite>("VIP Crown " + i)).ToArray();
+		VipLevelInfoPrefab row = Fill(Prefab("VIP Level Info", typeof(RectTransform), typeof(VipLevelInfoPrefab)).GetComponent<VipLevelInfoPrefab>());
+		VipMainWindow main = WindowPrefab<VipMainWindow>("VIP Main Window", "Close Button", "HideDelayed", row);
+		main._vipLevelInfoLayoutGroup = Part<UnityEngine.UI.GridLayoutGroup>(main.gameObject, "VIP Level Info Layout Group");
+		TkButton(go, "VIP Badge", go, "ForceOpenVipWindow");
+		return Fill(view, main, WindowPrefab<VipPopUpWindow>("VIP Pop Up Window", "OK Button", "CloseButtonOnClick")).gameObject;
+	}
+
 	// A window prefab: its parts (Fill), and its button that sends message.
 	private static T WindowPrefab<T>(string name, string button, string message, params UnityEngine.Object[] given) where T : Component
 	{
@@ -489,7 +503,7 @@ public static class BootScene
 			UnityEngine.Object value = given.FirstOrDefault(type.IsInstanceOfType);
 			if (value == null && !typeof(Transform).IsAssignableFrom(type))
 				value = Own(c.gameObject, type);
-			if (value == null && (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type)))
+			if (value == null && (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type) && !type.IsAbstract))
 			{
 				string name = System.Text.RegularExpressions.Regex.Replace(f.Name.TrimStart('_'), "(?<=[a-z0-9])([A-Z])", " $1");
 				name = char.ToUpper(name[0]) + name.Substring(1);

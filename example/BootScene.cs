@@ -136,6 +136,7 @@ public static class BootScene
 		top._keyManagerUI._panelT = keys.transform;
 		top._keyManagerUI._posLobby = Child(bar, "Keys Lobby Pos").transform;
 		top._keyManagerUI._posGame = Child(bar, "Keys Game Pos").transform;
+		top._keyManagerUI._smallKeyPreafab = Prefab("Small Key").transform;
 		ExpManager xp = Part<ExpManager>(bar, "Exp Bar");
 		xp._progressBar = Part<ProgressBarControl>(xp.gameObject, "Progress Bar");
 		xp._progressBar._fill = Child(xp._progressBar.gameObject, "Fill").transform;

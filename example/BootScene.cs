@@ -196,7 +196,10 @@ public static class BootScene
 		ui._screenOptions._pdcvButtonText = Text(options, "PDCV Button Text");
 		ui._screenOptions._themeSpecificPanels = new OptionsScreen.ThemeSpecificPanel[0];
 		TkButton(options, "Close Button", options, "CloseButtonOnClick");
-		ui._bonusWheelWindow = WindowPrefab<BonusWheelWindow>("Bonus Wheel Window", "Spin Button", "SpinClicked");
+		GameObject share = Prefab("Bonus Wheel Popup", typeof(BonusWheelPopupWindow));
+		TkButton(share, "Share Button", share, "ShareClicked");
+		ui._bonusWheelWindow = WindowPrefab<BonusWheelWindow>("Bonus Wheel Window", "Spin Button", "SpinClicked", Fill(share.GetComponent<BonusWheelPopupWindow>()));
+		ui._bonusChestPromptWindow = WindowPrefab<PromptBonusChestWindow>("Bonus Chest Prompt Window", "Collect Chest Button", "CollectTimedBonus");
 		ui._bonusWheelWindow._prizeTable = Resources.Load<TextAsset>("Tuning/bonus_wheel_prizes");
 		GameObject giftRow = Prefab("Gift Box Row", typeof(RectTransform), typeof(GiftBoxRow));
 		TkButton(giftRow, "Collect Gift Button", giftRow, "CollectOnClick");

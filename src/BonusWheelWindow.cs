@@ -6,7 +6,7 @@ using UnityEngine;
 /// The daily prize wheel. UiManager.ShowBonusWheelWindow makes it and sets the streak day (and
 /// whether it is a bought bonus spin); a spin stops on the slice BonusWheel3dModel draws from the
 /// prize table (_prizeTable), BonusWheelModel gives and saves the prize, and SetPrizeDisplay shows
-/// it. The window cannot be closed while the wheel turns.
+/// it, with the share pop-up (_popupPrefab) on it. The window cannot be closed while the wheel turns.
 /// </summary>
 public class BonusWheelWindow : FullScreenWindow
 {
@@ -22,6 +22,7 @@ public class BonusWheelWindow : FullScreenWindow
     public float _spinTime = 4f;
     public TextBoxProxy _dayText;
     public TextBoxProxy _prizeText;
+    public BonusWheelPopupWindow _popupPrefab;
 
     private BonusWheelModel _model;
     private bool _spinning;
@@ -107,6 +108,8 @@ public class BonusWheelWindow : FullScreenWindow
             _prizeText.text = data.prizeType == TreasurePrizeType.CoinVariableAmount
                 ? string.Format("YOU WON {0:N0} COINS!", amount)
                 : string.Format("YOU WON {0}!", data.prizeType);
+        if (_popupPrefab != null)
+            Instantiate(_popupPrefab, transform).SetText(data);
     }
 
     protected override bool Advance()

@@ -199,8 +199,8 @@ public static class BootScene
 		GameObject share = Prefab("Bonus Wheel Popup", typeof(BonusWheelPopupWindow));
 		TkButton(share, "Share Button", share, "ShareClicked");
 		ui._bonusWheelWindow = WindowPrefab<BonusWheelWindow>("Bonus Wheel Window", "Spin Button", "SpinClicked", Fill(share.GetComponent<BonusWheelPopupWindow>()));
-		ui._bonusChestPromptWindow = WindowPrefab<PromptBonusChestWindow>("Bonus Chest Prompt Window", "Collect Chest Button", "CollectTimedBonus");
 		ui._bonusWheelWindow._prizeTable = Resources.Load<TextAsset>("Tuning/bonus_wheel_prizes");
+		ui._bonusChestPromptWindow = WindowPrefab<PromptBonusChestWindow>("Bonus Chest Prompt Window", "Collect Chest Button", "CollectTimedBonus");
 		GameObject giftRow = Prefab("Gift Box Row", typeof(RectTransform), typeof(GiftBoxRow));
 		TkButton(giftRow, "Collect Gift Button", giftRow, "CollectOnClick");
 		ui._giftBoxWindow = WindowPrefab<GiftBoxWindow>("Gift Box Window", "Close Button", "CloseButtonOnClick", Fill(giftRow.GetComponent<GiftBoxRow>()));

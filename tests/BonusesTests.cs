@@ -22,7 +22,7 @@ public class BonusesTests
 	public void DailyGiftAndHourlyBonusArePaidWhenDueAndTheirTimersRestart()
 	{
 		GameBoot.Start();
-		GameBoot.Until(() => ServerTimeManager.instance._hasServerTime, 10f);
+		GameBoot.Until(() => ServerTimeManager.instance._hasServerTime && TuningDataManager.instance._tuningDataDownloaded, 60f);
 		PersistedData pd = DataPersister.instance._data;
 		DateTime today = ServerTimeManager.instance.GetServerTimeLocal().Date;
 		pd.lastDayPlayed = today.AddDays(-1); // played yesterday, on day 2 of a streak
@@ -50,7 +50,7 @@ public class BonusesTests
 	// bonus times the value of a slice of the prize table, and shows it.
 	private static void SpinTheWheel(PersistedData pd)
 	{
-		GameBoot.Until(() => BonusWheelWindow.instance != null && BonusWheelWindow.instance._shown, 20f);
+		GameBoot.Until(() => BonusWheelWindow.instance != null && BonusWheelWindow.instance._shown, 60f);
 		double coins = pd.numCoins;
 		BonusWheelWindow.instance.SpinClicked();
 		GameBoot.Until(() => pd.numCoins != coins, 10f);
@@ -87,7 +87,7 @@ public class BonusesTests
 		// spun today, no bonus spin: the wheel is not shown
 		GameBoot.Start();
 		DataPersister.instance._data.lastDayPlayed = DateTime.Now;
-		GameBoot.Until(() => BonusWheelWindow._checkedBonusWheel, 20f);
+		GameBoot.Until(() => BonusWheelWindow._checkedBonusWheel, 60f);
 		GameBoot.Frames(1f);
 		Assert.Null(BonusWheelWindow.instance);
 	}
@@ -98,7 +98,7 @@ public class BonusesTests
 		string device = GameBoot.Start();
 		PersistedData pd = DataPersister.instance._data;
 		pd.lastDayPlayed = DateTime.Now; // the wheel was spun today: no pop-up in the way
-		GameBoot.Until(() => FreeGiftManager.instance.GiftCount == 3, 10f);
+		GameBoot.Until(() => FreeGiftManager.instance.GiftCount == 3 && TuningDataManager.instance._tuningDataDownloaded, 60f);
 		double coins = pd.numCoins;
 		int keys = Brain.instance._keyManager._keys;
 
@@ -125,9 +125,14 @@ public class BonusesTests
 		GameBoot.Frames(1f);
 		Assert.Equal(Brain.instance._gameConsts.FIXED_DAILY_BONUS * Brain.instance._vipManagerModel.GetCurrentDailyGiftMultiplier(), CollectThroughTheWindow(), 3);
 
-		// claimed on the server too: the same device is offered none again
+		// claimed on the server too: the same player's next start is offered none again
+		string guid = pd.guid;
 		GameBoot.Start(device);
-		GameBoot.Frames(3f);
+		GameBoot.Until(() => DataPersister.instance._data.guid == guid, 60f);
+		bool answered = false;
+		FreeGiftManager.instance._onFreeGiftsListUpdated += () => answered = true;
+		FreeGiftManager.instance.CheckForGifts(true);
+		GameBoot.Until(() => answered, 60f);
 		Assert.Equal(0, FreeGiftManager.instance.GiftCount);
 	}
 }

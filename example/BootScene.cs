@@ -8,6 +8,8 @@ using UnityEngine;
 
 public static class BootScene
 {
+	private static readonly TreasurePrizeType[] PrizeTypes = { TreasurePrizeType.CoinVariableAmount, TreasurePrizeType.ExperienceVariableAmount, TreasurePrizeType.Key, TreasurePrizeType.VIPPoints, TreasurePrizeType.MaxBet };
+
 	public static void Build()
 	{
 		// The scene's objects, built inactive and woken in order (Unity fills fields before Awake).
@@ -34,9 +36,12 @@ public static class BootScene
 		glm._importantStuff.GetComponent<BetAmountsDataProvider>()._configs = new[] { 20f, 25f }.Select(lines => new BetAmountsDataProvider.BetAmountsConfig { _data = betAmounts, _numPaylines = lines }).ToArray();
 		glm._audioManager = Prefab("Audio Manager", typeof(AudioPlayer));
 		glm._bottomBar = BottomBar();
+		glm._vipManagerView = glm._vipManagerWidescreen = VipManagerViewPrefab();
 		glm._promo = Prefab("Promo", typeof(PromoWindow));
 		glm._promo.GetComponent<PromoWindow>()._showImmediately = false;
+		glm._promo.GetComponent<PromoWindow>()._readyForBonusWheel = true;
 		glm._uiManager = UiManagerPrefab();
+		glm._bottomBar.GetComponentInChildren<LobbyBottomBarUnified>(true)._giftBoxWindowPrefab = glm._uiManager.GetComponent<UiManager>()._giftBoxWindow.gameObject;
 		glm._themeSelector = ThemeSelector();
 		glm._sliders = new GameObject[0];
 		glm._slidersPhone = new GameObject[0];
@@ -57,8 +62,8 @@ public static class BootScene
 		glm._prizeDef._prizes = new TreasurePrize[5];
 		for (int i = 0; i < 5; i++)
 		{
-			glm._prizeDef._prizes[i] = Part<TreasurePrize>(glm._prizeDef.gameObject, "Prize " + (TreasurePrizeType)(i + 1));
-			glm._prizeDef._prizes[i]._type = (TreasurePrizeType)(i + 1);
+			glm._prizeDef._prizes[i] = Part<TreasurePrize>(glm._prizeDef.gameObject, "Prize " + PrizeTypes[i]);
+			glm._prizeDef._prizes[i]._type = PrizeTypes[i];
 		}
 
 		GameObject settings = Prefab("game-settings", typeof(GameSettings), typeof(AudioPlayerGlobalAudio));
@@ -249,6 +254,14 @@ public static class BootScene
 		ui._reviewScreen = review.GetComponent<ReviewScreen>();
 		TkButton(review, "Rate Button", review, "RateClicked");
 		TkButton(review, "Not Now Button", review, "NotNowClicked");
+		GameObject share = Prefab("Bonus Wheel Popup", typeof(BonusWheelPopupWindow));
+		TkButton(share, "Share Button", share, "ShareClicked");
+		ui._bonusWheelWindow = WindowPrefab<BonusWheelWindow>("Bonus Wheel Window", "Spin Button", "SpinClicked", Fill(share.GetComponent<BonusWheelPopupWindow>()));
+		ui._bonusWheelWindow._prizeTable = Resources.Load<TextAsset>("Tuning/bonus_wheel_prizes");
+		ui._bonusChestPromptWindow = WindowPrefab<PromptBonusChestWindow>("Bonus Chest Prompt Window", "Collect Chest Button", "CollectTimedBonus");
+		GameObject giftRow = Prefab("Gift Box Row", typeof(RectTransform), typeof(GiftBoxRow));
+		TkButton(giftRow, "Collect Gift Button", giftRow, "CollectOnClick");
+		ui._giftBoxWindow = WindowPrefab<GiftBoxWindow>("Gift Box Window", "Close Button", "CloseButtonOnClick", Fill(giftRow.GetComponent<GiftBoxRow>()));
 		return go;
 	}
 
@@ -538,8 +551,8 @@ public static class BootScene
 		levelUp._prizeViewPrefabs = new System.Collections.Generic.List<TreasurePrizeAnimator>();
 		for (int i = 1; i <= 5; i++)
 		{
-			TreasurePrizeAnimator view = Prefab("Prize View " + (TreasurePrizeType)i, typeof(TreasurePrizeAnimator)).GetComponent<TreasurePrizeAnimator>();
-			view._type = (TreasurePrizeType)i;
+			TreasurePrizeAnimator view = Prefab("Prize View " + PrizeTypes[i - 1], typeof(TreasurePrizeAnimator)).GetComponent<TreasurePrizeAnimator>();
+			view._type = PrizeTypes[i - 1];
 			view._sprite = view.gameObject.AddComponent<tk2dSprite>();
 			levelUp._prizeViewPrefabs.Add(view);
 		}
@@ -657,6 +670,13 @@ public static class BootScene
 		bonus._displayText = Part<TMPro.TextMeshProUGUI>(bonus.gameObject, "Display Text");
 		bonus._coinSource = Child(bonus.gameObject, "Coin Source");
 		bonus._coinSprite = Child(bonus.gameObject, "Coin Sprite");
+		// The daily gift shares the bonus's display; a touch on it opens the tally window of the one that is ready.
+		Fill(bonus.gameObject.AddComponent<DailyGiftController>());
+		Fill(bonus.gameObject.AddComponent<DailyHourlyGiftController>(), WindowPrefab<DailyHourlyWindow>("Daily Hourly Window", "Collect Button", "CloseDailyHourlyWindow").gameObject);
+		tk2dButton collect = bonus._displayButton.gameObject.AddComponent<tk2dButton>();
+		collect.targetObject = bonus.gameObject;
+		collect.messageName = "CollectBonuses";
+		TkButton(bar, "Gift Box Button", Child(bar, "Gift Box", typeof(DailyGiftBoxButton)), "ClickGiftBoxButton");
 		UnifiedBar(bar);
 		return bar;
 	}
@@ -717,6 +737,58 @@ public static class BootScene
 				}
 			}
 		return c;
+	}
+
+	// The VIP badge: crowns per level, the points bar; a touch opens the VIP window; level-ups show a pop-up.
+	private static GameObject VipManagerViewPrefab()
+	{
+		GameObject go = Prefab("VIP Manager View", typeof(VipManagerView));
+		VipManagerView view = go.GetComponent<VipManagerView>();
+		view._vipBigSprites = Enumerable.Range(0, 6).Select(i => Resources.Load<Sprite>("VIP Crown " + i)).ToArray();
+		VipLevelInfoPrefab row = Fill(Prefab("VIP Level Info", typeof(RectTransform), typeof(VipLevelInfoPrefab)).GetComponent<VipLevelInfoPrefab>());
+		VipMainWindow main = WindowPrefab<VipMainWindow>("VIP Main Window", "Close Button", "HideDelayed", row);
+		main._vipLevelInfoLayoutGroup = Part<UnityEngine.UI.GridLayoutGroup>(main.gameObject, "VIP Level Info Layout Group");
+		TkButton(go, "VIP Badge", go, "ForceOpenVipWindow");
+		return Fill(view, main, WindowPrefab<VipPopUpWindow>("VIP Pop Up Window", "OK Button", "CloseButtonOnClick")).gameObject;
+	}
+
+	// A window prefab: its parts (Fill), and its button that sends message.
+	private static T WindowPrefab<T>(string name, string button, string message, params UnityEngine.Object[] given) where T : Component
+	{
+		GameObject go = Prefab(name, typeof(RectTransform), typeof(T));
+		TkButton(go, button, go, message);
+		return Fill(go.GetComponent<T>(), given);
+	}
+
+	// Sets a component's own unset inspector fields: a given object of the field's type, else the
+	// object's own component of that type, else the child named after the field ("_collectButton":
+	// "Collect Button"), made when missing, with a component of that type.
+	private static T Fill<T>(T c, params UnityEngine.Object[] given) where T : Component
+	{
+		foreach (System.Reflection.FieldInfo f in c.GetType().GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly))
+		{
+			Type type = f.FieldType;
+			if (type.IsArray && f.GetValue(c) == null && (f.IsPublic || f.IsDefined(typeof(SerializeField), false)))
+				f.SetValue(c, Array.CreateInstance(type.GetElementType(), 0)); // a serialized array is never null
+			if (!typeof(UnityEngine.Object).IsAssignableFrom(type) || f.GetValue(c) as UnityEngine.Object != null || !(f.IsPublic || f.IsDefined(typeof(SerializeField), false))) continue;
+			UnityEngine.Object value = given.FirstOrDefault(type.IsInstanceOfType);
+			if (value == null && !typeof(Transform).IsAssignableFrom(type))
+				value = Own(c.gameObject, type);
+			if (value == null && (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type) && !type.IsAbstract))
+			{
+				string name = System.Text.RegularExpressions.Regex.Replace(f.Name.TrimStart('_'), "(?<=[a-z0-9])([A-Z])", " $1");
+				name = char.ToUpper(name[0]) + name.Substring(1);
+				GameObject g = Enumerable.Range(0, c.transform.childCount).Select(i => c.transform.GetChild(i).gameObject).FirstOrDefault(x => x.name == name) ?? Child(c.gameObject, name, typeof(RectTransform));
+				value = type == typeof(GameObject) ? g : Own(g, type) ?? g.AddComponent(type);
+			}
+			if (value != null) f.SetValue(c, value);
+		}
+		return c;
+	}
+
+	private static Component Own(GameObject g, Type type)
+	{
+		return g.GetComponentsInChildren<Component>(true).FirstOrDefault(x => x.gameObject == g && type.IsInstanceOfType(x));
 	}
 
 	private static AnimationCurve Linear { get { return new AnimationCurve(new Keyframe(0f, 0f, 1f, 1f), new Keyframe(1f, 1f, 1f, 1f)); } }

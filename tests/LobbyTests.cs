@@ -32,6 +32,7 @@ public class LobbyTests
 	public void ATileDownloadsItsMachineOnceEntersItAndEscapeReturnsToTheLobby()
 	{
 		GameBoot.Start();
+		DataPersister.instance._data.lastDayPlayed = System.DateTime.Now; // spun the wheel today
 		GameBoot.Until(() => TuningDataManager.instance._tuningDataDownloaded, 10f);
 		Assert.Equal(GameSettings.instance._themes.Select(t => t._id).OrderBy(t => t), UILobby.instance._tiles.OfType<UITile>().Select(t => t._theme).OrderBy(t => t));
 		Assert.All(UILobby.instance._tiles, t => Assert.False(t._isLocked));
@@ -57,6 +58,7 @@ public class LobbyTests
 	public void ALockedMachineOpensOnlyWhenItsKeysArePaid()
 	{
 		GameBoot.Start();
+		DataPersister.instance._data.lastDayPlayed = System.DateTime.Now; // spun the wheel today
 		GameBoot.Until(() => TuningDataManager.instance._tuningDataDownloaded, 10f);
 		KeyManager keys = Brain.instance._keyManager;
 		DataPersister.instance._data.unlockedMachines.Remove("Zeus");

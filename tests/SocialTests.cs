@@ -23,6 +23,7 @@ public class SocialTests
 	public void LobbyBarTabOpensAnEmptyFriendListAndClosesOnceTheLoginHasAnswered()
 	{
 		GameBoot.Start();
+		DataPersister.instance._data.lastDayPlayed = System.DateTime.Now; // spun the wheel today
 		GameBoot.Frames(2f);
 		LobbyBottomBarUnified bar = LobbyBottomBarUnified.instance;
 		int gifts = FreeGiftManager.instance._freeGifts.Count;

@@ -35,6 +35,7 @@ public class TournamentTests
 	public void ZeusTournamentScoresAMinimumBetRanksThePlayerAndPaysTheEndedRoundOnce()
 	{
 		GameBoot.Start();
+		DataPersister.instance._data.lastDayPlayed = System.DateTime.Now; // spun the wheel today
 		TournamentDataManager tdm = EnterZeus();
 		string key = TournamentDataManager._data.key;
 		Assert.True(tdm.InTournament());

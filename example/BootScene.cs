@@ -33,6 +33,7 @@ public static class BootScene
 		glm._importantStuff.GetComponent<BetAmountsDataProvider>()._configs = new[] { 20f, 25f }.Select(lines => new BetAmountsDataProvider.BetAmountsConfig { _data = betAmounts, _numPaylines = lines }).ToArray();
 		glm._audioManager = Prefab("Audio Manager", typeof(AudioPlayer));
 		glm._bottomBar = BottomBar();
+		glm._vipManagerView = VipManagerViewPrefab();
 		glm._promo = Prefab("Promo", typeof(PromoWindow));
 		glm._promo.GetComponent<PromoWindow>()._showImmediately = false;
 		glm._uiManager = UiManagerPrefab();
@@ -191,6 +192,8 @@ public static class BootScene
 		ui._screenOptions._pdcvButtonText = Text(options, "PDCV Button Text");
 		ui._screenOptions._themeSpecificPanels = new OptionsScreen.ThemeSpecificPanel[0];
 		TkButton(options, "Close Button", options, "CloseButtonOnClick");
+		TkButton(options, "Restore Purchases Button", options, "RestorePurchasesButtonPressed");
+		ui._screenIap = CoinStore();
 		return go;
 	}
 
@@ -403,6 +406,7 @@ public static class BootScene
 		sm._DISTANCE_ALGO_EASE = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(1f, 1f));
 		sm._DISTANCE_ALGO_EASE_PER_REEL = sm._DISTANCE_ALGO_EASE_PER_REEL_SUSPENSE = new AnimationCurve[0];
 		sm._REEL_PADDING = SlotMachine._DEFAULT_REEL_PADDING;
+		sm._regularWinMessagesPrefab = Prefab("Regular Win Messages", typeof(RegularWinMessages)).GetComponent<RegularWinMessages>();
 		OffScreenCameras offScreen = Part<OffScreenCameras>(go, "Off Screen Cameras");
 		offScreen._cameraPrefab = Prefab("Off Screen Camera", typeof(Camera), typeof(tk2dCamera)).GetComponent<tk2dCamera>();
 		offScreen._animationsRoot = offScreen.transform;
@@ -450,6 +454,48 @@ public static class BootScene
 		bonus._coinSource = Child(bonus.gameObject, "Coin Source");
 		bonus._coinSprite = Child(bonus.gameObject, "Coin Sprite");
 		return bar;
+	}
+
+	// The coin store: a row per coin package (amounts, price, a Buy Button), the VIP crown, the error line.
+	private static IAPScreen CoinStore()
+	{
+		GameObject go = Prefab("Coin Store", typeof(IAPScreen));
+		IAPScreen store = go.GetComponent<IAPScreen>();
+		store._goAds = store._goNoAds = new GameObject[0];
+		store._buyButtonTexts = new tk2dTextMesh[0];
+		store._spinners = new tk2dSprite[0];
+		store._packageView = Child(go, "Packages", typeof(RectTransform)).GetComponent<RectTransform>();
+		store._vipCrown = Part<UnityEngine.UI.Image>(go, "VIP Crown");
+		store._vipLevelName = Text(go, "VIP Level Name");
+		store._errorText = Part<TMPro.TextMeshProUGUI>(go, "Error Text");
+		TkButton(go, "Close Button", go, "CloseButtonOnClick");
+		GameObject package = Prefab("Coin Package", typeof(RectTransform), typeof(IAPPackage));
+		IAPPackage p = store._packagePrefab = package.GetComponent<IAPPackage>();
+		p._baseCreditAmount = Text(package, "Base Credits");
+		p._percentBonus = Text(package, "Percent Bonus");
+		p._totalCredits = Text(package, "Total Credits");
+		p._dollarPrice = Text(package, "Price");
+		p._vipPoints = Text(package, "VIP Points");
+		p._highlightImages = new IAPPackage.HighlightImage[0];
+		TkButton(package, "Buy Button", package, "BuyButtonClicked");
+		return store;
+	}
+
+	// The lobby's VIP badge (a blank crown per VIP level) and its level-up pop-up.
+	private static GameObject VipManagerViewPrefab()
+	{
+		GameObject go = Prefab("VIP Manager View", typeof(VipManagerView));
+		VipManagerView vip = go.GetComponent<VipManagerView>();
+		vip._vipBigSprites = Enumerable.Range(0, 6).Select(i => Sprite.Create(new Texture2D(1, 1, TextureFormat.RGBA32, false), new Rect(0, 0, 1, 1), Vector2.zero)).ToArray();
+		vip._vipLobbyImage = Part<UnityEngine.UI.Image>(go, "Badge");
+		vip._progressBar = Child(go, "Progress Bar", typeof(RectTransform), typeof(UnityEngine.UI.Image)).GetComponent<UnityEngine.UI.Image>();
+		vip._progressBarText = Text(go, "Progress Text");
+		GameObject popUp = Prefab("VIP Pop Up", typeof(VipPopUpWindow));
+		vip._popUpWindow = popUp.GetComponent<VipPopUpWindow>();
+		vip._popUpWindow._title = Text(popUp, "Title");
+		vip._popUpWindow._body = Text(popUp, "Body");
+		TkButton(popUp, "Close Button", popUp, "CloseButtonOnClick");
+		return go;
 	}
 
 	private static AnimationCurve Linear { get { return new AnimationCurve(new Keyframe(0f, 0f, 1f, 1f), new Keyframe(1f, 1f, 1f, 1f)); } }

@@ -286,7 +286,7 @@ public class IAPManager
 			_pendingIapCommand = IapStoreState.doingQueryInventory;
 			_pendingIapForceQueryInventory = true;
 		} else {
-			Brain.instance.RunIapStoreWaiter();
+			Brain.instance.RunIapQueryInventoryWaiter();
 			_iapStoreState = IapStoreState.doingQueryInventory;
 			FC.Debug.Log( "IAPManager: QueryInventoryInternal: querying inventory with " + skus.Count + " skus" );
 			GoogleIAB.queryInventory( skus.ToArray() );

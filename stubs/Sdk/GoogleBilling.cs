@@ -1,8 +1,9 @@
 // Stand-in for Prime31's Google Play billing plug-in (GoogleIAB, GoogleIABManager, GooglePurchase,
 // GoogleSkuInfo), headless, offline and unpaid: billing reports supported, inventory answers the
-// SKUs asked with no price ("-") and no purchases, every purchase is cancelled, and a consume fails
+// SKUs asked with their price in dollars as the SKU names it (coin4_99: $4.99) and no purchases, every purchase is cancelled, and a consume fails
 // for anything not owned. Answers come at once through GoogleIABManager's events.
 using System.Collections.Generic;
+using System.Linq;
 
 namespace Prime31
 {
@@ -70,7 +71,7 @@ namespace Prime31
 		{
 			List<GoogleSkuInfo> infos = new List<GoogleSkuInfo>();
 			foreach (string sku in skus)
-				infos.Add(new GoogleSkuInfo { productId = sku, price = "-" });
+				infos.Add(new GoogleSkuInfo { productId = sku, price = "$" + new string(sku.Where(c => char.IsDigit(c) || c == '_').ToArray()).Replace('_', '.') });
 			if (GoogleIABManager.queryInventorySucceededEvent != null)
 				GoogleIABManager.queryInventorySucceededEvent(new List<GooglePurchase>(_owned), infos);
 		}

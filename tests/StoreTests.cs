@@ -1,0 +1,102 @@
+using System.Linq;
+using Prime31;
+using UnityEngine;
+using Xunit;
+
+public class StoreTests
+{
+	private static void Click(string name)
+	{
+		GameObject.Find(name).GetComponent<tk2dButton>().SimulateClick();
+	}
+
+	// Waits for the window and its opening (buttons come on then).
+	private static T Shown<T>(System.Func<T> window) where T : FullScreenWindow
+	{
+		GameBoot.Until(() => window() != null, 5f);
+		GameBoot.Frames(1f);
+		return window();
+	}
+
+	private static IAPScreen OpenStore()
+	{
+		Click("Add Credits Button");
+		return Shown(() => IAPScreen.instance);
+	}
+
+	[Fact]
+	public void TheStoreListsThePackagesWithTheirPricesAndAnUnpaidPurchaseShowsTheError()
+	{
+		GameBoot.Start();
+		PersistedData pd = DataPersister.instance._data;
+		double coins = pd.numCoins;
+		IAPScreen store = OpenStore();
+		Assert.Equal(new[] { "$2.99", "$4.99", "$9.99", "$19.99", "$49.99", "$99.99" }, store._packages.Select(p => p._dollarPrice.text).ToArray());
+		// the inventory query at boot is no purchase: its waiter doesn't end it as a store timeout
+		GameBoot.Frames(31f);
+		Assert.Equal(string.Empty, store._errorText.text ?? string.Empty);
+
+		store._packages[0].BuyButtonClicked();
+		GameBoot.Frames(1f);
+
+		Assert.Equal("User canceled.", store._errorText.text);
+		Assert.Equal(coins, pd.numCoins);
+		Assert.Empty(pd.owedSkus);
+		Assert.Equal(0, pd.numPurchases);
+	}
+
+	[Fact]
+	public void APaidPurchaseGivesItsCoinsAndTheServerRefusesItsReceipt()
+	{
+		GameBoot.Start();
+		PersistedData pd = DataPersister.instance._data;
+		double coins = pd.numCoins;
+		IAPScreen store = OpenStore();
+		IAPPackage package = store._packages[2];
+		float credits = package._data.FinalCoinAmount(Brain.instance._vipManagerModel);
+
+		GoogleIAB.TestOnlyMakeNextPurchaseSucceed();
+		package.BuyButtonClicked();
+		GameBoot.Until(() => IAPScreen.instance == null, 5f);
+		GameBoot.Frames(3f);
+
+		Assert.Equal(coins + (int)credits, pd.numCoins);
+		Assert.Equal(1, pd.numPurchases);
+		Assert.Empty(pd.owedSkus);
+		// refused by the server: not counted as a verified purchase
+		Assert.Equal(0, pd.numPurchasesVerified);
+		Assert.Equal(0, pd.lifetimeUsdSpendVerified);
+		Assert.Contains("/api/iap/verify", System.IO.File.ReadAllText(System.IO.Path.Combine(System.Environment.GetEnvironmentVariable("GAME_SERVER_DATA"), "log.txt")));
+	}
+
+	[Fact]
+	public void RestoreFindsNoneAndAnOwedSkuIsKeptUntilItsCoinsAreGiven()
+	{
+		GameBoot.Start();
+		Click("Options Button");
+		GameBoot.Frames(1f);
+		Click("Restore Purchases Button");
+		Shown(() => GenericDialog.instance);
+		Assert.Equal("We couldn't find any purchases to be restored.", GenericDialog.instance._bodyText.text);
+		GenericDialog.instance.YesButtonClicked();
+		Click("Close Button");
+		GameBoot.Until(() => GenericDialog.instance == null, 5f);
+
+		// a purchase paid but not given (the game died before): restoring tells of it, buying it gives it without billing
+		PersistedData pd = DataPersister.instance._data;
+		double coins = pd.numCoins;
+		pd.owedSkus.Add("coin4_99");
+		IAPManager.instance.RestorePurchases();
+		Shown(() => GenericDialog.instance);
+		Assert.Contains("coin4_99", GenericDialog.instance._bodyText.text);
+		GenericDialog.instance.YesButtonClicked();
+		GameBoot.Until(() => GenericDialog.instance == null, 5f);
+
+		IAPPackage package = OpenStore()._packages.First(p => p._data.sku == "coin4_99");
+		package.BuyButtonClicked();
+		GameBoot.Until(() => IAPScreen.instance == null, 5f);
+
+		Assert.Equal(coins + (int)package._data.FinalCoinAmount(Brain.instance._vipManagerModel), pd.numCoins);
+		Assert.Empty(pd.owedSkus);
+	}
+}

@@ -306,9 +306,38 @@ public static class BootScene
 	private static UnityEngine.Object MachineFromBundle(string entry, TextAsset data, AssetBundle bundle)
 	{
 		string name = Path.GetFileNameWithoutExtension(entry);
+		if (name.StartsWith("promo - ")) return PromoFromBundle(name, data.text);
 		if (!name.StartsWith("slot machine - ")) return null;
 		string id = name.Substring("slot machine - ".Length);
 		return Machine(id, data.text, (TextAsset)bundle.LoadAsset(id + "_tuning", typeof(TextAsset)));
+	}
+
+	// A promo's bundle holds its data ("promo - <id>": actions, theme, packages); its full-screen
+	// window shows the time left and the offer, with buttons for the store and the promo's machine.
+	private static GameObject PromoFromBundle(string name, string json)
+	{
+		GameObject go = Prefab(name, typeof(Canvas), typeof(Promo));
+		Promo promo = go.GetComponent<Promo>();
+		JsonConvert.PopulateObject(json, promo);
+		GameObject window = Child(go, "Full Screen Promo", typeof(FullScreenPromo));
+		window.SetActive(false);
+		window.GetComponent<FullScreenPromo>()._promo = promo;
+		promo._fullScreenPromoWindowPrefab = window;
+		foreach (PromoTimerText.TimeType type in new[] { PromoTimerText.TimeType.Hours, PromoTimerText.TimeType.Minutes, PromoTimerText.TimeType.Seconds })
+		{
+			PromoTimerText timer = Child(window, type.ToString(), typeof(TMPro.TextMeshProUGUI), typeof(PromoTimerText)).GetComponent<PromoTimerText>();
+			timer.GetComponent<TMPro.TextMeshProUGUI>().text = "{0}";
+			timer._promo = promo;
+			timer.TypeOfTime = type;
+			timer._replaceText = "{0}";
+		}
+		GameObject offer = Child(window, "Offer", typeof(TMPro.TextMeshProUGUI), typeof(PromoIAPText));
+		offer.GetComponent<TMPro.TextMeshProUGUI>().text = "{1} coins for ${0}";
+		offer.GetComponent<PromoIAPText>()._promo = promo;
+		TkButton(window, "Promo Store Button", go, "OpenCoinStore");
+		TkButton(window, "Promo Play Button", go, "PlayMachine");
+		TkButton(window, "Close Button", window, "CloseButtonOnClick");
+		return go;
 	}
 
 	private static GameObject Machine(string id, string json, TextAsset tuning)

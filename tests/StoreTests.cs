@@ -20,6 +20,8 @@ public class StoreTests
 
 	private static IAPScreen OpenStore()
 	{
+		// (without the tuning the button shows the tuning's download instead)
+		GameBoot.Until(() => TuningDataManager.instance._tuningDataDownloaded, 10f);
 		Click("Add Credits Button");
 		return Shown(() => IAPScreen.instance);
 	}
@@ -98,5 +100,68 @@ public class StoreTests
 
 		Assert.Equal(coins + (int)package._data.FinalCoinAmount(Brain.instance._vipManagerModel), pd.numCoins);
 		Assert.Empty(pd.owedSkus);
+	}
+
+	// The server stand-in's sample promo (stubs/Server/promos.json), scheduled for the test's player only.
+	private static Promo BootWithPromo(System.Action<Promo> play)
+	{
+		GameBoot.Start();
+		string promos = System.IO.Path.Combine(System.Environment.GetEnvironmentVariable("GAME_SERVER_DATA"), "promos.json");
+		string server = typeof(Api).Assembly.GetCustomAttributes(typeof(System.Reflection.AssemblyMetadataAttribute), false).Cast<System.Reflection.AssemblyMetadataAttribute>().First(a => a.Key == "ServerFolder").Value;
+		System.IO.File.Copy(System.IO.Path.Combine(server, "promos.json"), promos, true);
+		try
+		{
+			FullScreenPromo window = Shown(() => Object.FindObjectOfType<FullScreenPromo>());
+			Promo promo = window._promo;
+			play(promo);
+			return promo;
+		}
+		finally
+		{
+			System.IO.File.Delete(promos);
+		}
+	}
+
+	[Fact]
+	public void APromoFromTheServerShowsItsTimeLeftAndOffersTheStore()
+	{
+		BootWithPromo(promo =>
+		{
+			Assert.Same(promo, PromoWindow.instance._loadedPromos["promo-coinsale-1"]);
+			Assert.Equal("00", GameObject.Find("Hours").GetComponent<TMPro.TextMeshProUGUI>().text);
+			Assert.Equal("59", GameObject.Find("Minutes").GetComponent<TMPro.TextMeshProUGUI>().text);
+			Assert.Equal("120000 coins for $4.99", GameObject.Find("Offer").GetComponent<TMPro.TextMeshProUGUI>().text);
+
+			// the store opens once the promo's window is closed
+			Click("Promo Store Button");
+			GameBoot.Frames(1f);
+			Assert.True(IAPScreen.instance == null);
+			Click("Close Button");
+			Shown(() => IAPScreen.instance);
+		});
+	}
+
+	[Fact]
+	public void APromoOpensItsMachineAndIsTakenDownWhenItExpires()
+	{
+		Promo promo = BootWithPromo(p =>
+		{
+			// its play button takes the lobby to its machine, which the player enters
+			Click("Promo Play Button");
+			GameBoot.Until(() => Object.FindObjectOfType<FullScreenPromo>() == null, 5f);
+			GameBoot.Frames(2f);
+			GameObject.Find("piratescove_01-Small").GetComponent<UITile>().OnPointerClick(null);
+			GameBoot.Until(() => UiManager.instance._state == UiState.SlotMachine && SlotMachine.instance._loaded, 20f);
+
+			// a day later the server has it expired; it goes once the player is back in the lobby
+			PromoWindow.AddDayActivePromos();
+			PromoWindow.RefreshPromos();
+			GameBoot.Until(() => DataPersister.instance._data.promo._activePromos.Count == 0, 10f);
+			GameBoot.Frames(6f);
+			Assert.False(p == null);
+		});
+		EngineHost.PressKey(KeyCode.Escape);
+		GameBoot.Until(() => promo == null, 20f);
+		Assert.Empty(DataPersister.instance._data.promo._activePromos);
 	}
 }

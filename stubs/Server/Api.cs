@@ -4,7 +4,7 @@
 // guids.json (guid -> owning device), saves/<guid>.json, changes/<guid>.json (accepted change
 // sets, one a line), scores.json (tournament key -> guid -> score), gifts.json (guid -> gifts) and
 // log.txt (tracking, error reports, purchase checks). What the server cannot know comes from
-// data.json, the tuning from files/tuning.json.
+// data.json (its promos replaced by promos.json in the data folder when there), the tuning from files/tuning.json.
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -323,8 +323,8 @@ public class Api
 	}
 
 	/// <summary>
-	/// A signed PostData form. UpdatePromos gives the player's UserPromo with every promo of
-	/// data.json it has not had yet added as active ("0" when there are no promos, "-1" for a bad
+	/// A signed PostData form. UpdatePromos gives the player's UserPromo with every scheduled promo
+	/// it has not had yet added as active and the expired ones moved to inactive ("0" when there are no promos, "-1" for a bad
 	/// form); GetPromosWithID gives the asked promos, each an encrypted PersonalPromoResponse.
 	/// </summary>
 	private string Promo(string call, NameValueCollection form)
@@ -334,18 +334,28 @@ public class Api
 		int.TryParse(form["rid"], out rid);
 		var post = new PostData { guid = form["guid"], json = form["json"], snType = snType, rid = rid, hash = form["hash"] };
 		bool valid = post.ValidateMessage();
+		// the promos scheduled for this server: promos.json in the data folder, else data.json's
+		List<PersonalPromoResponse> promos = File.Exists(Path.Combine(DataFolder, "promos.json")) ? Read<List<PersonalPromoResponse>>("promos.json") : _setup.promos;
 		if (call == "UpdatePromos")
 		{
 			if (!valid)
 			{
 				return "-1";
 			}
-			if (_setup.promos.Count == 0)
+			if (promos.Count == 0)
 			{
 				return "0";
 			}
 			UserPromo promo = HelperMethods.ParseJson<UserPromo>(post.json) ?? new UserPromo();
-			foreach (PersonalPromoResponse p in _setup.promos)
+			// a started promo whose ShowTime (ticks) has passed goes inactive
+			foreach (PromoTimer t in promo._activePromos.Where(t => t._started && promos.Any(p => p.GUID == t._promoProxyGuid && t._startTime + p.ShowTime <= DateTime.UtcNow.Ticks)).ToList())
+			{
+				promo._activePromos.Remove(t);
+				t._inactiveStartTime = DateTime.UtcNow.Ticks;
+				promo._inactivePromos.Add(t);
+				promo._modified = true;
+			}
+			foreach (PersonalPromoResponse p in promos)
 			{
 				if (!promo._activePromos.Concat(promo._inactivePromos).Concat(promo._viewedPromos).Any(t => t._promoProxyGuid == p.GUID))
 				{
@@ -359,7 +369,7 @@ public class Api
 		{
 			PromoRequest request = valid ? HelperMethods.ParseJson<PromoRequest>(post.json) : null;
 			List<string> ids = request == null ? new List<string>() : request._promoIds;
-			return JsonWriter.Serialize(_setup.promos.Where(p => ids.Contains(p.GUID)).Select(p => p.GetEncryptedMessage()).ToArray());
+			return JsonWriter.Serialize(promos.Where(p => ids.Contains(p.GUID)).Select(p => p.GetEncryptedMessage()).ToArray());
 		}
 		return null;
 	}

@@ -217,6 +217,7 @@ public static class BootScene
 		lobby._pagePrefab = page;
 		lobby._defaultTile = Tile<UITile>("Tile");
 		lobby._promoTile = Tile<UITilePromo>("Promo Tile");
+		TkButton(lobby._promoTile, "Promo Tile Store Button", lobby._promoTile, "OpenCoinStore");
 		lobby._emptyTile = Prefab("Empty Tile", typeof(RectTransform));
 		return go;
 	}
@@ -436,6 +437,8 @@ public static class BootScene
 		sm._DISTANCE_ALGO_EASE_PER_REEL = sm._DISTANCE_ALGO_EASE_PER_REEL_SUSPENSE = new AnimationCurve[0];
 		sm._REEL_PADDING = SlotMachine._DEFAULT_REEL_PADDING;
 		sm._regularWinMessagesPrefab = Prefab("Regular Win Messages", typeof(RegularWinMessages)).GetComponent<RegularWinMessages>();
+		sm._regularWinMessagesPrefab._text = Text(sm._regularWinMessagesPrefab.gameObject, "Text");
+		sm._regularWinMessagesPrefab._textMesh = sm._regularWinMessagesPrefab._text.gameObject.AddComponent<tk2dTextMesh>();
 		OffScreenCameras offScreen = Part<OffScreenCameras>(go, "Off Screen Cameras");
 		offScreen._cameraPrefab = Prefab("Off Screen Camera", typeof(Camera), typeof(tk2dCamera)).GetComponent<tk2dCamera>();
 		offScreen._animationsRoot = offScreen.transform;

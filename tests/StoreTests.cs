@@ -48,7 +48,7 @@ public class StoreTests
 	}
 
 	[Fact]
-	public void APaidPurchaseGivesItsCoinsAndTheServerRefusesItsReceipt()
+	public void APaidPurchaseIsCheckedWithTheServerWhichRefusesTheReceipt()
 	{
 		GameBoot.Start();
 		PersistedData pd = DataPersister.instance._data;
@@ -69,6 +69,15 @@ public class StoreTests
 		Assert.Equal(0, pd.numPurchasesVerified);
 		Assert.Equal(0, pd.lifetimeUsdSpendVerified);
 		Assert.Contains("/api/iap/verify", System.IO.File.ReadAllText(System.IO.Path.Combine(System.Environment.GetEnvironmentVariable("GAME_SERVER_DATA"), "log.txt")));
+
+		// a player marked shady has the receipt checked first: refused, no coins, the store shows why
+		pd.shady = true;
+		store = OpenStore();
+		GoogleIAB.TestOnlyMakeNextPurchaseSucceed();
+		store._packages[2].BuyButtonClicked();
+		GameBoot.Until(() => store._errorText.text == "receipt not verified", 5f);
+		Assert.Equal(coins + (int)credits, pd.numCoins);
+		Assert.Equal(1, pd.numPurchases);
 	}
 
 	[Fact]

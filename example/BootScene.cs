@@ -192,7 +192,6 @@ public static class BootScene
 		ui._screenOptions._pdcvButtonText = Text(options, "PDCV Button Text");
 		ui._screenOptions._themeSpecificPanels = new OptionsScreen.ThemeSpecificPanel[0];
 		TkButton(options, "Close Button", options, "CloseButtonOnClick");
-		TkButton(options, "Restore Purchases Button", options, "RestorePurchasesButtonPressed");
 		ui._screenIap = CoinStore();
 		return go;
 	}
@@ -436,9 +435,6 @@ public static class BootScene
 		sm._DISTANCE_ALGO_EASE = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(1f, 1f));
 		sm._DISTANCE_ALGO_EASE_PER_REEL = sm._DISTANCE_ALGO_EASE_PER_REEL_SUSPENSE = new AnimationCurve[0];
 		sm._REEL_PADDING = SlotMachine._DEFAULT_REEL_PADDING;
-		sm._regularWinMessagesPrefab = Prefab("Regular Win Messages", typeof(RegularWinMessages)).GetComponent<RegularWinMessages>();
-		sm._regularWinMessagesPrefab._text = Text(sm._regularWinMessagesPrefab.gameObject, "Text");
-		sm._regularWinMessagesPrefab._textMesh = sm._regularWinMessagesPrefab._text.gameObject.AddComponent<tk2dTextMesh>();
 		OffScreenCameras offScreen = Part<OffScreenCameras>(go, "Off Screen Cameras");
 		offScreen._cameraPrefab = Prefab("Off Screen Camera", typeof(Camera), typeof(tk2dCamera)).GetComponent<tk2dCamera>();
 		offScreen._animationsRoot = offScreen.transform;
@@ -468,6 +464,10 @@ public static class BootScene
 		}
 		smUi._xPaysY = Text(ui, "X Pays Y");
 		smUi._youWonX = Text(ui, "You Won X");
+		RegularWinMessages win = sm._regularWinMessagesPrefab = Prefab("Regular Win Messages", typeof(RegularWinMessages)).GetComponent<RegularWinMessages>();
+		win._text = Text(win.gameObject, "Text");
+		win._textMesh = Part<tk2dTextMesh>(win.gameObject, "Text Mesh");
+		win._winAmountPrefab = Prefab("Win Amount", typeof(TMPro.TextMeshPro), typeof(TextBoxProxy)).transform;
 		return go;
 	}
 

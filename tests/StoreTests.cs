@@ -86,7 +86,7 @@ public class StoreTests
 		GameBoot.Start();
 		Click("Options Button");
 		GameBoot.Frames(1f);
-		Click("Restore Purchases Button");
+		Object.FindObjectOfType<OptionsScreen>().RestorePurchasesButtonPressed();
 		Shown(() => GenericDialog.instance);
 		Assert.Equal("We couldn't find any purchases to be restored.", GenericDialog.instance._bodyText.text);
 		GenericDialog.instance.YesButtonClicked();

@@ -176,6 +176,7 @@ public static class BootScene
 		ui._black = Part<UnityEngine.UI.Image>(ui._canvas.gameObject, "Black");
 		ui._black.gameObject.AddComponent<UnityEngine.UI.Button>();
 		ui._mainScreenMiddle = Part<UIComponent>(go, "Main Screen Middle");
+		ui._screenIap = CoinStore();
 		GameObject dialog = Prefab("Generic Dialog", typeof(GenericDialog));
 		GenericDialog generic = ui._genericDialog = dialog.GetComponent<GenericDialog>();
 		generic._title1 = Text(dialog, "Title");
@@ -192,7 +193,6 @@ public static class BootScene
 		ui._screenOptions._pdcvButtonText = Text(options, "PDCV Button Text");
 		ui._screenOptions._themeSpecificPanels = new OptionsScreen.ThemeSpecificPanel[0];
 		TkButton(options, "Close Button", options, "CloseButtonOnClick");
-		ui._screenIap = CoinStore();
 		return go;
 	}
 
@@ -337,6 +337,48 @@ public static class BootScene
 		TkButton(window, "Promo Store Button", go, "OpenCoinStore");
 		TkButton(window, "Promo Play Button", go, "PlayMachine");
 		TkButton(window, "Close Button", window, "CloseButtonOnClick");
+		return go;
+	}
+
+	// The coin store: a row per coin package (amounts, price, a Buy Button), the VIP crown, the error line.
+	private static IAPScreen CoinStore()
+	{
+		GameObject go = Prefab("Coin Store", typeof(IAPScreen));
+		IAPScreen store = go.GetComponent<IAPScreen>();
+		store._goAds = store._goNoAds = new GameObject[0];
+		store._buyButtonTexts = new tk2dTextMesh[0];
+		store._spinners = new tk2dSprite[0];
+		store._packageView = Child(go, "Packages", typeof(RectTransform)).GetComponent<RectTransform>();
+		store._vipCrown = Part<UnityEngine.UI.Image>(go, "VIP Crown");
+		store._vipLevelName = Text(go, "VIP Level Name");
+		store._errorText = Part<TMPro.TextMeshProUGUI>(go, "Error Text");
+		TkButton(go, "Close Button", go, "CloseButtonOnClick");
+		GameObject package = Prefab("Coin Package", typeof(RectTransform), typeof(IAPPackage));
+		IAPPackage p = store._packagePrefab = package.GetComponent<IAPPackage>();
+		p._baseCreditAmount = Text(package, "Base Credits");
+		p._percentBonus = Text(package, "Percent Bonus");
+		p._totalCredits = Text(package, "Total Credits");
+		p._dollarPrice = Text(package, "Price");
+		p._vipPoints = Text(package, "VIP Points");
+		p._highlightImages = new IAPPackage.HighlightImage[0];
+		TkButton(package, "Buy Button", package, "BuyButtonClicked");
+		return store;
+	}
+
+	// The lobby's VIP badge (a blank crown per VIP level) and its level-up pop-up.
+	private static GameObject VipManagerViewPrefab()
+	{
+		GameObject go = Prefab("VIP Manager View", typeof(VipManagerView));
+		VipManagerView vip = go.GetComponent<VipManagerView>();
+		vip._vipBigSprites = Enumerable.Range(0, 6).Select(i => Sprite.Create(new Texture2D(1, 1, TextureFormat.RGBA32, false), new Rect(0, 0, 1, 1), Vector2.zero)).ToArray();
+		vip._vipLobbyImage = Part<UnityEngine.UI.Image>(go, "Badge");
+		vip._progressBar = Child(go, "Progress Bar", typeof(RectTransform), typeof(UnityEngine.UI.Image)).GetComponent<UnityEngine.UI.Image>();
+		vip._progressBarText = Text(go, "Progress Text");
+		GameObject popUp = Prefab("VIP Pop Up", typeof(VipPopUpWindow));
+		vip._popUpWindow = popUp.GetComponent<VipPopUpWindow>();
+		vip._popUpWindow._title = Text(popUp, "Title");
+		vip._popUpWindow._body = Text(popUp, "Body");
+		TkButton(popUp, "Close Button", popUp, "CloseButtonOnClick");
 		return go;
 	}
 
@@ -486,48 +528,6 @@ public static class BootScene
 		bonus._coinSource = Child(bonus.gameObject, "Coin Source");
 		bonus._coinSprite = Child(bonus.gameObject, "Coin Sprite");
 		return bar;
-	}
-
-	// The coin store: a row per coin package (amounts, price, a Buy Button), the VIP crown, the error line.
-	private static IAPScreen CoinStore()
-	{
-		GameObject go = Prefab("Coin Store", typeof(IAPScreen));
-		IAPScreen store = go.GetComponent<IAPScreen>();
-		store._goAds = store._goNoAds = new GameObject[0];
-		store._buyButtonTexts = new tk2dTextMesh[0];
-		store._spinners = new tk2dSprite[0];
-		store._packageView = Child(go, "Packages", typeof(RectTransform)).GetComponent<RectTransform>();
-		store._vipCrown = Part<UnityEngine.UI.Image>(go, "VIP Crown");
-		store._vipLevelName = Text(go, "VIP Level Name");
-		store._errorText = Part<TMPro.TextMeshProUGUI>(go, "Error Text");
-		TkButton(go, "Close Button", go, "CloseButtonOnClick");
-		GameObject package = Prefab("Coin Package", typeof(RectTransform), typeof(IAPPackage));
-		IAPPackage p = store._packagePrefab = package.GetComponent<IAPPackage>();
-		p._baseCreditAmount = Text(package, "Base Credits");
-		p._percentBonus = Text(package, "Percent Bonus");
-		p._totalCredits = Text(package, "Total Credits");
-		p._dollarPrice = Text(package, "Price");
-		p._vipPoints = Text(package, "VIP Points");
-		p._highlightImages = new IAPPackage.HighlightImage[0];
-		TkButton(package, "Buy Button", package, "BuyButtonClicked");
-		return store;
-	}
-
-	// The lobby's VIP badge (a blank crown per VIP level) and its level-up pop-up.
-	private static GameObject VipManagerViewPrefab()
-	{
-		GameObject go = Prefab("VIP Manager View", typeof(VipManagerView));
-		VipManagerView vip = go.GetComponent<VipManagerView>();
-		vip._vipBigSprites = Enumerable.Range(0, 6).Select(i => Sprite.Create(new Texture2D(1, 1, TextureFormat.RGBA32, false), new Rect(0, 0, 1, 1), Vector2.zero)).ToArray();
-		vip._vipLobbyImage = Part<UnityEngine.UI.Image>(go, "Badge");
-		vip._progressBar = Child(go, "Progress Bar", typeof(RectTransform), typeof(UnityEngine.UI.Image)).GetComponent<UnityEngine.UI.Image>();
-		vip._progressBarText = Text(go, "Progress Text");
-		GameObject popUp = Prefab("VIP Pop Up", typeof(VipPopUpWindow));
-		vip._popUpWindow = popUp.GetComponent<VipPopUpWindow>();
-		vip._popUpWindow._title = Text(popUp, "Title");
-		vip._popUpWindow._body = Text(popUp, "Body");
-		TkButton(popUp, "Close Button", popUp, "CloseButtonOnClick");
-		return go;
 	}
 
 	private static AnimationCurve Linear { get { return new AnimationCurve(new Keyframe(0f, 0f, 1f, 1f), new Keyframe(1f, 1f, 1f, 1f)); } }

@@ -132,12 +132,16 @@ public class StoreTests
 	// The server stand-in's sample promo (stubs/Server/promos.json), scheduled for the test's player only.
 	private static Promo BootWithPromo(System.Action<Promo> play)
 	{
-		GameBoot.Start();
+		System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(GameBoot).TypeHandle); // the server is up
 		string promos = System.IO.Path.Combine(System.Environment.GetEnvironmentVariable("GAME_SERVER_DATA"), "promos.json");
 		string server = typeof(Api).Assembly.GetCustomAttributes(typeof(System.Reflection.AssemblyMetadataAttribute), false).Cast<System.Reflection.AssemblyMetadataAttribute>().First(a => a.Key == "ServerFolder").Value;
 		System.IO.File.Copy(System.IO.Path.Combine(server, "promos.json"), promos, true);
 		try
 		{
+			GameBoot.Start();
+			// fetched and downloaded; the lobby's next pop-ups show it (the start's own call comes 2 s after the check)
+			GameBoot.Until(() => PromoWindow.instance._loadedPromos.Count == 1, 10f);
+			PromoWindow.instance.TryShowingLobbyPopUps();
 			FullScreenPromo window = Shown(() => Object.FindObjectOfType<FullScreenPromo>());
 			Promo promo = window._promo;
 			play(promo);

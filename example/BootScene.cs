@@ -33,7 +33,6 @@ public static class BootScene
 		glm._importantStuff.GetComponent<BetAmountsDataProvider>()._configs = new[] { 20f, 25f }.Select(lines => new BetAmountsDataProvider.BetAmountsConfig { _data = betAmounts, _numPaylines = lines }).ToArray();
 		glm._audioManager = Prefab("Audio Manager", typeof(AudioPlayer));
 		glm._bottomBar = BottomBar();
-		glm._vipManagerView = VipManagerViewPrefab();
 		glm._promo = Prefab("Promo", typeof(PromoWindow));
 		glm._promo.GetComponent<PromoWindow>()._showImmediately = false;
 		glm._uiManager = UiManagerPrefab();
@@ -172,11 +171,11 @@ public static class BootScene
 	{
 		GameObject go = Prefab("UI Manager", typeof(UiManager));
 		UiManager ui = go.GetComponent<UiManager>();
+		ui._screenIap = CoinStore();
 		ui._canvas = Part<Canvas>(go, "Canvas");
 		ui._black = Part<UnityEngine.UI.Image>(ui._canvas.gameObject, "Black");
 		ui._black.gameObject.AddComponent<UnityEngine.UI.Button>();
 		ui._mainScreenMiddle = Part<UIComponent>(go, "Main Screen Middle");
-		ui._screenIap = CoinStore();
 		GameObject dialog = Prefab("Generic Dialog", typeof(GenericDialog));
 		GenericDialog generic = ui._genericDialog = dialog.GetComponent<GenericDialog>();
 		generic._title1 = Text(dialog, "Title");
@@ -363,23 +362,6 @@ public static class BootScene
 		p._highlightImages = new IAPPackage.HighlightImage[0];
 		TkButton(package, "Buy Button", package, "BuyButtonClicked");
 		return store;
-	}
-
-	// The lobby's VIP badge (a blank crown per VIP level) and its level-up pop-up.
-	private static GameObject VipManagerViewPrefab()
-	{
-		GameObject go = Prefab("VIP Manager View", typeof(VipManagerView));
-		VipManagerView vip = go.GetComponent<VipManagerView>();
-		vip._vipBigSprites = Enumerable.Range(0, 6).Select(i => Sprite.Create(new Texture2D(1, 1, TextureFormat.RGBA32, false), new Rect(0, 0, 1, 1), Vector2.zero)).ToArray();
-		vip._vipLobbyImage = Part<UnityEngine.UI.Image>(go, "Badge");
-		vip._progressBar = Child(go, "Progress Bar", typeof(RectTransform), typeof(UnityEngine.UI.Image)).GetComponent<UnityEngine.UI.Image>();
-		vip._progressBarText = Text(go, "Progress Text");
-		GameObject popUp = Prefab("VIP Pop Up", typeof(VipPopUpWindow));
-		vip._popUpWindow = popUp.GetComponent<VipPopUpWindow>();
-		vip._popUpWindow._title = Text(popUp, "Title");
-		vip._popUpWindow._body = Text(popUp, "Body");
-		TkButton(popUp, "Close Button", popUp, "CloseButtonOnClick");
-		return go;
 	}
 
 	private static GameObject Machine(string id, string json, TextAsset tuning)

@@ -119,7 +119,6 @@ public class GameLoadingManager : MonoBehaviour
         
         GameObjectLoadingRequest topBarLoadingRequest = AsynchronousLoadingManager._instance.RequestGameObjectLoad("Lobby Top Bar");
         GameObject.Instantiate(_bottomBar);
-        GameObject.Instantiate(_vipManagerView);
 
         yield return 1;
 

@@ -10,6 +10,12 @@ public class StoreTests
 		GameObject.Find(name).GetComponent<tk2dButton>().SimulateClick();
 	}
 
+	private static void Boot()
+	{
+		GameBoot.Start();
+		DataPersister.instance._data.lastDayPlayed = System.DateTime.Now; // spun the wheel today
+	}
+
 	// Waits for the window and its opening (buttons come on then).
 	private static T Shown<T>(System.Func<T> window) where T : FullScreenWindow
 	{
@@ -29,7 +35,7 @@ public class StoreTests
 	[Fact]
 	public void TheStoreListsThePackagesWithTheirPricesAndAnUnpaidPurchaseShowsTheError()
 	{
-		GameBoot.Start();
+		Boot();
 		PersistedData pd = DataPersister.instance._data;
 		double coins = pd.numCoins;
 		IAPScreen store = OpenStore();
@@ -50,7 +56,7 @@ public class StoreTests
 	[Fact]
 	public void APaidPurchaseIsCheckedWithTheServerWhichRefusesTheReceipt()
 	{
-		GameBoot.Start();
+		Boot();
 		PersistedData pd = DataPersister.instance._data;
 		double coins = pd.numCoins;
 		IAPScreen store = OpenStore();
@@ -83,7 +89,7 @@ public class StoreTests
 	[Fact]
 	public void RestoreFindsNoneAndAnOwedSkuIsKeptUntilItsCoinsAreGiven()
 	{
-		GameBoot.Start();
+		Boot();
 		Click("Options Button");
 		GameBoot.Frames(1f);
 		Object.FindObjectOfType<OptionsScreen>().RestorePurchasesButtonPressed();
@@ -114,7 +120,7 @@ public class StoreTests
 	[Fact]
 	public void SpinningWithoutTheCoinsForTheBetOpensTheStore()
 	{
-		GameBoot.Start();
+		Boot();
 		GameBoot.Until(() => TuningDataManager.instance._tuningDataDownloaded, 10f);
 		UiManager.instance.HideLobbyAndLoadSlotMachine(GameSettings.instance._themes[0]);
 		GameBoot.Until(() => UiManager.instance._state == UiState.SlotMachine && SlotMachine.instance._loaded, 20f);
@@ -138,7 +144,7 @@ public class StoreTests
 		System.IO.File.Copy(System.IO.Path.Combine(server, "promos.json"), promos, true);
 		try
 		{
-			GameBoot.Start();
+			Boot();
 			// fetched and downloaded; the lobby's next pop-ups show it (the start's own call comes 2 s after the check)
 			GameBoot.Until(() => PromoWindow.instance._loadedPromos.Count == 1, 10f);
 			PromoWindow.instance.TryShowingLobbyPopUps();

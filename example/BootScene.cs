@@ -191,6 +191,7 @@ public static class BootScene
 	{
 		GameObject go = Prefab("UI Manager", typeof(UiManager));
 		UiManager ui = go.GetComponent<UiManager>();
+		ui._screenIap = CoinStore();
 		ui._canvas = Part<Canvas>(go, "Canvas");
 		ui._black = Part<UnityEngine.UI.Image>(ui._canvas.gameObject, "Black");
 		ui._black.gameObject.AddComponent<UnityEngine.UI.Button>();
@@ -331,6 +332,7 @@ public static class BootScene
 		lobby._pagePrefab = page;
 		lobby._defaultTile = Tile<UITile>("Tile");
 		lobby._promoTile = Tile<UITilePromo>("Promo Tile");
+		TkButton(lobby._promoTile, "Promo Tile Store Button", lobby._promoTile, "OpenCoinStore");
 		lobby._emptyTile = Prefab("Empty Tile", typeof(RectTransform));
 		return go;
 	}
@@ -458,9 +460,63 @@ public static class BootScene
 	private static UnityEngine.Object MachineFromBundle(string entry, TextAsset data, AssetBundle bundle)
 	{
 		string name = Path.GetFileNameWithoutExtension(entry);
+		if (name.StartsWith("promo - ")) return PromoFromBundle(name, data.text);
 		if (!name.StartsWith("slot machine - ")) return null;
 		string id = name.Substring("slot machine - ".Length);
 		return Machine(id, data.text, (TextAsset)bundle.LoadAsset(id + "_tuning", typeof(TextAsset)));
+	}
+
+	// A promo's bundle holds its data ("promo - <id>": actions, theme, packages); its full-screen
+	// window shows the time left and the offer, with buttons for the store and the promo's machine.
+	private static GameObject PromoFromBundle(string name, string json)
+	{
+		GameObject go = Prefab(name, typeof(Canvas), typeof(Promo));
+		Promo promo = go.GetComponent<Promo>();
+		JsonConvert.PopulateObject(json, promo);
+		GameObject window = Child(go, "Full Screen Promo", typeof(FullScreenPromo));
+		window.SetActive(false);
+		window.GetComponent<FullScreenPromo>()._promo = promo;
+		promo._fullScreenPromoWindowPrefab = window;
+		foreach (PromoTimerText.TimeType type in new[] { PromoTimerText.TimeType.Hours, PromoTimerText.TimeType.Minutes, PromoTimerText.TimeType.Seconds })
+		{
+			PromoTimerText timer = Child(window, type.ToString(), typeof(TMPro.TextMeshProUGUI), typeof(PromoTimerText)).GetComponent<PromoTimerText>();
+			timer.GetComponent<TMPro.TextMeshProUGUI>().text = "{0}";
+			timer._promo = promo;
+			timer.TypeOfTime = type;
+			timer._replaceText = "{0}";
+		}
+		GameObject offer = Child(window, "Offer", typeof(TMPro.TextMeshProUGUI), typeof(PromoIAPText));
+		offer.GetComponent<TMPro.TextMeshProUGUI>().text = "{1} coins for ${0}";
+		offer.GetComponent<PromoIAPText>()._promo = promo;
+		TkButton(window, "Promo Store Button", go, "OpenCoinStore");
+		TkButton(window, "Promo Play Button", go, "PlayMachine");
+		TkButton(window, "Close Button", window, "CloseButtonOnClick");
+		return go;
+	}
+
+	// The coin store: a row per coin package (amounts, price, a Buy Button), the VIP crown, the error line.
+	private static IAPScreen CoinStore()
+	{
+		GameObject go = Prefab("Coin Store", typeof(IAPScreen));
+		IAPScreen store = go.GetComponent<IAPScreen>();
+		store._goAds = store._goNoAds = new GameObject[0];
+		store._buyButtonTexts = new tk2dTextMesh[0];
+		store._spinners = new tk2dSprite[0];
+		store._packageView = Child(go, "Packages", typeof(RectTransform)).GetComponent<RectTransform>();
+		store._vipCrown = Part<UnityEngine.UI.Image>(go, "VIP Crown");
+		store._vipLevelName = Text(go, "VIP Level Name");
+		store._errorText = Part<TMPro.TextMeshProUGUI>(go, "Error Text");
+		TkButton(go, "Close Button", go, "CloseButtonOnClick");
+		GameObject package = Prefab("Coin Package", typeof(RectTransform), typeof(IAPPackage));
+		IAPPackage p = store._packagePrefab = package.GetComponent<IAPPackage>();
+		p._baseCreditAmount = Text(package, "Base Credits");
+		p._percentBonus = Text(package, "Percent Bonus");
+		p._totalCredits = Text(package, "Total Credits");
+		p._dollarPrice = Text(package, "Price");
+		p._vipPoints = Text(package, "VIP Points");
+		p._highlightImages = new IAPPackage.HighlightImage[0];
+		TkButton(package, "Buy Button", package, "BuyButtonClicked");
+		return store;
 	}
 
 	private static GameObject Machine(string id, string json, TextAsset tuning)

@@ -976,6 +976,11 @@ public class SlotMachine : MonoBehaviour {
 			_lastWinResultSummary = _lastSpinResultSummary;
 		}
 
+		// The spin goes into the change log with its bet, theme and board.
+		PersistedDataChangeInfoSpin spinChange = new PersistedDataChangeInfoSpin { _betAmountIdx = _model._currentBetAmountIndex, _theme = _id, _updateTime = ServerTimeManager.instance.GetServerTimeUtcNow(false), _freeSpinPayout = _model._freeSpinPayout, _timeSinceSessionStart = Time.time };
+		spinChange.AddSymbols(_symbolCollectionManager._model._finalBoard.Cast<SymbolSpriteData>().Select(c => _themeConfig._symbols.FirstOrDefault(s => s._value == c._symbolValue)).Where(s => s != null).ToArray());
+		PersistedDataChangeManager.instance.AddChange(spinChange);
+
 		// Delays requested by listeners are used once and then cleared, so they never carry over
 		// to the next spin.
 		if(_expandingAnimationDelay > 0) {

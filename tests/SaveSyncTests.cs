@@ -6,9 +6,10 @@ using Xunit;
 
 public class SaveSyncTests
 {
-	private static string ServerChanges(string guid)
+	internal static string ServerChanges(string guid)
 	{
-		return File.ReadAllText(Path.Combine(Environment.GetEnvironmentVariable("GAME_SERVER_DATA"), "changes", guid + ".json"));
+		string file = Path.Combine(Environment.GetEnvironmentVariable("GAME_SERVER_DATA"), "changes", guid + ".json");
+		return File.Exists(file) ? File.ReadAllText(file) : "";
 	}
 
 	private static void ToggleMusic()

@@ -19,6 +19,8 @@ public class SpinTests
 		Assert.True(pd.xpAmount > 0);
 		AssertReelsShowTheFinalBoard();
 		Assert.Equal(SlotMachine.instance._model._currentSpinResultSummary._totalPayout > 0, !string.IsNullOrEmpty(RegularWinMessages.instance._text.text));
+		PersistedDataChangeManager.instance.CommitAndVerifyChanges();
+		GameBoot.Until(() => SaveSyncTests.ServerChanges(pd.guid).Contains("PersistedDataChangeInfoSpin"), 10f);
 	}
 
 	private static SlotMachineModel EnterMachine()

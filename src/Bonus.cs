@@ -332,6 +332,7 @@ public class Bonus : MonoBehaviour
 			Brain.instance._credits.AddCredits(coinSource, false, CreditBalanceModel.Giver.Normal);
 			
 			DateTime timeNow = ServerTimeManager.instance.GetServerTimeUtcNow();
+			PersistedDataChangeManager.instance.AddChange(new PersistedDataChangeInfoCollectTimedBonusChest { collectionTime = timeNow, bonusAmount = coinSource });
 			// The next time is set from the server time at collection, not from the previous due
 			// time.
 			_NextCollectionTime = timeNow.AddSeconds(BonusModel.GetBonusTime(Brain.instance)); 

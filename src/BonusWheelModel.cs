@@ -66,6 +66,7 @@ public class BonusWheelModel
                 break;
         }
 
+        PersistedDataChangeManager.instance.AddChange(new PersistedDataChangeInfoBonusWheel { _boostType = boostType, _spinningTime = System.DateTime.UtcNow });
         // save the data here so that we can give the prize without fear
         SaveData();
         _view.SetPrizeDisplay(data, amount);

@@ -114,6 +114,7 @@ public class ExpManagerModel  {
     public void IncrementLevel()
     {
         _expLevel++;
+        PersistedDataChangeManager.instance.AddChange(new PersistedDataChangeInfoLevelUp());
         // Extra xp carries over into the new level and never drops below zero.
         _expAmount -= _nextExpAmount;
         if (_expAmount < 0)

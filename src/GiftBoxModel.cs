@@ -20,6 +20,7 @@ public class GiftBoxModel {
 		if (_freeGiftManager.CanClaimGift(gift.giftGuid, FreeGiftManager.GiftChannelType.Feed, (TreasurePrizeType)gift.prizeId, true, out result._errorMsg, claimTime)) {
 			_freeGiftManager.ClaimFreeGift(gift);
 			_freeGiftManager.ClaimFreeGiftOnServer(gift.giftGuid, gift.quantity);
+			PersistedDataChangeManager.instance.AddChange(new PersistedDataChangeInfoGift { _action = PersistedDataChangeInfoGift.Action.ClaimGiftBoxGift, _actionTime = claimTime, _gift = gift, _prizeType = (TreasurePrizeType)gift.prizeId });
 			return AddGoods(gift,claimTime);
 		}
 		return result;

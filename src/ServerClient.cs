@@ -297,6 +297,7 @@ public class FreeGifts
         // Set before the server call, so the gift counts as claimed locally even if that call
         // later fails.
         claimed = true;
+        PersistedDataChangeManager.instance.AddChange(new PersistedDataChangeInfoGift { _action = isTournament ? PersistedDataChangeInfoGift.Action.ClaimTournamentGift : PersistedDataChangeInfoGift.Action.ClaimGiftBoxGift, _actionTime = DateTime.UtcNow, _gift = this });
         if (isTournament)
         {
             freeGiftManager.ClaimTournamentGift(this);

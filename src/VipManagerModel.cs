@@ -130,6 +130,7 @@ public class VipManagerModel
 		int oldLevel = GetCurrentLevel();
 		pd.vipPoints += amount;
 		pd.vipLastActivity = time;
+		PersistedDataChangeManager.instance.AddChange(new PersistedDataChangeInfoVip { _action = PersistedDataChangeInfoVip.Action.GrantPoints, _actionTime = time });
 		int newLevel = GetCurrentLevel();
 
 		if (track)

@@ -119,6 +119,8 @@ public class BonusesTests
 		Assert.Equal(1, Brain.instance._vipManagerModel.GetCurrentLevel());
 		Assert.Equal(0, FreeGiftManager.instance.GiftCount);
 		Assert.Empty(GiftBoxWindow.instance._viewContent.GetComponentsInChildren<GiftBoxRow>().Select(r => r._gift.giftDescription));
+		PersistedDataChangeManager.instance.CommitAndVerifyChanges();
+		GameBoot.Until(() => SaveSyncTests.ServerChanges(pd.guid).Contains("PersistedDataChangeInfoGift") && SaveSyncTests.ServerChanges(pd.guid).Contains("PersistedDataChangeInfoVip"), 10f);
 
 		// VIP level 1 multiplies the daily gift
 		GiftBoxWindow.instance.Hide();

@@ -252,7 +252,10 @@ public class Api
 		string kept = ReadText(SavePath(set._guid));
 		PersistedData keptPd = HelperMethods.ParseJson<PersistedData>(kept);
 		PersistedData pd = HelperMethods.ParseJson<PersistedData>(set._pdSnapshot ?? kept);
-		int last = set._changeTypes == null ? -1 : Array.LastIndexOf(set._changeTypes, typeof(PersistedDataChangeInfoChecksum).ToString());
+		// A snapshot is taken with its set's checksum, the first when the client has merged sets;
+		// the kept save is the latest, as the last checksum.
+		int last = set._changeTypes == null ? -1 : set._pdSnapshot != null ? Array.IndexOf(set._changeTypes, typeof(PersistedDataChangeInfoChecksum).ToString())
+			: Array.LastIndexOf(set._changeTypes, typeof(PersistedDataChangeInfoChecksum).ToString());
 		PersistedDataChangeInfoChecksum checksum = last < 0 ? null : HelperMethods.ParseJson<PersistedDataChangeInfoChecksum>(set._changes[last]);
 
 		if (!Owns(set._guid, set._deviceId))

@@ -50,6 +50,7 @@ public static class BootScene
 		glm._defaultPaylineFile = Resources.Load<TextAsset>("Tuning/default_paylines");
 		glm._expTextData = Resources.Load<TextAsset>("Tuning/xp_levels");
 		glm._forceResultsData = Resources.Load<TextAsset>("Tuning/force_results");
+		glm._dynamicTuningFile = Resources.Load<TextAsset>("Tuning/dynamic_tuning");
 		glm._prizeDef._prizes = new TreasurePrize[5];
 		for (int i = 0; i < 5; i++)
 		{
@@ -314,6 +315,13 @@ public static class BootScene
 		SlotMachineThemeConfig config = go.GetComponent<SlotMachineThemeConfig>();
 		JsonConvert.PopulateObject(json, config);
 		config._tuningConfig = tuning;
+		// The custom mechanics the theme names, each filled from its serialized fields, in one container.
+		if (config._customMechanicsTypes != null)
+		{
+			config._customMechanicsContainer = Prefab("custom mechanics - " + id.ToLower());
+			for (int i = 0; i < config._customMechanicsTypes.Length; i++)
+				JsonConvert.PopulateObject(config._customMechanicsSerialized[i], config._customMechanicsContainer.AddComponent(typeof(Brain).Assembly.GetType(config._customMechanicsTypes[i])));
+		}
 		config._config = new SlotMachineThemeConfig.NewConfig();
 		config._music = new FCMusicClip();
 		config._reelStart = new FCSoundClip();

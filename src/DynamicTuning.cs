@@ -73,7 +73,7 @@ public class DynamicTuning {
 
 	public DynamicTuning(Brain brain, int idx, string[] cols) {
 		_brain = brain;
-		_dtm = _brain._dtm;
+		_dtm = DynamicTuningManager.instance;
 		_tdm = _brain._tdm;
 		
 		this.idx			= idx;

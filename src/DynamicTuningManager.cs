@@ -70,6 +70,7 @@ public class DynamicTuningManager
     }
 
     public void GotTuningData (TuningData data) {
+        GotDynamicTuning(data.dynamicTuning);
     }
 
     /// <summary>

@@ -10,7 +10,7 @@ using UnityEngine;
 /// player's guid and device id, answered with the TuningData JSON), retrying until it comes, and
 /// hands it to every callback added with AddOnGotTuningDataCallback: at once for data already
 /// here, and again on each later download. Text tables the server leaves empty (xp levels, forced
-/// results) come from the copies shipped with the game (GameLoadingManager).
+/// results, dynamic tunings) come from the copies shipped with the game (GameLoadingManager).
 /// </summary>
 public class TuningDataManager : MonoBehaviour
 {
@@ -97,6 +97,10 @@ public class TuningDataManager : MonoBehaviour
 			if (string.IsNullOrEmpty(data.forceResults) && loading._forceResultsData != null)
 			{
 				data.forceResults = loading._forceResultsData.text;
+			}
+			if (string.IsNullOrEmpty(data.dynamicTuning) && loading._dynamicTuningFile != null)
+			{
+				data.dynamicTuning = loading._dynamicTuningFile.text;
 			}
 		}
 		_data = data;

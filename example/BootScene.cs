@@ -296,6 +296,7 @@ public static class BootScene
 		big._customBigWin._text = Text(big._customBigWin._t.gameObject, "Text");
 		big._customBigWin._extraText = Text(big._customBigWin._t.gameObject, "Extra Text");
 		big._customBigWin._fader = Part<SpriteRenderer>(big._customBigWin._t.gameObject, "Fader");
+		TkButton(big._customBigWin._t.gameObject, "Custom Big Win Button", go, "CustomBigWinOnClick");
 		return go;
 	}
 
@@ -398,6 +399,8 @@ public static class BootScene
 		sm._go = go;
 		sm._symbolCollectionManager = go.GetComponent<SymbolCollectionManager>();
 		sm._symbolCollectionManager._starSymbol = new Symbol { _value = SymbolValue.Xp_Star, _name = "Star" };
+		sm._genericBigWin = Part<BigWinTextSkin>(go, "Generic Big Win");
+		sm._genericBigWin._labels = sm._genericBigWin._freeSpinsLabels = new BigWinTextSkin.RangedLabel[0];
 		sm._reelsHolder = Child(go, "Reels").transform;
 		sm._baseUiZTransform = Child(go, "Base UI Z").transform;
 		// The reels' feel (times in seconds), chosen for the stand-in: a 2 s spin, reels stopping from 1 s.

@@ -324,11 +324,32 @@ public static class BootScene
 				JsonConvert.PopulateObject(config._customMechanicsSerialized[i], config._customMechanicsContainer.AddComponent(typeof(Brain).Assembly.GetType(config._customMechanicsTypes[i])));
 		}
 		config._config = new SlotMachineThemeConfig.NewConfig();
+		// The theme's own UI object: the components its data names (bonus symbols, the free spins start screen).
+		string[] uiComponents = Newtonsoft.Json.Linq.JObject.Parse(json)["_themeSpecificUIComponents"]?.ToObject<string[]>();
+		if (uiComponents != null)
+		{
+			config._themeSpecificUIObjectPrefab = Prefab("theme ui - " + id.ToLower(), uiComponents.Select(c => typeof(Brain).Assembly.GetType(c)).ToArray());
+			CustomFreeSpinsStartScreen start = config._themeSpecificUIObjectPrefab.GetComponent<CustomFreeSpinsStartScreen>();
+			if (start != null) start._pickScreenPrefab = PickScreen();
+		}
 		config._music = new FCMusicClip();
 		config._reelStart = new FCSoundClip();
 		config._reelStop = new FCSoundClip();
 		config._suspenseSound = new FCSoundClip();
 		return go;
+	}
+
+	// The free spins start screen's choices, one button per multipliers option ("Option x2x3x5"...).
+	private static OptionPickScreen PickScreen()
+	{
+		GameObject go = Prefab("Free Spins Pick Screen", typeof(OptionPickScreen));
+		foreach (FreeSpinsWithMultipliers.Multipliers m in Enum.GetValues(typeof(FreeSpinsWithMultipliers.Multipliers)))
+		{
+			OptionPickScreenButton option = Child(go, "Option " + m, typeof(tk2dButton), typeof(OptionPickScreenButton)).GetComponent<OptionPickScreenButton>();
+			option._pickOptionId = m.ToString();
+			option._multiplier = m;
+		}
+		return go.GetComponent<OptionPickScreen>();
 	}
 
 	// One reel: the window's mask (taking taps and drags), the scrolling background and the symbol
@@ -393,7 +414,7 @@ public static class BootScene
 	// The slot machine that every theme skins: reels of pooled symbols, spin and bet buttons.
 	private static GameObject SlotMachinePrefab()
 	{
-		GameObject go = Prefab("SLOT MACHINE", typeof(SlotMachine), typeof(SymbolCollectionManager), typeof(InformationMessages));
+		GameObject go = Prefab("SLOT MACHINE", typeof(SlotMachine), typeof(SymbolCollectionManager), typeof(InformationMessages), typeof(SymbolAnimationSkinOverrides));
 		SlotMachine sm = go.GetComponent<SlotMachine>();
 		sm._t = go.transform;
 		sm._go = go;

@@ -4,12 +4,13 @@ using Xunit;
 
 public class FeaturesTests
 {
-	private static SlotMachine EnterPiratesCove()
+	// Piratescove (0) is in Resources, Zeus (1) is downloaded.
+	private static SlotMachine Enter(int theme)
 	{
 		GameBoot.Start();
 		GameBoot.Until(() => Brain.instance._secureRnd != null, 10f); // the tuning's seed has come
-		UiManager.instance.HideLobbyAndLoadSlotMachine(GameSettings.instance._themes[0]);
-		GameBoot.Until(() => UiManager.instance._state == UiState.SlotMachine && SlotMachine.instance._loaded, 20f);
+		UiManager.instance.HideLobbyAndLoadSlotMachine(GameSettings.instance._themes[theme]);
+		GameBoot.Until(() => UiManager.instance._state == UiState.SlotMachine && SlotMachine.instance._loaded, 30f);
 		GameBoot.Frames(3f);
 		return SlotMachine.instance;
 	}
@@ -53,7 +54,7 @@ public class FeaturesTests
 	[Fact]
 	public void ScatterForcedByTheDynamicTuningFileGivesTheThemesFreeSpinsPaidAtTheEndThenNormalSpins()
 	{
-		SlotMachine sm = EnterPiratesCove();
+		SlotMachine sm = Enter(0);
 		PersistedData pd = DataPersister.instance._data;
 		for (int i = 0; i < 4; i++) Click("Bet Minus");
 		Brain.instance._dtm.GotTuningData(new TuningData { dynamicTuning = Row((4, "piratescove"), (SPINS_IN_SESSION, "0"), (SPINS_IN_SESSION + 1, "0"), (FORCE_SCATTER, "1")) });
@@ -79,7 +80,7 @@ public class FeaturesTests
 	[Fact]
 	public void BigWinForcedByDynamicTuningShowsTheBannerUntilTappedAndTheNextLevelPaysItsPrizes()
 	{
-		SlotMachine sm = EnterPiratesCove();
+		SlotMachine sm = Enter(0);
 		PersistedData pd = DataPersister.instance._data;
 		Brain.instance._dtm.GotTuningData(new TuningData { dynamicTuning = Row((SPINS_IN_SESSION, "0"), (SPINS_IN_SESSION + 1, "0"), (FORCE_BIG_WIN, "1")) });
 
@@ -100,5 +101,52 @@ public class FeaturesTests
 		GameBoot.Until(() => pd.xpLevel == 2, 10f);
 		Assert.Equal(coins + 2000 + 1000, pd.numCoins, 3); // level 1's two prizes in the tuning (jackpotPrizesPick2)
 		Assert.Equal(2, Brain.instance._xp._expLevel);
+	}
+
+	[Fact]
+	public void ZeusScatterOpensThePickScreenWhoseOptionSetsTheFreeSpinsAndTheirWildMultipliers()
+	{
+		SlotMachine sm = Enter(1);
+		PersistedData pd = DataPersister.instance._data;
+		for (int i = 0; i < 4; i++) Click("Bet Minus");
+		Brain.instance._dtm.GotTuningData(new TuningData { dynamicTuning = Row((SPINS_IN_SESSION, "0"), (SPINS_IN_SESSION + 1, "0"), (FORCE_SCATTER, "1")) });
+
+		EngineHost.PressKey(KeyCode.Space);
+		GameBoot.Until(() => GameObject.Find("Option x3x5x8") != null, 20f);
+		Click("Option x3x5x8");
+		GameBoot.Until(() => sm._model._isFreeSpinning, 10f);
+		Assert.Equal(FreeSpinsWithMultipliers.Multipliers.x3x5x8, sm._model.GetCustomMechanics<FreeSpinsWithMultipliers>()._startingOption);
+		Assert.Equal(20, sm._model._numFreeSpins + sm._model._freeSpinCnt);
+
+		System.Collections.Generic.List<int> multipliers = new System.Collections.Generic.List<int>();
+		sm._model.OnPostProcessSpinResults += (results, summary) => multipliers.AddRange(results.Where(r => r._wildsMultiplier > 1).Select(r => r._wildsMultiplier));
+		GameBoot.Until(() => sm._state == SlotMachine.State.FreeSpinsSummary, 200f);
+		Assert.Equal(21, pd.numSpins);
+		Assert.NotEmpty(multipliers);
+		Assert.All(multipliers, m => Assert.Contains(m, new[] { 3, 5, 8 }));
+	}
+
+	[Fact]
+	public void ZeusBonusCoinsOnBothOuterReelsPayFourBetsBesidesTheLines()
+	{
+		SlotMachine sm = Enter(1);
+		PersistedData pd = DataPersister.instance._data;
+		Brain.instance._dtm.GotTuningData(new TuningData());
+		for (int i = 0; i < 4; i++) Click("Bet Minus");
+		int paid = 0;
+		for (int i = 0; i < 30 && paid == 0; i++)
+		{
+			double coins = pd.numCoins;
+			Spin(sm);
+			GameBoot.Until(() => !sm._isHandlingEndOfSpin || BigWinText.instance._isBlockingFlow, 20f);
+			CloseBigWin();
+			GameBoot.Until(() => !sm._isHandlingEndOfSpin, 20f);
+			SymbolSpriteData[,] board = sm._model._symbolCollectionManagerModel._finalBoard;
+			bool both = Enumerable.Range(0, 3).Any(r => board[0, r]._symbolValue == SymbolValue.Mid3) && Enumerable.Range(0, 3).Any(r => board[4, r]._symbolValue == SymbolValue.Mid3);
+			double bonus = pd.numCoins - coins + sm._model._lastBetAmount - sm._model._currentSpinResultSummary._totalPayout;
+			Assert.Equal(both ? 4 * sm._model._lastBetAmount : 0, bonus, 3);
+			if (both) paid++;
+		}
+		Assert.Equal(1, paid);
 	}
 }

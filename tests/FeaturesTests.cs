@@ -65,9 +65,24 @@ public class FeaturesTests
 		int scatters = trigger._freeSpinsPaylines[0]._count;
 		Assert.Equal(scatters == 3 ? 8 : scatters == 4 ? 12 : 20, trigger._freeSpins);
 
+		// in free spins every wild expands over its reel; tens on the first and last reels pay a coin reward
+		double coinRewards = 0;
+		bool wildsExpanded = true;
+		CustomCoinRewards rewards = sm._model.GetCustomMechanics<CustomCoinRewards>();
+		sm._model.OnPostProcessSpinResults += (results, summary) =>
+		{
+			SymbolSpriteData[,] board = sm._model._symbolCollectionManagerModel._finalBoard;
+			for (int reel = 0; reel < 5; reel++)
+			{
+				int wilds = Enumerable.Range(0, 3).Count(r => board[reel, r]._symbolValue == SymbolValue.Hi_Wild);
+				wildsExpanded &= wilds == 0 || wilds == 3;
+			}
+			coinRewards += rewards._triggered ? rewards._winAmount : 0;
+		};
 		GameBoot.Until(() => sm._state == SlotMachine.State.FreeSpinsSummary && BigWinText.instance._isWaitingForInput, 120f);
 		Assert.Equal(1 + trigger._freeSpins, pd.numSpins);
-		Assert.Equal(coins - bet + trigger._totalPayout + sm._model._freeSpinPayout, pd.numCoins, 3);
+		Assert.True(wildsExpanded);
+		Assert.Equal(coins - bet + trigger._totalPayout + sm._model._freeSpinPayout + coinRewards, pd.numCoins, 3);
 		CloseBigWin();
 		GameBoot.Frames(1f);
 

@@ -35,6 +35,14 @@ public class FeaturesTests
 		GameBoot.Until(() => !sm._isSpinning, 10f);
 	}
 
+	// The end of a spin: a big win banner tapped away, or a level up begun.
+	private static void Settle(SlotMachine sm)
+	{
+		GameBoot.Until(() => !sm._isHandlingEndOfSpin || BigWinText.instance._isBlockingFlow || Brain.instance._xp.WillLevelUp(), 20f);
+		CloseBigWin();
+		GameBoot.Until(() => !sm._isHandlingEndOfSpin || Brain.instance._xp.WillLevelUp(), 20f);
+	}
+
 	private static void Click(string name)
 	{
 		GameObject.Find(name).GetComponent<tk2dButton>().SimulateClick();
@@ -93,21 +101,33 @@ public class FeaturesTests
 	}
 
 	[Fact]
-	public void BigWinForcedByDynamicTuningShowsTheBannerUntilTappedAndTheNextLevelPaysItsPrizes()
+	public void TheShippedBigWinDroughtForcesABigWinShownUntilTappedAndTheNextLevelPaysItsPrizes()
 	{
 		SlotMachine sm = Enter(0);
 		PersistedData pd = DataPersister.instance._data;
-		Brain.instance._dtm.GotTuningData(new TuningData { dynamicTuning = Row((SPINS_IN_SESSION, "0"), (SPINS_IN_SESSION + 1, "0"), (FORCE_BIG_WIN, "1")) });
+		for (int i = 0; i < 4; i++) Click("Bet Minus");
 
-		Spin(sm);
+		// the dynamic tuning file forces a big win on the 9th spin without one
+		for (int i = 0; i < 9 && !BigWinText.instance._isBlockingFlow; i++)
+		{
+			Spin(sm);
+			GameBoot.Until(() => !sm._isHandlingEndOfSpin || BigWinText.instance._isBlockingFlow, 20f);
+		}
 		GameBoot.Until(() => BigWinText.instance._isWaitingForInput, 10f);
 		Assert.True(BigWinText.instance._customBigWin._t.gameObject.activeSelf);
 		Assert.True(sm._model._currentSpinResultSummary._totalPayout >= sm._model.bigWinAmount);
 		Assert.Equal(1, pd.bigWins);
+		Assert.True(pd.numSpins < 9 || sm._model._symbolCollectionManagerModel._forcedWin);
 		CloseBigWin();
 		Assert.False(BigWinText.instance._customBigWin._t.gameObject.activeSelf);
+		GameBoot.Until(() => !sm._isHandlingEndOfSpin, 20f);
 
-		while (!Brain.instance._xp.WillLevelUp()) Spin(sm);
+		for (int i = 0; i < 4; i++) Click("Bet Plus");
+		while (!Brain.instance._xp.WillLevelUp())
+		{
+			Spin(sm);
+			Settle(sm);
+		}
 		GameBoot.Until(() => GameObject.Find("Accept Button") != null, 10f);
 		double coins = pd.numCoins;
 		Click("Accept Button");
@@ -153,9 +173,7 @@ public class FeaturesTests
 		{
 			double coins = pd.numCoins;
 			Spin(sm);
-			GameBoot.Until(() => !sm._isHandlingEndOfSpin || BigWinText.instance._isBlockingFlow, 20f);
-			CloseBigWin();
-			GameBoot.Until(() => !sm._isHandlingEndOfSpin, 20f);
+			Settle(sm);
 			SymbolSpriteData[,] board = sm._model._symbolCollectionManagerModel._finalBoard;
 			bool both = Enumerable.Range(0, 3).Any(r => board[0, r]._symbolValue == SymbolValue.Mid3) && Enumerable.Range(0, 3).Any(r => board[4, r]._symbolValue == SymbolValue.Mid3);
 			double bonus = pd.numCoins - coins + sm._model._lastBetAmount - sm._model._currentSpinResultSummary._totalPayout;
@@ -163,5 +181,24 @@ public class FeaturesTests
 			if (both) paid++;
 		}
 		Assert.Equal(1, paid);
+	}
+
+	[Fact]
+	public void DynamicTuningRowsForceOnlyWhereTheirThemeAndSpinCountMatch()
+	{
+		SlotMachine sm = Enter(0);
+		SymbolCollectionManagerModel board = sm._model._symbolCollectionManagerModel;
+		string otherTheme = Row((4, "Zeus"), (FORCE_SCATTER, "1"));
+		string secondSpin = Row((SPINS_IN_SESSION, "1"), (SPINS_IN_SESSION + 1, "1"), (FORCE_BIG_WIN, "1"));
+		Brain.instance._dtm.GotTuningData(new TuningData { dynamicTuning = otherTheme + "\n\n" + secondSpin + "\n" });
+
+		Spin(sm);
+		Assert.False(board._forcedWin);
+		Settle(sm);
+
+		Spin(sm);
+		Assert.True(board._forcedWin);
+		Assert.Equal(0, sm._model._currentSpinResultSummary._freeSpins);
+		Assert.True(sm._model._currentSpinResultSummary._totalPayout >= sm._model.bigWinAmount);
 	}
 }

@@ -321,7 +321,7 @@ public static class BootScene
 		{
 			config._customMechanicsContainer = Prefab("custom mechanics - " + id.ToLower());
 			for (int i = 0; i < config._customMechanicsTypes.Length; i++)
-				JsonConvert.PopulateObject(config._customMechanicsSerialized[i], config._customMechanicsContainer.AddComponent(typeof(Brain).Assembly.GetType(config._customMechanicsTypes[i])));
+				JsonConvert.PopulateObject(config._customMechanicsSerialized[i], config._customMechanicsContainer.AddComponent(typeof(Brain).Assembly.GetType(config._customMechanicsTypes[i])), new JsonSerializerSettings { Converters = { new TextAssetByPath() } });
 		}
 		config._config = new SlotMachineThemeConfig.NewConfig();
 		// The theme's own UI object: the components its data names (bonus symbols, the free spins start screen).
@@ -337,6 +337,13 @@ public static class BootScene
 		config._reelStop = new FCSoundClip();
 		config._suspenseSound = new FCSoundClip();
 		return go;
+	}
+
+	// A mechanic's text data (a TextAsset field) named in the theme data by its path in Resources.
+	private class TextAssetByPath : JsonConverter<TextAsset>
+	{
+		public override TextAsset ReadJson(JsonReader reader, Type type, TextAsset existing, bool hasExisting, JsonSerializer serializer) { return Resources.Load<TextAsset>((string)reader.Value); }
+		public override void WriteJson(JsonWriter writer, TextAsset value, JsonSerializer serializer) { throw new NotSupportedException(); }
 	}
 
 	// The free spins start screen's choices, one button per multipliers option ("Option x2x3x5"...).

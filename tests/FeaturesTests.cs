@@ -35,11 +35,16 @@ public class FeaturesTests
 		GameBoot.Until(() => !sm._isSpinning, 10f);
 	}
 
-	// The end of a spin: a big win banner tapped away, or a level up begun.
+	// The end of a spin: a big win banner shown until tapped away, or a level up begun.
 	private static void Settle(SlotMachine sm)
 	{
 		GameBoot.Until(() => !sm._isHandlingEndOfSpin || BigWinText.instance._isBlockingFlow || Brain.instance._xp.WillLevelUp(), 20f);
-		CloseBigWin();
+		if (BigWinText.instance._isBlockingFlow)
+		{
+			GameBoot.Until(() => BigWinText.instance._isWaitingForInput, 10f);
+			Assert.True(BigWinText.instance._customBigWin._t.gameObject.activeSelf);
+			CloseBigWin();
+		}
 		GameBoot.Until(() => !sm._isHandlingEndOfSpin || Brain.instance._xp.WillLevelUp(), 20f);
 	}
 
@@ -73,9 +78,9 @@ public class FeaturesTests
 		int scatters = trigger._freeSpinsPaylines[0]._count;
 		Assert.Equal(scatters == 3 ? 8 : scatters == 4 ? 12 : 20, trigger._freeSpins);
 
-		// in free spins every wild expands over its reel; tens on the first and last reels pay a coin reward
+		// in free spins every wild expands over its reel, mystery maps are replaced, tens or jacks on the first and last reels pay a coin reward
 		double coinRewards = 0;
-		bool wildsExpanded = true;
+		bool wildsExpanded = true, mysteryReplaced = true;
 		CustomCoinRewards rewards = sm._model.GetCustomMechanics<CustomCoinRewards>();
 		sm._model.OnPostProcessSpinResults += (results, summary) =>
 		{
@@ -84,12 +89,14 @@ public class FeaturesTests
 			{
 				int wilds = Enumerable.Range(0, 3).Count(r => board[reel, r]._symbolValue == SymbolValue.Hi_Wild);
 				wildsExpanded &= wilds == 0 || wilds == 3;
+				mysteryReplaced &= Enumerable.Range(0, 3).All(r => board[reel, r]._symbolValue != SymbolValue.Hi_Special1);
 			}
 			coinRewards += rewards._triggered ? rewards._winAmount : 0;
 		};
 		GameBoot.Until(() => sm._state == SlotMachine.State.FreeSpinsSummary && BigWinText.instance._isWaitingForInput, 120f);
 		Assert.Equal(1 + trigger._freeSpins, pd.numSpins);
 		Assert.True(wildsExpanded);
+		Assert.True(mysteryReplaced);
 		Assert.Equal(coins - bet + trigger._totalPayout + sm._model._freeSpinPayout + coinRewards, pd.numCoins, 3);
 		CloseBigWin();
 		GameBoot.Frames(1f);
@@ -108,19 +115,16 @@ public class FeaturesTests
 		for (int i = 0; i < 4; i++) Click("Bet Minus");
 
 		// the dynamic tuning file forces a big win on the 9th spin without one
-		for (int i = 0; i < 9 && !BigWinText.instance._isBlockingFlow; i++)
+		for (int i = 0; i < 9 && pd.bigWins == 0; i++)
 		{
 			Spin(sm);
-			GameBoot.Until(() => !sm._isHandlingEndOfSpin || BigWinText.instance._isBlockingFlow, 20f);
+			Settle(sm);
 		}
-		GameBoot.Until(() => BigWinText.instance._isWaitingForInput, 10f);
-		Assert.True(BigWinText.instance._customBigWin._t.gameObject.activeSelf);
-		Assert.True(sm._model._currentSpinResultSummary._totalPayout >= sm._model.bigWinAmount);
 		Assert.Equal(1, pd.bigWins);
+		Assert.True(sm._model._currentSpinResultSummary._totalPayout >= sm._model.bigWinAmount);
 		Assert.True(pd.numSpins < 9 || sm._model._symbolCollectionManagerModel._forcedWin);
-		CloseBigWin();
-		Assert.False(BigWinText.instance._customBigWin._t.gameObject.activeSelf);
-		GameBoot.Until(() => !sm._isHandlingEndOfSpin, 20f);
+		// five in a row flies its own banner by; any other big win waits for a tap
+		Assert.True(sm._model._gotBigWin5InARow ? BigWinText.instance._bigText5InARow.gameObject.activeSelf : !BigWinText.instance._isBlockingFlow && !BigWinText.instance._customBigWin._t.gameObject.activeSelf);
 
 		for (int i = 0; i < 4; i++) Click("Bet Plus");
 		while (!Brain.instance._xp.WillLevelUp())

@@ -78,7 +78,7 @@ public class FeaturesTests
 		int scatters = trigger._freeSpinsPaylines[0]._count;
 		Assert.Equal(scatters == 3 ? 8 : scatters == 4 ? 12 : 20, trigger._freeSpins);
 
-		// in free spins every wild expands over its reel, mystery maps are replaced, tens or jacks on the first and last reels pay a coin reward
+		// in free spins every wild expands over its reel, mystery flags are replaced, tens or jacks on the first and last reels pay a coin reward
 		double coinRewards = 0;
 		bool wildsExpanded = true, mysteryReplaced = true;
 		CustomCoinRewards rewards = sm._model.GetCustomMechanics<CustomCoinRewards>();

@@ -12,6 +12,11 @@ public class FeaturesTests
 		UiManager.instance.HideLobbyAndLoadSlotMachine(GameSettings.instance._themes[theme]);
 		GameBoot.Until(() => UiManager.instance._state == UiState.SlotMachine && SlotMachine.instance._loaded, 30f);
 		GameBoot.Frames(3f);
+		if (UiManager.instance._currentFullScreenWindow != null) // a window the machine opens (a tournament's bet): Escape closes it
+		{
+			EngineHost.PressKey(KeyCode.Escape);
+			GameBoot.Until(() => UiManager.instance._currentFullScreenWindow == null, 10f);
+		}
 		return SlotMachine.instance;
 	}
 

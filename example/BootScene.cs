@@ -59,6 +59,7 @@ public static class BootScene
 		glm._defaultPaylineFile = Resources.Load<TextAsset>("Tuning/default_paylines");
 		glm._expTextData = Resources.Load<TextAsset>("Tuning/xp_levels");
 		glm._forceResultsData = Resources.Load<TextAsset>("Tuning/force_results");
+		glm._dynamicTuningFile = Resources.Load<TextAsset>("Tuning/dynamic_tuning");
 		glm._prizeDef._prizes = new TreasurePrize[5];
 		for (int i = 0; i < 5; i++)
 		{
@@ -452,6 +453,7 @@ public static class BootScene
 		big._customBigWin._text = Text(big._customBigWin._t.gameObject, "Text");
 		big._customBigWin._extraText = Text(big._customBigWin._t.gameObject, "Extra Text");
 		big._customBigWin._fader = Part<SpriteRenderer>(big._customBigWin._t.gameObject, "Fader");
+		TkButton(big._customBigWin._t.gameObject, "Custom Big Win Button", go, "CustomBigWinOnClick");
 		return go;
 	}
 
@@ -525,7 +527,22 @@ public static class BootScene
 		SlotMachineThemeConfig config = go.GetComponent<SlotMachineThemeConfig>();
 		JsonConvert.PopulateObject(json, config);
 		config._tuningConfig = tuning;
+		// The custom mechanics the theme names, each filled from its serialized fields, in one container.
+		if (config._customMechanicsTypes != null)
+		{
+			config._customMechanicsContainer = Prefab("custom mechanics - " + id.ToLower());
+			for (int i = 0; i < config._customMechanicsTypes.Length; i++)
+				JsonConvert.PopulateObject(config._customMechanicsSerialized[i], config._customMechanicsContainer.AddComponent(typeof(Brain).Assembly.GetType(config._customMechanicsTypes[i])), new JsonSerializerSettings { Converters = { new TextAssetByPath() } });
+		}
 		config._config = new SlotMachineThemeConfig.NewConfig();
+		// The theme's own UI object: the components its data names (bonus symbols, the free spins start screen).
+		string[] uiComponents = Newtonsoft.Json.Linq.JObject.Parse(json)["_themeSpecificUIComponents"]?.ToObject<string[]>();
+		if (uiComponents != null)
+		{
+			config._themeSpecificUIObjectPrefab = Prefab("theme ui - " + id.ToLower(), uiComponents.Select(c => typeof(Brain).Assembly.GetType(c)).ToArray());
+			CustomFreeSpinsStartScreen start = config._themeSpecificUIObjectPrefab.GetComponent<CustomFreeSpinsStartScreen>();
+			if (start != null) start._pickScreenPrefab = PickScreen();
+		}
 		config._music = new FCMusicClip();
 		config._reelStart = new FCSoundClip();
 		config._reelStop = new FCSoundClip();
@@ -569,6 +586,26 @@ public static class BootScene
 		}
 		game._testGameSetup = setup;
 		return go;
+	}
+
+	// A mechanic's text data (a TextAsset field) named in the theme data by its path in Resources.
+	private class TextAssetByPath : JsonConverter<TextAsset>
+	{
+		public override TextAsset ReadJson(JsonReader reader, Type type, TextAsset existing, bool hasExisting, JsonSerializer serializer) { return Resources.Load<TextAsset>((string)reader.Value); }
+		public override void WriteJson(JsonWriter writer, TextAsset value, JsonSerializer serializer) { throw new NotSupportedException(); }
+	}
+
+	// The free spins start screen's choices, one button per multipliers option ("Option x2x3x5"...).
+	private static OptionPickScreen PickScreen()
+	{
+		GameObject go = Prefab("Free Spins Pick Screen", typeof(OptionPickScreen));
+		foreach (FreeSpinsWithMultipliers.Multipliers m in Enum.GetValues(typeof(FreeSpinsWithMultipliers.Multipliers)))
+		{
+			OptionPickScreenButton option = Child(go, "Option " + m, typeof(tk2dButton), typeof(OptionPickScreenButton)).GetComponent<OptionPickScreenButton>();
+			option._pickOptionId = m.ToString();
+			option._multiplier = m;
+		}
+		return go.GetComponent<OptionPickScreen>();
 	}
 
 	// One reel: the window's mask (taking taps and drags), the scrolling background and the symbol
@@ -633,12 +670,14 @@ public static class BootScene
 	// The slot machine that every theme skins: reels of pooled symbols, spin and bet buttons.
 	private static GameObject SlotMachinePrefab()
 	{
-		GameObject go = Prefab("SLOT MACHINE", typeof(SlotMachine), typeof(SymbolCollectionManager), typeof(InformationMessages));
+		GameObject go = Prefab("SLOT MACHINE", typeof(SlotMachine), typeof(SymbolCollectionManager), typeof(InformationMessages), typeof(SymbolAnimationSkinOverrides));
 		SlotMachine sm = go.GetComponent<SlotMachine>();
 		sm._t = go.transform;
 		sm._go = go;
 		sm._symbolCollectionManager = go.GetComponent<SymbolCollectionManager>();
 		sm._symbolCollectionManager._starSymbol = new Symbol { _value = SymbolValue.Xp_Star, _name = "Star" };
+		sm._genericBigWin = Part<BigWinTextSkin>(go, "Generic Big Win");
+		sm._genericBigWin._labels = sm._genericBigWin._freeSpinsLabels = new BigWinTextSkin.RangedLabel[0];
 		sm._reelsHolder = Child(go, "Reels").transform;
 		sm._baseUiZTransform = Child(go, "Base UI Z").transform;
 		TournamentUi(go);

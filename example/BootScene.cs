@@ -908,6 +908,9 @@ public static class BootScene
 	{
 		SlideToggleControl toggle = Part<SlideToggleControl>(parent, name);
 		toggle._knob = Child(toggle.gameObject, "Knob").transform;
+		tk2dButton button = toggle.gameObject.AddComponent<tk2dButton>(); // a touch slides it
+		button.targetObject = toggle.gameObject;
+		button.messageName = "OnClick";
 		return toggle;
 	}
 

@@ -1,7 +1,8 @@
 /// <summary>
 /// One win found by the spin resolver. _payOut is in multiples of the total bet (SlotMachineModel
-/// adds _payOut * bet); _symbolPositions are rows and _reelPositions reels (null for a payline
-/// result, whose cells run reel by reel). Public fields, so the result can be serialized.
+/// adds _payOut * bet); _symbolPositions are rows and _reelPositions reels (on an in-a-row result
+/// one reel per payline cell, reel j for cell j, unless its caller sets its own, as the ways count
+/// does). Public fields, so the result can be serialized.
 /// </summary>
 public class PaylineResult
 {
@@ -42,6 +43,11 @@ public class PaylineResult
 		if (match != PaylineResultMatchType.InARow)
 		{
 			return;
+		}
+		_reelPositions = new int[model._numReels];
+		for (int i = 0; i < _reelPositions.Length; i++)
+		{
+			_reelPositions[i] = i;
 		}
 		PayoutTable table = model._spinResolver._payoutTable;
 		PayoutTable.Entry entry = isGroup ? table.GetPayoutForGroup(groupName) : table.GetPayoutWithDetectionMode(symbol, PayoutTable.DetectionMode.OnLeft);

@@ -28,7 +28,7 @@ public class PaylineSymbolPositions
 	}
 
 	/// <summary>
-	/// The reel symbol of the result's i-th cell: reel _reelPositions[i] (or i on a payline), row
+	/// The reel symbol of the result's i-th cell: reel _reelPositions[i] (or i on a plain line), row
 	/// _symbolPositions[i]. Rows are 0-based on the board, the reel's view has one hidden row
 	/// above, hence the + 1.
 	/// </summary>

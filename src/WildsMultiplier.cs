@@ -73,13 +73,12 @@ public class WildsMultiplier : CustomMechanics
 				continue;
 			}
 			bool usesWild = false;
-			// a payline result's cells run reel by reel and its win is the first _count of them
-			int cells = result._reelPositions != null ? result._reelPositions.Length : Math.Min(result._count, result._symbolPositions.Length);
-			for (int i = 0; i < cells; i++)
+			// the win is the cells on its first _count reels (a payline's run, or a ways run)
+			for (int i = 0; i < result._symbolPositions.Length; i++)
 			{
-				int reel = result._reelPositions != null ? result._reelPositions[i] : i;
+				int reel = result._reelPositions[i];
 				int row = result._symbolPositions[i];
-				if (board[reel, row]._symbolValue != SymbolValue.Hi_Wild)
+				if (reel >= result._count || board[reel, row]._symbolValue != SymbolValue.Hi_Wild)
 				{
 					continue;
 				}

@@ -2,7 +2,7 @@
 // Caching, headless. Resources answers from objects the host registered, then files under
 // EngineHost.ResourcesPath (as TextAssets), then blank placeholders for missing art. An asset bundle is a
 // zip archive of named assets: entries are TextAssets, or the registered object of the same name (for
-// prefabs). WWW does real HTTP (HttpClient) and file:// reads in the background.
+// prefabs). WWW does real HTTP (HttpClient) to this machine only and file:// reads in the background.
 using System;
 using System.Collections.Generic;
 using System.IO;

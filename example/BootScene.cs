@@ -81,7 +81,7 @@ public static class BootScene
 			EngineHost.RegisterResource("ThemeSelectorCards/" + promo, Prefab("Card " + promo, typeof(ThemeSelectorCard)));
 		EngineHost.RegisterResource("LoadableAssets/SLOT MACHINE", SlotMachinePrefab());
 		EngineHost.RegisterResource("Level Up Animation", LevelUpAnimation());
-		EngineHost.BundleAssetBuilder = MachineFromBundle;
+		EngineHost.BundleAssetBuilder = AssetFromBundle;
 
 		foreach (GameObject g in new[] { loading, cameras, brainGo, glmGo }) g.SetActive(true);
 	}
@@ -457,9 +457,9 @@ public static class BootScene
 		return go;
 	}
 
-	// A theme's machine: its config (data from Resources/Themes/<id>.json, reel strips from <id>_tuning).
-	// A downloaded machine's bundle holds its theme config ("slot machine - <id>") and its tuning ("<id>_tuning").
-	private static UnityEngine.Object MachineFromBundle(string entry, TextAsset data, AssetBundle bundle)
+	// What a downloaded bundle's entry becomes: a machine's bundle holds its theme config ("slot machine - <id>")
+	// and its tuning ("<id>_tuning"), a promo's its data ("promo - <id>").
+	private static UnityEngine.Object AssetFromBundle(string entry, TextAsset data, AssetBundle bundle)
 	{
 		string name = Path.GetFileNameWithoutExtension(entry);
 		if (name.StartsWith("promo - ")) return PromoFromBundle(name, data.text);
@@ -521,6 +521,7 @@ public static class BootScene
 		return store;
 	}
 
+	// A theme's machine: its config from the theme's data (json) and its reel strips (tuning), out of Resources or a bundle.
 	private static GameObject Machine(string id, string json, TextAsset tuning)
 	{
 		GameObject go = Prefab("slot machine - " + id.ToLower(), typeof(SlotMachineThemeConfig));

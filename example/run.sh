@@ -13,15 +13,21 @@ mkdir -p "$BUILD_DIR"
 dotnet build example/Example.csproj -nologo -v q -clp:ErrorsOnly >&2
 
 if [ -f stubs/Server/Server.csproj ]; then
+	dotnet build stubs/Server/Server.csproj -nologo -v q -clp:ErrorsOnly >&2
 	# Own session, so that the server and the process dotnet run starts stop together.
-	setsid dotnet run --project stubs/Server < /dev/null > "$BUILD_DIR/server.log" 2>&1 &
+	setsid dotnet run --no-build --project stubs/Server < /dev/null > "$BUILD_DIR/server.log" 2>&1 &
 	server=$!
 	trap 'kill -- -$server 2>/dev/null || true' EXIT
+	# Up when it says it listens (another program on the port would answer too).
 	for _ in $(seq 300); do
-		(echo > "/dev/tcp/127.0.0.1/$GAME_SERVER_PORT") 2>/dev/null && break
-		kill -0 "$server" 2>/dev/null || { echo "server stand-in did not start, see $BUILD_DIR/server.log" >&2; exit 1; }
+		grep -q '^game server stand-in:' "$BUILD_DIR/server.log" 2>/dev/null && break
+		kill -0 "$server" 2>/dev/null || break
 		sleep 0.2
 	done
+	if ! kill -0 "$server" 2>/dev/null || ! grep -q '^game server stand-in:' "$BUILD_DIR/server.log"; then
+		echo "server stand-in did not come up, see $BUILD_DIR/server.log" >&2
+		exit 1
+	fi
 fi
 
 dotnet run --no-build --project example/Example.csproj

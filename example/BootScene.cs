@@ -449,6 +449,7 @@ public static class BootScene
 		big._bigTextTournamentPoints = Child(go, "Tournament Points").transform;
 		big._bigTextTournamentPointsSprite = big._bigTextTournamentPoints.gameObject.AddComponent<tk2dSprite>();
 		big._coinsRoot = Child(go, "Coins").transform;
+		big._coinsLight = Part<Light>(go, "Coins Light");
 		big._customBigWin = new BigWinText.CustomBigWin { _t = Child(go, "Custom Big Win").transform };
 		big._customBigWin._text = Text(big._customBigWin._t.gameObject, "Text");
 		big._customBigWin._extraText = Text(big._customBigWin._t.gameObject, "Extra Text");

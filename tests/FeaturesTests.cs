@@ -58,14 +58,14 @@ public class FeaturesTests
 		GameObject.Find(name).GetComponent<tk2dButton>().SimulateClick();
 	}
 
-	// The player taps the banner: once to skip the count-up, again to close it.
+	// The player taps the banner: once to skip the count-up, again to close it (the next spin may start while it closes).
 	private static void CloseBigWin()
 	{
 		while (BigWinText.instance._isBlockingFlow)
 		{
 			GameBoot.Until(() => BigWinText.instance._isWaitingForInput, 10f);
 			Click("Custom Big Win Button");
-			GameBoot.Frames(1f);
+			GameBoot.Frames(GameBoot.FRAME);
 		}
 	}
 
@@ -128,10 +128,13 @@ public class FeaturesTests
 		Assert.Equal(1, pd.bigWins);
 		Assert.True(sm._model._currentSpinResultSummary._totalPayout >= sm._model.bigWinAmount);
 		Assert.True(pd.numSpins < 9 || sm._model._symbolCollectionManagerModel._forcedWin);
-		// five in a row flies its own banner by; any other big win waits for a tap
-		Assert.True(sm._model._gotBigWin5InARow ? BigWinText.instance._bigText5InARow.gameObject.activeSelf : !BigWinText.instance._isBlockingFlow && !BigWinText.instance._customBigWin._t.gameObject.activeSelf);
+		// five in a row flies its own banner by; any other big win waits for a tap, and goes when the next spin starts
+		Assert.True(sm._model._gotBigWin5InARow ? BigWinText.instance._bigText5InARow.gameObject.activeSelf : !BigWinText.instance._isBlockingFlow);
 
 		for (int i = 0; i < 4; i++) Click("Bet Plus");
+		Spin(sm);
+		Assert.False(BigWinText.instance._customBigWin._t.gameObject.activeSelf);
+		Settle(sm);
 		while (!Brain.instance._xp.WillLevelUp())
 		{
 			Spin(sm);

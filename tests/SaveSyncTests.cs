@@ -77,16 +77,14 @@ public class SaveSyncTests
 	{
 		string folder = Path.Combine(Path.GetTempPath(), "save-tests-" + Guid.NewGuid().ToString("N"));
 		Directory.CreateDirectory(folder);
-		File.WriteAllText(Path.Combine(folder, "player-data.json"), "{\"guid\":\"old\",\"numCoins\":5,\"unlockedMachines\":[\"0\",\"1\"],\"lastDayPlayed\":\"2026-01-10T00:00:00Z\"}");
-		Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", folder);
-		EngineHost.Reset();
+		File.WriteAllText(Path.Combine(folder, "player-data.json"), "{\"guid\":\"old-" + Guid.NewGuid().ToString("N") + "\",\"numCoins\":5,\"unlockedMachines\":[\"0\",\"1\"],\"lastDayPlayed\":\"2026-01-10T00:00:00Z\"}");
 
-		new DataPersister().Start();
+		string device = GameBoot.Start(null, folder);
 		Assert.Equal(new[] { "Zeus", "piratescove" }, DataPersister.instance._data.unlockedMachines.OrderBy(t => t, StringComparer.Ordinal).ToArray());
 		Assert.Equal(new DateTime(2026, 1, 9), DataPersister.instance._data.lastDayPlayed.Date);
 		DataPersister.instance.SaveData();
 
-		new DataPersister().Start();
+		GameBoot.Start(device, folder);
 		Assert.Equal(2, DataPersister.instance._data.unlockedMachines.Count);
 		Assert.Equal(new DateTime(2026, 1, 9), DataPersister.instance._data.lastDayPlayed.Date);
 	}

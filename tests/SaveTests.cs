@@ -1,5 +1,3 @@
-using System;
-using System.IO;
 using UnityEngine;
 using Xunit;
 
@@ -10,20 +8,17 @@ public class SaveTests
 	[Fact]
 	public void NewPlayerIsSavedAndReadBackByTheNextStart()
 	{
-		string folder = Path.Combine(Path.GetTempPath(), "save-tests-" + Guid.NewGuid().ToString("N"));
-		Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", folder);
-		EngineHost.Reset();
-
-		new DataPersister().Start();
+		string device = GameBoot.Start();
+		string folder = Application.persistentDataPath;
 		PersistedData first = DataPersister.instance._data;
+		GameBoot.Until(() => first.guid != null, 10f);
 		first.numCoins += 1234;
-		first.guid = "guid-of-the-first-start";
 		DataPersister.instance.SaveData();
 
-		new DataPersister().Start();
+		GameBoot.Start(device, folder);
 		PersistedData second = DataPersister.instance._data;
 		Assert.NotSame(first, second);
-		Assert.Equal("guid-of-the-first-start", second.guid);
+		Assert.Equal(first.guid, second.guid);
 		Assert.Equal(first.numCoins, second.numCoins);
 		Assert.Equal(first.unlockedMachines, second.unlockedMachines);
 	}

@@ -60,7 +60,7 @@ public class SpinTests
 	}
 
 	[Fact]
-	public void WithFewerCoinsThanTheBetSpaceShowsOutOfCoinsAndDoesNotSpin()
+	public void WithFewerCoinsThanTheBetSpaceShowsOutOfCoinsOpensTheStoreAndDoesNotSpin()
 	{
 		SlotMachineModel model = EnterMachine();
 		PersistedData pd = DataPersister.instance._data;
@@ -68,7 +68,8 @@ public class SpinTests
 		double coins = pd.numCoins;
 
 		EngineHost.PressKey(KeyCode.Space);
-		GameBoot.Frames(3f);
+		GameBoot.Until(() => IAPScreen.instance != null, 5f);
+		GameBoot.Frames(1f);
 
 		Assert.Equal(0, pd.numSpins);
 		Assert.Equal(coins, pd.numCoins);

@@ -117,24 +117,6 @@ public class StoreTests
 		Assert.Empty(pd.owedSkus);
 	}
 
-	[Fact]
-	public void SpinningWithoutTheCoinsForTheBetOpensTheStore()
-	{
-		Boot();
-		GameBoot.Until(() => TuningDataManager.instance._tuningDataDownloaded, 10f);
-		UiManager.instance.HideLobbyAndLoadSlotMachine(GameSettings.instance._themes[0]);
-		GameBoot.Until(() => UiManager.instance._state == UiState.SlotMachine && SlotMachine.instance._loaded, 20f);
-		GameBoot.Frames(3f);
-		PersistedData pd = DataPersister.instance._data;
-		pd.numCoins = SlotMachine.instance._model.GetBetAmount() - 1;
-
-		EngineHost.PressKey(KeyCode.Space);
-		Shown(() => IAPScreen.instance);
-
-		Assert.Equal(0, pd.numSpins);
-		Assert.Equal(SlotMachine.instance._model.GetBetAmount() - 1, pd.numCoins);
-	}
-
 	// The server stand-in's sample promo (stubs/Server/promos.json), scheduled for the test's player only.
 	private static Promo BootWithPromo(System.Action<Promo> play)
 	{

@@ -39,7 +39,9 @@ public class StoreTests
 		PersistedData pd = DataPersister.instance._data;
 		double coins = pd.numCoins;
 		IAPScreen store = OpenStore();
-		Assert.Equal(new[] { "$2.99", "$4.99", "$9.99", "$19.99", "$49.99", "$99.99" }, store._packages.Select(p => p._dollarPrice.text).ToArray());
+		// the tuning's packages but the cheapest, cheapest first, each at the price the billing inventory gave for its SKU
+		Assert.Equal(new[] { "coin2_99", "coin4_99", "coin9_99", "coin19_99", "coin49_99", "coin99_99" }, store._packages.Select(p => p._data.sku).ToArray());
+		Assert.All(store._packages, p => Assert.Equal(IAPManager.instance._skuPrices[p._data.sku], p._dollarPrice.text));
 		// the inventory query at boot is no purchase: its waiter doesn't end it as a store timeout
 		GameBoot.Frames(31f);
 		Assert.Equal(string.Empty, store._errorText.text ?? string.Empty);

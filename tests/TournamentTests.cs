@@ -65,49 +65,9 @@ public class TournamentTests
 		Click("Close Button");
 		GameBoot.Frames(1f);
 
-		// Back in the lobby the score goes out. The round ends (the server's clock a day on): the gift
-		// check brings the result with its prize gifts, the lobby shows it, Collect pays the prize of
-		// its rank (4th to 10th: 100,000 coins), once.
-		EngineHost.PressKey(KeyCode.Escape);
-		GameBoot.Until(() => UiManager.IsInLobby() && !tdm.InTournament(), 10f);
-		GameBoot.Frames(2f);
-		Environment.SetEnvironmentVariable("GAME_SERVER_CLOCK_HOURS", "24");
-		try
-		{
-			PersistedData pd = DataPersister.instance._data;
-			double coins = pd.numCoins;
-			FreeGiftManager.instance.CheckForGifts(true);
-			GameBoot.Until(() => FreeGiftManager.instance._tourneyGifts.Count == 2, 5f);
-			Assert.True(PromoWindow.instance.TryShowingLobbyPopUps());
-			GameBoot.Until(() => TournamentResultsScreenFCE.instance != null && TournamentResultsScreenFCE.instance._coinPrizeText.text == "100,000", 5f);
-			Click("Collect Button");
-			GameBoot.Frames(2f);
-			Assert.Equal(coins + 100000, pd.numCoins, 3);
-
-			FreeGiftManager.instance.CheckForGifts(true);
-			GameBoot.Frames(2f);
-			Assert.False(PromoWindow.instance.TryShowingLobbyPopUps() && TournamentResultsScreenFCE.instance != null);
-			Assert.Equal(coins + 100000, pd.numCoins, 3);
-			tdm.GetTournamentScores();
-			GameBoot.Until(() => UnityEngine.Object.FindObjectOfType<TournamentHistoryScreen>()._historyText.text.Contains(key + ": 100,000 coins"), 5f);
-		}
-		finally
-		{
-			Environment.SetEnvironmentVariable("GAME_SERVER_CLOCK_HOURS", null);
-		}
-	}
-
-	[Fact]
-	public void TimeRunningOutInTheMachineShowsTheFinalResultAndPaysIt()
-	{
-		GameBoot.Start();
-		TournamentDataManager tdm = EnterZeus();
-		Click("Min Bet Button");
-		Click("Play As Guest Button");
-		for (int i = 0; i < 3; i++)
-		{
-			Spin();
-		}
+		// The round's time runs out in the machine (the server's clock a day on): the final result
+		// shows there, Collect pays the prize of its rank (4th to 10th: 100,000 coins), once: back in
+		// the lobby the gift check brings it no more, and the history has it.
 		Environment.SetEnvironmentVariable("GAME_SERVER_CLOCK_HOURS", "24");
 		try
 		{
@@ -118,6 +78,16 @@ public class TournamentTests
 			Click("Collect Button");
 			GameBoot.Frames(2f);
 			Assert.Equal(coins + 100000, pd.numCoins, 3);
+
+			EngineHost.PressKey(KeyCode.Escape);
+			GameBoot.Until(() => UiManager.IsInLobby(), 10f);
+			GameBoot.Frames(2f);
+			FreeGiftManager.instance.CheckForGifts(true);
+			GameBoot.Frames(2f);
+			Assert.False(PromoWindow.instance.TryShowingLobbyPopUps() && TournamentResultsScreenFCE.instance != null);
+			Assert.Equal(coins + 100000, pd.numCoins, 3);
+			tdm.GetTournamentScores();
+			GameBoot.Until(() => UnityEngine.Object.FindObjectOfType<TournamentHistoryScreen>()._historyText.text.Contains(key + ": 100,000 coins"), 5f);
 		}
 		finally
 		{

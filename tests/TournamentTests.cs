@@ -32,7 +32,7 @@ public class TournamentTests
 	}
 
 	[Fact]
-	public void ZeusTournamentScoresAMinimumBetRanksThePlayerAndPaysTheEndedRoundOnce()
+	public void ZeusTournamentScoresAMinimumBetRanksThePlayerAndPaysTheRoundEndedBeforeTheNextStartOnce()
 	{
 		GameBoot.Start();
 		DataPersister.instance._data.lastDayPlayed = System.DateTime.Now; // spun the wheel today
@@ -65,28 +65,34 @@ public class TournamentTests
 		Click("Close Button");
 		GameBoot.Frames(1f);
 
-		// The round's time runs out in the machine (the server's clock a day on): the final result
-		// shows there, Collect pays the prize of its rank (4th to 10th: 100,000 coins), once: back in
-		// the lobby the gift check brings it no more, and the history has it.
+		// Back in the lobby the score goes out, and the player stops. The round ends before the next
+		// start (the server's clock a day on): that start shows the result, Collect pays the prize of
+		// its rank (4th to 10th: 100,000 coins), once; the start after pays nothing more, and the
+		// history has it.
+		EngineHost.PressKey(KeyCode.Escape);
+		GameBoot.Until(() => UiManager.IsInLobby() && !tdm.InTournament(), 10f);
+		GameBoot.Frames(2f);
+		DataPersister.instance.SaveData();
+		string device = Environment.GetEnvironmentVariable("UNITY_DEVICE_ID"), folder = Application.persistentDataPath;
 		Environment.SetEnvironmentVariable("GAME_SERVER_CLOCK_HOURS", "24");
 		try
 		{
+			GameBoot.Start(device, folder);
 			PersistedData pd = DataPersister.instance._data;
 			double coins = pd.numCoins;
-			tdm.EndTournament(true);
-			GameBoot.Until(() => TournamentResultsScreenFCE.instance != null && TournamentResultsScreenFCE.instance._coinPrizeText.text == "100,000", 5f);
+			GameBoot.Until(() => TournamentResultsScreenFCE.instance != null && TournamentResultsScreenFCE.instance._coinPrizeText.text == "100,000", 10f);
 			Click("Collect Button");
 			GameBoot.Frames(2f);
 			Assert.Equal(coins + 100000, pd.numCoins, 3);
+			Assert.Null(GameObject.Find("Collect Button"));
+			DataPersister.instance.SaveData();
 
-			EngineHost.PressKey(KeyCode.Escape);
-			GameBoot.Until(() => UiManager.IsInLobby(), 10f);
-			GameBoot.Frames(2f);
-			FreeGiftManager.instance.CheckForGifts(true);
-			GameBoot.Frames(2f);
-			Assert.False(PromoWindow.instance.TryShowingLobbyPopUps() && TournamentResultsScreenFCE.instance != null);
-			Assert.Equal(coins + 100000, pd.numCoins, 3);
-			tdm.GetTournamentScores();
+			GameBoot.Start(device, folder);
+			GameBoot.Frames(5f);
+			Assert.Null(TournamentResultsScreenFCE.instance);
+			Assert.False(TournamentDataManager.instance.TryShowTournamentResults());
+			Assert.Equal(coins + 100000, DataPersister.instance._data.numCoins, 3);
+			TournamentDataManager.instance.GetTournamentScores();
 			GameBoot.Until(() => UnityEngine.Object.FindObjectOfType<TournamentHistoryScreen>()._historyText.text.Contains(key + ": 100,000 coins"), 5f);
 		}
 		finally

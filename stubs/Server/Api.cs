@@ -302,7 +302,8 @@ public class Api
 	// ------------------------------------------------------------------ gifts, promos, friends
 
 	/// <summary>
-	/// The player's unclaimed gifts, and in json the results of ended tournaments not yet told.
+	/// The player's unclaimed gifts, and in json the results of ended tournaments not yet told, or
+	/// told again while their gifts are unclaimed.
 	/// </summary>
 	private string Gifts(Req r)
 	{
@@ -310,7 +311,8 @@ public class Api
 		foreach (KeyValuePair<string, Dictionary<string, Score>> e in _scores)
 		{
 			Score s;
-			if (r.guid != null && e.Value.TryGetValue(r.guid, out s) && !s.reported && RoundOf(e.Key) != null && Ended(e.Key))
+			if (r.guid != null && e.Value.TryGetValue(r.guid, out s) && RoundOf(e.Key) != null && Ended(e.Key)
+				&& (!s.reported || GiftsOf(r.guid).Any(g => g.isTournament && g.giftSource == e.Key && !g.claimed)))
 			{
 				results[e.Key] = Result(e.Key, r.guid);
 				s.reported = true;

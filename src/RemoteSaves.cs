@@ -360,7 +360,8 @@ public class RemoteSaves : MonoBehaviour
 			{
 				noInternet.HideImmediately();
 			}
-			if (Brain.FullyLoaded && UiManager.instance != null)
+			// One dialog: another answer may come before the dialog has shown.
+			if (Brain.FullyLoaded && UiManager.instance != null && NewVersionAvailableDialog.instance == null)
 			{
 				PersistedDataLog log = DataPersister.instance._log;
 				if (_forceUpdate || _versionRequired > CLIENT_VERSION)

@@ -97,4 +97,16 @@ public class OptionsTests
 		Assert.True(AgeGateScreen.instance._shown);
 		Assert.False(log.seenAgeGateScreen);
 	}
+
+	[Fact]
+	public void AForcedUpdateOpensOneNewVersionDialog()
+	{
+		GameBoot.Start();
+		OpenOptions().ForceUpdate();
+		// the check made once loaded and another answer before the dialog has shown
+		RemoteSaves.instance.CheckConnection(null);
+		GameBoot.Until(() => NewVersionAvailableDialog.instance != null && NewVersionAvailableDialog.instance.Shown(), 5f);
+		Object.DestroyImmediate(GameObject.Find("New Version Available Dialog(Clone)"));
+		Assert.Null(GameObject.Find("New Version Available Dialog(Clone)")); // none behind it
+	}
 }

@@ -1,9 +1,7 @@
-// Stand-in for the Adjust attribution SDK (com.adjust.sdk), headless and offline: start and
-// trackEvent are only recorded (Adjust.Started, Adjust.TrackedEvents), and start reports an organic
-// install to the config's attribution delegate on the next frame (as the real one answers later,
-// never inside start).
+// Stand-in for the Adjust attribution SDK (com.adjust.sdk), headless and offline: trackEvent does
+// nothing, and start reports an organic install to the config's attribution delegate on the next
+// frame (as the real one answers later, never inside start).
 using System;
-using System.Collections.Generic;
 using UnityEngine;
 
 namespace com.adjust.sdk
@@ -54,19 +52,13 @@ namespace com.adjust.sdk
 
 	public static class Adjust
 	{
-		/// <summary>The config of the last start, or null.</summary>
-		public static AdjustConfig Started { get; private set; }
-		public static readonly List<AdjustEvent> TrackedEvents = new List<AdjustEvent>();
-
 		public static void start(AdjustConfig config)
 		{
-			Started = config;
 			new GameObject("Adjust").AddComponent<AdjustAttributionSender>()._config = config;
 		}
 
 		public static void trackEvent(AdjustEvent adjustEvent)
 		{
-			TrackedEvents.Add(adjustEvent);
 		}
 	}
 

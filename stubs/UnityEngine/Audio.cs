@@ -15,14 +15,6 @@ namespace UnityEngine
     public class AudioClip : Object
     {
         public float length { get; private set; }
-
-        public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
-        {
-            AudioClip c = new AudioClip();
-            c.name = name;
-            c.length = frequency > 0 ? (float)lengthSamples / frequency : 0f;
-            return c;
-        }
     }
 
     public class AudioSource : Behaviour

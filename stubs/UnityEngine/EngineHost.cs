@@ -76,8 +76,6 @@ namespace UnityEngine
 
         // Input.GetKeyDown is true in the next frame stepped, GetKeyUp in the frame after.
         public static void PressKey(KeyCode key) { Input._pendingKeys.Add(key); }
-        // Input.GetMouseButtonDown(button) is true in the next frame stepped.
-        public static void PressMouseButton(int button) { Input._pendingMouse.Add(button); }
 
         // Destroys every object (OnDisable/OnDestroy sent), forgets resources, coroutines, time and input.
         public static void Reset()
@@ -87,7 +85,7 @@ namespace UnityEngine
             _resources.Clear(); Resources._loaded.Clear(); Caching.CleanCache();
             Time._time = Time._unscaledTime = Time._levelLoadTime = 0f; Time._deltaTime = 0.02f; Time._frameCount = 0;
             Time.maximumDeltaTime = 0.3333333f;
-            Input._pendingKeys.Clear(); Input._pendingMouse.Clear(); Input.NextFrame(); Input.NextFrame();
+            Input._pendingKeys.Clear(); Input.NextFrame(); Input.NextFrame();
             TouchCount = 0; QuitRequested = false;
             Application.ResetState();
         }
@@ -205,18 +203,17 @@ namespace UnityEngine
     public static class Input
     {
         internal static HashSet<KeyCode> _pendingKeys = new HashSet<KeyCode>(), _down = new HashSet<KeyCode>(), _up = new HashSet<KeyCode>();
-        internal static HashSet<int> _pendingMouse = new HashSet<int>(), _mouseDown = new HashSet<int>();
 
         public static bool GetKeyDown(KeyCode key) { return _down.Contains(key); }
         public static bool GetKeyDown(string name) { KeyCode k; return Enum.TryParse(name, true, out k) && _down.Contains(k); }
         public static bool GetKeyUp(KeyCode key) { return _up.Contains(key); }
-        public static bool GetMouseButtonDown(int button) { return _mouseDown.Contains(button); }
+        // Headless nobody clicks a mouse.
+        public static bool GetMouseButtonDown(int button) { return false; }
         public static int touchCount { get { return EngineHost.TouchCount; } }
 
         internal static void NextFrame()
         {
             _up = _down; _down = _pendingKeys; _pendingKeys = new HashSet<KeyCode>();
-            _mouseDown = _pendingMouse; _pendingMouse = new HashSet<int>();
         }
     }
 

@@ -63,8 +63,6 @@ namespace UnityEngine
     {
         private static System.Random _rng = new System.Random();
 
-        public static void InitState(int seed) { _rng = new System.Random(seed); }
-
         // Float range: both ends inclusive.
         public static float Range(float min, float max) { return min + (max - min) * value; }
 

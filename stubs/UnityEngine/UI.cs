@@ -29,7 +29,6 @@ namespace UnityEngine
 namespace UnityEngine.Events
 {
     public delegate void UnityAction();
-    public delegate void UnityAction<T0>(T0 arg0);
 
     [Serializable]
     public class UnityEvent
@@ -43,21 +42,6 @@ namespace UnityEngine.Events
         public void Invoke()
         {
             foreach (UnityAction call in _calls.ToArray()) call();
-        }
-    }
-
-    [Serializable]
-    public abstract class UnityEvent<T0>
-    {
-        private readonly List<UnityAction<T0>> _calls = new List<UnityAction<T0>>();
-
-        public void AddListener(UnityAction<T0> call) { _calls.Add(call); }
-        public void RemoveListener(UnityAction<T0> call) { _calls.Remove(call); }
-        public void RemoveAllListeners() { _calls.Clear(); }
-
-        public void Invoke(T0 arg0)
-        {
-            foreach (UnityAction<T0> call in _calls.ToArray()) call(arg0);
         }
     }
 }

@@ -186,8 +186,8 @@ namespace UnityEngine
         public TextureWrapMode wrapMode;
     }
 
-    // Keeps a real Color32 pixel buffer. LoadImage reads the size from a PNG or JPEG header and does not
-    // decode the picture (the pixels become transparent black).
+    // Keeps a real Color32 pixel buffer. LoadImage takes any bytes and decodes nothing: the texture keeps
+    // its size and pixels (no job reads a loaded picture's size).
     public class Texture2D : Texture
     {
         private Color32[] _pixels;
@@ -223,43 +223,7 @@ namespace UnityEngine
             if (makeNoLongerReadable) _readable = false;
         }
 
-        public bool LoadImage(byte[] data)
-        {
-            int w, h;
-            if (!ReadImageSize(data, out w, out h)) return false;
-            Resize(w, h);
-            _readable = true;
-            return true;
-        }
-
-        private static bool ReadImageSize(byte[] d, out int w, out int h)
-        {
-            w = h = 0;
-            if (d == null) return false;
-            if (d.Length >= 24 && d[0] == 0x89 && d[1] == 'P' && d[2] == 'N' && d[3] == 'G')
-            {
-                w = (d[16] << 24) | (d[17] << 16) | (d[18] << 8) | d[19];
-                h = (d[20] << 24) | (d[21] << 16) | (d[22] << 8) | d[23];
-                return w > 0 && h > 0;
-            }
-            if (d.Length < 4 || d[0] != 0xFF || d[1] != 0xD8) return false;
-            int i = 2;
-            while (i + 9 < d.Length)
-            {
-                if (d[i] != 0xFF) { i++; continue; }
-                byte m = d[i + 1];
-                int len = (d[i + 2] << 8) | d[i + 3];
-                // SOF0..SOF15 carry the frame size, except DHT (C4), JPG (C8) and DAC (CC).
-                if (m >= 0xC0 && m <= 0xCF && m != 0xC4 && m != 0xC8 && m != 0xCC)
-                {
-                    h = (d[i + 5] << 8) | d[i + 6];
-                    w = (d[i + 7] << 8) | d[i + 8];
-                    return w > 0 && h > 0;
-                }
-                i += 2 + len;
-            }
-            return false;
-        }
+        public bool LoadImage(byte[] data) { return data != null; }
 
         // Shelf-packs the textures into this one (power-of-two size up to maximumAtlasSize, shrinking them
         // when they do not fit) and returns each one's rectangle in UV space; null if one is not readable.

@@ -19,15 +19,14 @@ if [ -f stubs/Server/Server.csproj ]; then
 	server=$!
 	trap 'kill -- -$server 2>/dev/null || true' EXIT
 	# Up when it says it listens (another program on the port would answer too).
-	for _ in $(seq 300); do
+	for i in $(seq 300); do
 		grep -q '^game server stand-in:' "$BUILD_DIR/server.log" 2>/dev/null && break
-		kill -0 "$server" 2>/dev/null || break
+		if ! kill -0 "$server" 2>/dev/null || [ "$i" = 300 ]; then
+			echo "server stand-in did not come up, see $BUILD_DIR/server.log" >&2
+			exit 1
+		fi
 		sleep 0.2
 	done
-	if ! kill -0 "$server" 2>/dev/null || ! grep -q '^game server stand-in:' "$BUILD_DIR/server.log"; then
-		echo "server stand-in did not come up, see $BUILD_DIR/server.log" >&2
-		exit 1
-	fi
 fi
 
 dotnet run --no-build --project example/Example.csproj

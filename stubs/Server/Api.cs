@@ -312,7 +312,7 @@ public class Api
 		{
 			Score s;
 			if (r.guid != null && e.Value.TryGetValue(r.guid, out s) && RoundOf(e.Key) != null && Ended(e.Key)
-				&& (!s.reported || GiftsOf(r.guid).Any(g => g.isTournament && g.giftSource == e.Key && !g.claimed)))
+				&& (!s.reported || PrizeGifts(r.guid, e.Key).Any(g => !g.claimed)))
 			{
 				results[e.Key] = Result(e.Key, r.guid);
 				s.reported = true;
@@ -327,6 +327,12 @@ public class Api
 	{
 		List<FreeGifts> gifts;
 		return guid != null && _gifts.TryGetValue(guid, out gifts) ? gifts : new List<FreeGifts>();
+	}
+
+	/// <summary>The player's prize gifts of a tournament round.</summary>
+	private IEnumerable<FreeGifts> PrizeGifts(string guid, string key)
+	{
+		return GiftsOf(guid).Where(g => g.isTournament && g.giftSource == key);
 	}
 
 	/// <summary>
@@ -499,13 +505,13 @@ public class Api
 		{
 			_gifts[guid] = new List<FreeGifts>();
 		}
-		if (pay != null && !_gifts[guid].Any(g => g.isTournament && g.giftSource == key))
+		if (pay != null && !PrizeGifts(guid, key).Any())
 		{
 			_gifts[guid].Add(new FreeGifts { guid = guid, giftGuid = Guid.NewGuid().ToString("N"), prizeId = (int)TreasurePrizeType.CoinVariableAmount, quantity = (ulong)pay.coins, isTournament = true, giftSource = key, giftDescription = "Tournament prize" });
 			_gifts[guid].Add(new FreeGifts { guid = guid, giftGuid = Guid.NewGuid().ToString("N"), prizeId = (int)TreasurePrizeType.ExperienceVariableAmount, quantity = (ulong)pay.xp, isTournament = true, giftSource = key, giftDescription = "Tournament prize" });
 			Write("gifts.json", _gifts);
 		}
-		var gifts = new FreeGiftResponse { guid = guid, freeGifts = _gifts[guid].Where(g => g.isTournament && g.giftSource == key).ToList() };
+		var gifts = new FreeGiftResponse { guid = guid, freeGifts = PrizeGifts(guid, key).ToList() };
 		return new TournamentUserScore { key = key, final = final, coinPrize = pay == null ? 0 : pay.coins, xpPrize = pay == null ? 0 : pay.xp, gifts = JsonWriter.Serialize(gifts) };
 	}
 

@@ -108,16 +108,16 @@ public class RemoteSaves : MonoBehaviour
 	void Start()
 	{
 		CheckConnection(null);
-		StartCoroutine(CheckConnectionWhenLoadedCor());
+		StartCoroutine(WhenFullyLoaded(() => CheckConnection(null)));
 	}
 
-	private IEnumerator CheckConnectionWhenLoadedCor()
+	private static IEnumerator WhenFullyLoaded(Action then)
 	{
 		while (!Brain.FullyLoaded)
 		{
 			yield return null;
 		}
-		CheckConnection(null);
+		then();
 	}
 
 	// ------------------------------------------------------------------ requests
@@ -277,16 +277,7 @@ public class RemoteSaves : MonoBehaviour
 	public void ShowDeviceGuidConflictScreen()
 	{
 		_ApiLocked = true;
-		StartCoroutine(ShowDeviceGuidConflictScreenCor());
-	}
-
-	private IEnumerator ShowDeviceGuidConflictScreenCor()
-	{
-		while (!Brain.FullyLoaded)
-		{
-			yield return null;
-		}
-		UiManager.instance.ShowDeviceGuidConflictScreen();
+		StartCoroutine(WhenFullyLoaded(() => UiManager.instance.ShowDeviceGuidConflictScreen()));
 	}
 
 	/// <summary>

@@ -34,7 +34,7 @@ public class TournamentTests
 	[Fact]
 	public void ZeusTournamentScoresAMinimumBetRanksThePlayerAndPaysTheRoundEndedBeforeTheNextStartOnce()
 	{
-		GameBoot.Start();
+		string device = GameBoot.Start();
 		DataPersister.instance._data.lastDayPlayed = System.DateTime.Now; // spun the wheel today
 		TournamentDataManager tdm = EnterZeus();
 		string key = TournamentDataManager._data.key;
@@ -73,7 +73,7 @@ public class TournamentTests
 		GameBoot.Until(() => UiManager.IsInLobby() && !tdm.InTournament(), 10f);
 		GameBoot.Frames(2f);
 		DataPersister.instance.SaveData();
-		string device = Environment.GetEnvironmentVariable("UNITY_DEVICE_ID"), folder = Application.persistentDataPath;
+		string folder = Application.persistentDataPath;
 		Environment.SetEnvironmentVariable("GAME_SERVER_CLOCK_HOURS", "24");
 		try
 		{

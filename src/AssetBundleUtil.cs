@@ -222,8 +222,8 @@ public static class AssetBundleUtil
         }
         public void Deserialize(string data)
         {
-            string[] parts = data.Split('_');
-            if (parts.Length != 6) throw new System.Exception(string.Format("Invalid length of file({0}), cannot proceed with upload",data));
+            string[] parts = data.Split('.');
+            if (parts.Length != 7) throw new System.Exception(string.Format("Invalid length of file({0}), cannot proceed with upload",data));
 
             this.type = parts[0];
             this.season = parts[1];

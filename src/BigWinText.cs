@@ -272,7 +272,7 @@ public class BigWinText : MonoBehaviour
 
 		// The banner slides to the last computed end position over the same 0.3 s that the wait
 		// below lasts.
-		HOTween.To(bigWin.transform, 0.3f, new TweenParms().Prop("position", _bigWinEndPos).Ease(EaseType.Linear));
+		Tweener hideTween = HOTween.To(bigWin.transform, 0.3f, new TweenParms().Prop("position", _bigWinEndPos).Ease(EaseType.Linear));
 
 		if (bigWin == _bigTextBigWin)
 		{
@@ -286,12 +286,21 @@ public class BigWinText : MonoBehaviour
 		
 		
 		
-		_coinsLight.enabled = false;
+		if (_coinsLight != null) { _coinsLight.enabled = false; }
 
-		// Wait for animation
-		yield return new WaitForSeconds(0.3f);
+		// Wait for animation, unless the same banner is shown again meanwhile
+		float hideEndTime = Time.time + 0.3f;
+		while (Time.time < hideEndTime)
+		{
+			if (bigWin == _currentBigWin)
+			{
+				hideTween.Kill();
+				yield break;
+			}
+			yield return null;
+		}
 		
-		bigWin.gameObject.SetActive(false);
+		if (bigWin != _currentBigWin) { bigWin.gameObject.SetActive(false); }
 		yield break;
 	}
 
@@ -854,7 +863,7 @@ public class BigWinText : MonoBehaviour
 		{
 			if (_currentBigWin == null)
 			{
-				FinalizeBigWinAnimation();
+				FinalizeCustomBannerAnimation();
 				yield break;
 			}
 			yield return 1;
@@ -883,7 +892,7 @@ public class BigWinText : MonoBehaviour
 		
 		if (_currentBigWin == null)
 		{
-			FinalizeBigWinAnimation();
+			FinalizeCustomBannerAnimation();
 			yield break;
 		}
 		
@@ -896,7 +905,7 @@ public class BigWinText : MonoBehaviour
 			{
 				if (_currentBigWin == null)
 				{
-					FinalizeBigWinAnimation();
+					FinalizeCustomBannerAnimation();
 					yield break;
 				}
 				yield return 1;
@@ -910,7 +919,7 @@ public class BigWinText : MonoBehaviour
 		
 		if (_currentBigWin == null)
 		{
-			FinalizeBigWinAnimation();
+			FinalizeCustomBannerAnimation();
 			yield break;
 		}
 		
@@ -927,7 +936,7 @@ public class BigWinText : MonoBehaviour
 		yield return StartCoroutine(s3.WaitForCompletion());
 		if (_currentBigWin == null)
 		{
-			FinalizeBigWinAnimation();
+			FinalizeCustomBannerAnimation();
 			yield break;
 		}
 

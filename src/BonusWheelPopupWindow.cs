@@ -76,8 +76,8 @@ public class BonusWheelPopupWindow : MonoBehaviour
 		string encodedPost = JsonWriter.Serialize(_fbPost);
 		if (!string.IsNullOrEmpty(encodedPost))
 		{
-	        // Base64 of the UTF-8 JSON goes straight into the query string; the standard alphabet
-	        // may include '+', '/' and '=' unescaped.
+	        // Base64 of the UTF-8 JSON goes into the query string; the standard alphabet
+	        // may include '+', '/' and '=', so it is escaped when the link is built.
 	        encodedPost = HelperMethods.Base64EncodeUtf8(encodedPost);
 			
 			FC.Debug.Log("BonusWheel: " + encodedPost);
@@ -89,7 +89,7 @@ public class BonusWheelPopupWindow : MonoBehaviour
 		}
 
 		string link = @"http://apps.facebook.com/sample-app/?action=feed&postData="
-			+ encodedPost;
+			+ Uri.EscapeDataString(encodedPost);
 
 		string name = "Share the Loot!";
 		string linkCaption = "Click this to get a coin gift!";

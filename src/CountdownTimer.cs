@@ -89,6 +89,8 @@ public class CountdownTimer : MonoBehaviour {
     }
 
     public void StopTimer() {
+        _running = false;
+        _onTimerFinishedCb = null;
         _timerText.text = "00:00:00";
     }
 

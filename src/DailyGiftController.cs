@@ -24,7 +24,7 @@ public class DailyGiftController : MonoBehaviour
 	/// is known.
 	/// </summary>
 	public DateTime _nextCollectionTime = DateTime.MinValue ;
-    public DateTime _NextCollectionTime { get { return _nextCollectionTime.ToUniversalTime(); } }
+    public DateTime _NextCollectionTime { get { return _nextCollectionTime; } }
 
 	protected float _prevUpdateSec;
 	public string _displayTextValue = "COLLECT!";
@@ -61,7 +61,7 @@ public class DailyGiftController : MonoBehaviour
 		DataPersister.instance.AddOnDataLoadedCallback((PersistedData pd) =>
 		{
 			// Data has loaded, restore the time from the prior collection
-			_nextCollectionTime = pd.lastDayPlayed.AddDays(1).ToUniversalTime();
+			_nextCollectionTime = pd.lastDayPlayed.AddDays(1);
 		});
         
         TuningDataManager.instance.AddOnGotTuningDataCallback((TuningData td) =>

@@ -3,8 +3,16 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-public class BonusesTests
+public class BonusesTests : IDisposable
 {
+	private readonly string _timeZone = Environment.GetEnvironmentVariable("TZ");
+
+	public void Dispose()
+	{
+		Environment.SetEnvironmentVariable("TZ", _timeZone);
+		TimeZoneInfo.ClearCachedData();
+	}
+
 	// The bottom bar's display button (CollectBonuses) opens the tally window; its Collect pays.
 	private static double CollectThroughTheWindow()
 	{
@@ -21,6 +29,9 @@ public class BonusesTests
 	[Fact]
 	public void DailyGiftAndHourlyBonusArePaidWhenDueAndTheirTimersRestart()
 	{
+		// a player three hours east of UTC
+		Environment.SetEnvironmentVariable("TZ", "Europe/Moscow");
+		TimeZoneInfo.ClearCachedData();
 		GameBoot.Start();
 		GameBoot.Until(() => ServerTimeManager.instance._hasServerTime && TuningDataManager.instance._tuningDataDownloaded, 60f);
 		PersistedData pd = DataPersister.instance._data;
@@ -34,6 +45,9 @@ public class BonusesTests
 		Assert.Equal(3, pd.daysPlayedInARow);
 		Assert.Equal(today, pd.lastDayPlayed.Date);
 		Assert.False(DailyGiftController.instance._IsGiftReady);
+		// the next one at the player's midnight
+		DateTime midnight = today.AddDays(1);
+		Assert.InRange(ServerTimeManager.instance.GetServerTimeLocal() + DailyGiftController.instance.TimeToNextGift(), midnight.AddSeconds(-1), midnight.AddSeconds(1));
 
 		// a new player's first hourly bonus is not due yet: nothing opens
 		DailyHourlyGiftController._instance.CollectBonuses();

@@ -80,6 +80,13 @@ public class DownloadManager : MonoBehaviour
 	public void DeletePromoFolder()
 	{
 		DeleteDirectory("bundles/");
+		foreach (string key in new List<string>(this._downloads.Keys))
+		{
+			if (key.StartsWith("bundles/", StringComparison.Ordinal))
+			{
+				this._downloads.Remove(key);
+			}
+		}
 	}
 
 	public static string GetThemePackageFilename(string theme)

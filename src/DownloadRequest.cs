@@ -154,6 +154,7 @@ public class DownloadRequest
             }
             this._assetBundle = www.assetBundle;
 		}
+		this._loadingAssetBundle = false;
 		FC.Debug.Log("loaded asset bundle: " + this._path);
         // The set calls each distinct callback once, even when several sources share the same
         // delegate, including the shared no-op.

@@ -297,7 +297,9 @@ public class DownloadingAndErrorDialog : FullScreenWindow
 		_dialogStartedTime = Time.time;
 		_nextCheckTime = Time.time + 5;
 
-		SetDialogState(_dialogState, _internalError, _onOneButtonPressed, _mainText == null ? string.Empty : _mainText.text);
+		SetDialogState(_dialogState, _internalError, _onOneButtonPressed, _oneButtonText == null ? null : _oneButtonText.text,
+			_mainText == null ? string.Empty : _mainText.text, _title == null ? null : _title.text, _stillShowTopBar,
+			_twoButtonText1.text, _twoButtonText2.text, _onTwoButtonPressed1, _onTwoButtonPressed2);
 	}
 
 	void OnPress_GetHelp()

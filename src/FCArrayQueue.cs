@@ -30,7 +30,7 @@ public class FCArrayQueue<T> where T : class
 			return null;
 		}
 
-		return _queue [_currentNewestIdx];
+		return _queue [(_currentNewestIdx + _maxSize - 1) % _maxSize];
 	}
 
 	public bool Enqueue(T obj)

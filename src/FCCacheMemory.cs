@@ -61,7 +61,9 @@ public class FCCacheMemory<T> where T : class
         FCLRUCacheObject<T> curObj = _cache[_cacheIdx];
         if(curObj != null)
         {
-            _cacheDict.Remove(curObj._key);
+            FCLRUCacheObject<T> mapped;
+            if(_cacheDict.TryGetValue(curObj._key, out mapped) && mapped == curObj)
+                _cacheDict.Remove(curObj._key);
             if(_objectRemovedCallback != null)
                 _objectRemovedCallback(curObj._obj);
         }

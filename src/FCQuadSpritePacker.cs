@@ -1,4 +1,5 @@
 using System;
+using System.Threading;
 using UnityEngine;
 using System.Collections.Generic;
 
@@ -24,6 +25,7 @@ public class FCQuadSpritePacker
 
 	List<FCQuadSprite> _sprites = new List<FCQuadSprite>();
 	Texture2D _packedTex;
+	SynchronizationContext _mainContext = SynchronizationContext.Current;
 
 	public FCQuadSpritePacker (float cols, float rows, bool variableWidth, bool variableHeight, float maxWidth = 0, float maxHeight = 0)
 	{
@@ -56,9 +58,18 @@ public class FCQuadSpritePacker
 	}
 
 	/// <summary>
-	/// Runs on the finalizer thread, where calls to Unity objects may not be allowed.
+	/// Runs on the finalizer thread, where calls to Unity objects may not be allowed, so the
+	/// release is posted to the context of the thread that made the packer.
 	/// </summary>
 	~FCQuadSpritePacker()
+	{
+		if (_mainContext != null)
+		{
+			_mainContext.Post (state => ReleaseTextures (), null);
+		}
+	}
+
+	void ReleaseTextures()
 	{
 		DestroyOriginalTextures ();
 

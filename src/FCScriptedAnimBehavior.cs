@@ -102,8 +102,8 @@ public class FCScriptedAnimBehavior : MonoBehaviour
             {
                 // t is computed before time advances, so the first frame samples the curve at 0.
                 // The last sample can pass 1, e.g. 0.98 followed by 1.01. A zero _time makes t
-                // infinite and ends after one frame.
-                t = time / anim._time;
+                // 1 and ends after one frame.
+                t = anim._time > 0 ? time / anim._time : 1f;
                 time += Time.deltaTime;
 
                 if (anim._coordinatesType == FCScriptAnimCoordinatesType.World)

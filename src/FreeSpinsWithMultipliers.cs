@@ -111,7 +111,7 @@ public class FreeSpinsWithMultipliers: CustomMechanics
                 _wildsMulitiplier.ApplyMultiplier(results, spins);
             }
         }
-        else if (_nonFreeSpinMultiplier)
+        else if (_nonFreeSpinMultiplier && _wildsMulitiplier != null)
         {
             _wildsMulitiplier.ApplyMultiplier(results, 0);
         }

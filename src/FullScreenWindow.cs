@@ -157,20 +157,20 @@ public class FullScreenWindow : MonoBehaviour, iWindow
         }
         else
         {
-            // A queue reverses the popped items on the way out, then reverses them again on the
-            // way back, restoring the original order.
-            Queue<iWindow> lQueue = new Queue<iWindow>();
+            // A temporary stack reverses the popped items on the way out, then reverses them again
+            // on the way back, restoring the original order.
+            Stack<iWindow> lStack = new Stack<iWindow>();
             while (stack.Count > 0 && stack.Peek() != window)
             {
-                lQueue.Enqueue(stack.Pop());
+                lStack.Push(stack.Pop());
             }
 
             if (stack.Count > 0)
                 stack.Pop();
 
-            while (lQueue.Count > 0)
+            while (lStack.Count > 0)
             {
-                stack.Push(lQueue.Dequeue());
+                stack.Push(lStack.Pop());
             }
         }
     }

@@ -100,13 +100,14 @@ public class GenericBigWinSounds : MonoBehaviour
 
     private void OnAfterSpinResultCalculation(List<PaylineResult> results, SpinResultSummary summary)
     {
-        // Spins that award free spins or minigame plays play no tier here.
-        if (summary._freeSpins != 0 || summary._minigamePlays != 0)
+        // Spins that award minigame plays play no tier here; spins that award free spins play
+        // none unless _playSoundOnFreeSpinsAvailable is set.
+        if (summary._minigamePlays != 0)
         {
             return;
         }
         
-        if (_playSoundOnFreeSpinsAvailable)
+        if (summary._freeSpins != 0 && !_playSoundOnFreeSpinsAvailable)
         {
             return;
         }

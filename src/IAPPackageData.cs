@@ -46,7 +46,7 @@ public class IAPPackageData: System.IEquatable<IAPPackageData>
 	public float GetValueAddCoinAmount()
 	{
 		float rawPackageCoins = GetRawFinalCoinAmount();
-		float bonusCoins = rawPackageCoins * percentSaleBonus;
+		float bonusCoins = rawPackageCoins + baseCreditAmount * percentSaleBonus;
 		return bonusCoins - rawPackageCoins;
 	}
 

@@ -169,8 +169,8 @@ public class KeyManagerWindow : FullScreenWindow
 	{
 		if (_iconInstance != null)
 		{
-			// Only the Transform component is destroyed here, not its GameObject.
-			Destroy(_iconInstance);
+			// The whole icon GameObject is destroyed here, not just its Transform.
+			Destroy(_iconInstance.gameObject);
 		}
 		
 		_iconInstance = Utils.InstantiateAsChild(prefab, _themeIconRoot);

@@ -432,7 +432,7 @@ public class LevelUpAnimationNew : MonoBehaviour
       if (!chest._wasPicked)
       {
         // Each call advances _numChestsPicked, so the remaining chests take the remaining prizes
-        // in order; the last pick starts ShowAllPrizes.
+        // in order; the pick that reaches _numOfPrizesToPick starts ShowAllPrizes.
         ChestButtonClicked(chest);
       }
     }
@@ -470,7 +470,7 @@ public class LevelUpAnimationNew : MonoBehaviour
     // Already chosen all prizes. Time for glory!
     _numChestsPicked++;
     // Non-winning prizes stay hidden unless the accept button opens the rest.
-    if (_numChestsPicked >= _model._numOfPrizesToPick)
+    if (_numChestsPicked == _model._numOfPrizesToPick)
     {
       // Disable all chests.
       foreach (TreasureChestButton chest in _chests)
@@ -503,6 +503,12 @@ public class LevelUpAnimationNew : MonoBehaviour
     p._wasPicked = true;
 
     StartCoroutine(ShowPrize(i, chestButton._t));
+
+    // Chests past the winning count only show their prize.
+    if (i >= _winningPrizes.Count)
+    {
+      yield break;
+    }
 
     // Placed at the view's position before the view is moved by ShowPrize.
     _winningPrizes[i].transform.position = _prizeViews[i].transform.position;

@@ -145,9 +145,9 @@ public class LobbyBottomBar : MonoBehaviour
 
     protected void Initialize()
     {
-        // Uses the world position from after scaling, yet Show and Hide tween the local position
-        // toward it and toward _initialPos + _hideOffset.
-        _initialPos = new Vector2(_rect.position.x, _rect.position.y);
+        // Uses the local position from after scaling, which Show and Hide tween the local position
+        // toward, along with _initialPos + _hideOffset.
+        _initialPos = new Vector2(_rect.localPosition.x, _rect.localPosition.y);
         _initialized = true;
         // Unsubscribes so a later re-initialization of the scaler does not recapture the position.
         _scaler._onInitialized -= Initialize;

@@ -44,6 +44,12 @@ public class LobbyBottomBarFriendBonusTab : LobbyBottomBarComponent {
 		SocialNetworkFacebook._onFbConnected += SocialNetworkFacebook__onFbConnected;
 	}
 
+	void OnDestroy() {
+		Bonus.instance._onBonusCollected -= Bonus_onCollected;
+		Bonus.instance._onBonusReady -= Bonus_onReady;
+		SocialNetworkFacebook._onFbConnected -= SocialNetworkFacebook__onFbConnected;
+	}
+
 	void SocialNetworkFacebook__onFbConnected() {
 		if (Bonus.instance._IsBonusReady) {
 			Bonus_onReady();

@@ -83,6 +83,11 @@ public class LobbyBottomBarUnified : LobbyBottomBarComponent
 
     void OnDestroy()
     {
+        if(_externalParent != null)
+        {
+            if(HelperMethods.IsApplicationPlaying()) Destroy(_externalParent.gameObject);
+            else DestroyImmediate(_externalParent.gameObject);
+        }
     }   
 
     public void ChestBoxInviteButtonPressed()

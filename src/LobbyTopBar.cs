@@ -145,9 +145,9 @@ public class LobbyTopBar : MonoBehaviour
 		HOTween.To(_creditBalance.transform, 0.2f, 
 			new TweenParms().Prop("localScale", new Vector3(1f, 1f, 1f))
 			.Ease(EaseType.Linear));
-		if (_infoButton != null)
+		if (_collectionButton != null)
 		{
-			_infoButton.gameObject.SetActive(false);
+			_collectionButton.gameObject.SetActive(true);
 		}
 	}
 

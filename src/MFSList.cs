@@ -16,22 +16,21 @@ public class MFSList : ScrollableAreaWithPool<MFSListItem, MFSListUser>
     private List<MFSListUser> _searchResult = new List<MFSListUser>();
 
     /// <summary>
-    /// Non-empty search results replace the full list. A search with no matches falls back to
-    /// _items here.
+    /// Search results replace the full list while a search is shown, even when they are empty.
     /// </summary>
     private List<MFSListUser> _datasList
     {
         get
         {
-            return _searchResult.Count != 0 ? _searchResult : _items;
+            return _isSearchResultShown ? _searchResult : _items;
         }
     }
 
     protected override float CalculateContentLength()
     {
-        // One step per column. For example, 10 items give RoundToInt(2.5) = 2 columns, because
-        // rounding goes to even, so the length is 2 * |delta|.
-        float length = Mathf.Abs(_deltaBetweenItems) * Mathf.RoundToInt(_datasList.Count * 0.25f);
+        // One step per column. For example, 10 items give CeilToInt(2.5) = 3 columns, so the
+        // length is 3 * |delta|.
+        float length = Mathf.Abs(_deltaBetweenItems) * Mathf.CeilToInt(_datasList.Count * 0.25f);
         return Mathf.Clamp(length, 0, float.MaxValue);
     }
 
@@ -159,7 +158,7 @@ public class MFSList : ScrollableAreaWithPool<MFSListItem, MFSListUser>
         get
         {
             var datasList = _isSearchResultShown ? _searchResult : _items;
-            return _startingPosition.x + _deltaBetweenItems * (Mathf.RoundToInt(datasList.Count * 0.25f) - 1);
+            return _startingPosition.x + _deltaBetweenItems * (Mathf.CeilToInt(datasList.Count * 0.25f) - 1);
         }
     }
 
@@ -294,7 +293,7 @@ public class MFSList : ScrollableAreaWithPool<MFSListItem, MFSListUser>
     private void OnSearchCancell()
     {
         _isSearchResultShown = false;
-        // Clearing makes _datasList fall back to _items before the length is recomputed.
+        // With the flag cleared, _datasList falls back to _items before the length is recomputed.
         _searchResult.Clear();
 
         ContentLength = CalculateContentLength();

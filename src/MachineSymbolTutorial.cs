@@ -88,6 +88,7 @@ public class MachineSymbolTutorial : FullScreenWindow {
   void OnClose() {
     // Undoes the z shift recorded in SetupButtons, only if SetupButtons ran.
     if (_buttonsMoved) {
+      _buttonsMoved = false;
       var buttons = UiManager.instance._slotMachineUi._helpScreenHighlightedAreas;
       for (int i = 0; i < buttons.Length; i++) {
         buttons[i].Translate(0f, 0f, -_zTranslation);
@@ -277,6 +278,13 @@ public class MachineSymbolTutorial : FullScreenWindow {
     // Stored so OnClose can shift the highlighted areas back by the same amount.
     _zTranslation = transform.position.z;
     _buttonsMoved = true;
+    var buttons = ui._helpScreenHighlightedAreas;
+    for (int i = 0; i < buttons.Length; i++) {
+      buttons[i].Translate(0f, 0f, _zTranslation);
+    }
+    if (Brain._widescreen && LobbyTopBar.instance._paytableButton != null) {
+      LobbyTopBar.instance._paytableButton.transform.Translate(0f, 0f, _zTranslation);
+    }
     if (ui._spinButtonCanvas != null) {
       ui._spinButtonCanvas.overrideSorting = true;
       // Lifts the spin button above the full-screen window while the pointer reaches it.

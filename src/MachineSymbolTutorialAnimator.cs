@@ -13,6 +13,7 @@ public class MachineSymbolTutorialAnimator : MonoBehaviour {
   private readonly Vector3 _initialPosition = new Vector3(-100f, 768f, -2100f);
   private MachineSymbolTutorial _tutorial;
   private Transform _animatingObject;
+  private bool _buttonsSetUp;
 
   private Sequence _seq;
 
@@ -48,6 +49,10 @@ public class MachineSymbolTutorialAnimator : MonoBehaviour {
     // Killing the sequence also drops its pending OnComplete callbacks.
     if (_seq != null) {
       _seq.Kill();
+    }
+    if (_buttonsSetUp) {
+      _buttonsSetUp = false;
+      _tutorial.RevertButtons();
     }
   }
 
@@ -123,6 +128,7 @@ public class MachineSymbolTutorialAnimator : MonoBehaviour {
           .Prop("localScale", Vector3.zero)
           .OnStart(() => {
             _tutorial.SetupButtons();
+            _buttonsSetUp = true;
             o.gameObject.SetActive(false);
           })
         );
@@ -131,6 +137,7 @@ public class MachineSymbolTutorialAnimator : MonoBehaviour {
         var tw3 = HOTween.To(o, 1f, new TweenParms()
           .Prop("localScale", Vector3.zero)
           .OnComplete(() => {
+            _buttonsSetUp = false;
             _tutorial.RevertButtons();
             _tutorial.Hide();
           })

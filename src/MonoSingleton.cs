@@ -36,7 +36,7 @@ public abstract class MonoSingleton<T> : MonoBehaviour where T : MonoSingleton<T
     {
         // Only the first instance registers and persists across scene loads; later ones stay but
         // are not returned.
-        if (m_Instance == null)
+        if (m_Instance == null || m_Instance == this)
         {
             // We don't destroy object upon load
             m_Instance = this as T;

@@ -104,9 +104,9 @@ public class OffScreenCameras : MonoBehaviour
 		{
 			if (value._symbolValue == reelSymbol._symbolValue && value._source == source)
 			{
-				// An entry with height 1 or less matches any height, so it may be reused for a
-				// tall symbol of the same value.
-				if(value._tallSymbolHeight <= 1 || value._tallSymbolHeight == reelSymbol._tallSymbolHeight)
+				// An entry with height 1 or less matches only a symbol that is not tall, so a tall
+				// symbol of the same value gets its own entry.
+				if(value._tallSymbolHeight == (reelSymbol._tallSymbolHeight > 1 ? reelSymbol._tallSymbolHeight : 0))
 				{
 					animEntry = value;
 					break;
@@ -199,9 +199,11 @@ public class OffScreenCameras : MonoBehaviour
 			if (atPos == null)
 			{
 				Debug.LogError("Add symbol animation position to list.");
+				Destroy(anim.gameObject);
+				return;
 			}
 			
-			// If every slot is busy, atPos is null and this line throws after the error is logged.
+			// Every slot being busy was handled above, so atPos is set here.
 			anim._t.localPosition = atPos._pos.localPosition;
 			anim._t.localScale = Vector3.one;
 			anim.Play();

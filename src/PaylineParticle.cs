@@ -28,7 +28,7 @@ public class PaylineParticle : MonoBehaviour
 	public void PlayParticle(PaylineSymbolPositions payline, System.Action<PaylineParticle> done, System.Action<PaylineParticle> totallyDone, int runs, Color c)
 	{
 		_payline = payline;
-		_t.position = _payline._positions[0];
+		_t.localPosition = _payline._positions[0];
 		_currentTarget = 1;
 		// The trail starts at the first point and heads for the second, so a payline needs at
 		// least two positions.

@@ -172,6 +172,10 @@ public class Paytable : FullScreenWindow
             {
                 CreateSymbolsPages(hiSymbols);
             }
+            else
+            {
+                CreateSymbolsPages(hiSymbols.FindAll(s => s._value != SymbolValue.Hi_Wild && s._value != SymbolValue.Hi_Bonus && s._value != SymbolValue.Hi_Scatter));
+            }
 
             CreateTallSymbolsPages(tallSymbols);
             CreateSymbolsPages(normalMidSymbols);

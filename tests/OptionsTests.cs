@@ -52,7 +52,9 @@ public class OptionsTests
 		PaytablePage[] pages = paytable._rootPages.GetComponentsInChildren<PaytablePage>(true);
 		Assert.Equal(PaytablePage.Layout.Symbols, pages[0]._currentLayout);
 		Assert.True(pages[0].gameObject.activeSelf);
-		PaytableSymbol top = pages[0].GetComponentsInChildren<PaytableSymbol>(true)[0];
+		// the high symbols other than wild, bonus and scatter come first: Pirate's Cove's Mystery Flag, which pays nothing
+		Assert.False(pages[0].GetComponentsInChildren<PaytableSymbol>(true)[0]._panelPayouts.gameObject.activeSelf);
+		PaytableSymbol top = pages[1].GetComponentsInChildren<PaytableSymbol>(true)[0];
 		Symbol best = null;
 		foreach (Symbol s in SlotMachine.instance._symbolCollectionManager._model._symbols)
 			if (!s._paytableHints._hidden && s._value <= SymbolValue.Hi_Boss && (best == null || s._value > best._value)) best = s;

@@ -462,6 +462,10 @@ public class PersistedDataChangeManager : MonoBehaviour
 				{
                     _changeQueue.Dequeue2();
 				}
+				else
+				{
+					break;
+				}
 			}
 		}
 		

@@ -36,6 +36,25 @@ public class SaveSyncTests
 	}
 
 	[Fact]
+	public void ChangeSetsStillQueuedAtQuitAreSentByTheNextStart()
+	{
+		string folder = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
+		string device = GameBoot.Start(null, folder);
+		PersistedData pd = DataPersister.instance._data;
+		GameBoot.Until(() => pd.numChanges == 1, 10f);
+		// two sets queued, the second at quit, before the server answers either
+		ToggleMusic();
+		PersistedDataChangeManager.instance.CommitAndVerifyChanges();
+		OptionsScreen.instance._musicToggle.OnClick();
+		DataPersister.instance.SaveData();
+
+		GameBoot.Start(device, folder);
+		pd = DataPersister.instance._data;
+		GameBoot.Until(() => pd.numChanges == 3, 20f);
+		Assert.Equal(2, ServerChanges(pd.guid).Split('\n').Count(l => l.Contains("PersistedDataChangeInfoModifyOptions")));
+	}
+
+	[Fact]
 	public void ChangeSetWhoseChecksumTheServerRefusesBringsTheServerSaveBack()
 	{
 		GameBoot.Start();

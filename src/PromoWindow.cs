@@ -327,6 +327,13 @@ public class PromoWindow : FullScreenWindow
 
 		yield return Brain.instance.StartCoroutine( www.Post( post, url, pd.HashMessageAndGetForm(), null, 10f, 60f ) );
 
+		if( !string.IsNullOrEmpty( post.error ) || post.www == null || string.IsNullOrEmpty( post.www.text ) ){
+			ZENLANIX.Debug.LogError( "GetAndSetPromos error from " + url + " : " + ( string.IsNullOrEmpty( post.error ) ? "empty result" : post.error ) );
+			yield return new WaitForSeconds (UnityEngine.Random.Range (30f,60f));
+			Brain.instance.StartCoroutine( GetAndSetPromos( request ) );
+			yield break;
+		}
+
 		foreach( string promoId in request._promoIds ){
 
 			PromoTimer promoTimer = DataPersister.instance._data.promo._activePromos.FirstOrDefault( x=> x._promoProxyGuid == promoId );

@@ -1445,7 +1445,7 @@ public class SlotMachine : MonoBehaviour {
 	void PaylineResultsDone() {
 		_model.ProcessFreeSpins();
 		if(ShouldSpinAgain()) {
-			SpinAgainWithDelayCor(0.1f);
+			StartCoroutine(SpinAgainWithDelayCor(0.1f));
 		}
 	}
 	public void SpinAgain() {

@@ -126,7 +126,7 @@ public class SlotMachineSpinResolverAnywhereMatchingModel : SlotMachineSpinResol
                 {
                     // The first run of three or more ends the scan, and later runs are never
                     // scored.
-                    return new PaylineResult(_slotMachineModel, PaylineResultMatchType.InARow, symbolsInARow, false, selectedSymbol, string.Empty, (i - symbolsInARow + 1), 1, 1);
+                    return new PaylineResult(_slotMachineModel, PaylineResultMatchType.InARow, symbolsInARow, false, selectedSymbol, string.Empty, (i - symbolsInARow), 1, 1);
                 }
                 else
                 {

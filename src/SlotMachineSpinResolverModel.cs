@@ -860,13 +860,13 @@ public class SlotMachineSpinResolverModel {
 		{
 			List<int> weights = w[i];
 			
-			// Lists that are empty, null or all 1s need no rotation. The first such list ends the
-			// whole loop, so reels after it are not shifted either.
+			// Lists that are empty, null or all 1s need no rotation. Such a list is skipped, and
+			// reels after it are still shifted.
 			bool shiftsNeeded = weights != null &&  weights.Count > 0 && weights.IsAny<int>( (int a) => { return a != 1; } );
 			
 			if(!shiftsNeeded) //%we added this case for when is a free spin we dont get '1' as the weights values for free spins reels.
 			{
-				break;
+				continue;
 			}
 			
 			// Each weights list is rotated left by one plus half the visible rows, so the first

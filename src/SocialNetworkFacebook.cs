@@ -302,6 +302,10 @@ public static class SocialNetworkFacebook
     private static void FacebookLoginInternal(bool requirePublish)
     {
 		ZENLANIX.Debug.Log("Facebook: logging in");
+        if (requirePublish) {
+            FB.LogInWithPublishPermissions(PERMISSIONS_PUBLISH, OnLoginDone);
+            return;
+        }
         FB.LogInWithReadPermissions(
 			PERMISSIONS_READ, 
 			OnLoginDone

@@ -67,6 +67,12 @@ namespace Facebook.Unity
 				callback(_answer);
 		}
 
+		public static void LogInWithPublishPermissions(IEnumerable<string> permissions, FacebookDelegate<ILoginResult> callback)
+		{
+			if (callback != null)
+				callback(_answer);
+		}
+
 		public static void API(string query, HttpMethod method, FacebookDelegate<IGraphResult> callback, IDictionary<string, string> formData = null)
 		{
 			if (callback != null)

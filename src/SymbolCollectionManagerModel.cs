@@ -347,7 +347,9 @@ public class SymbolCollectionManagerModel {
     // Designer tuning replays the stored positions on the next spin through the replay flag, and
     // the override queue stays empty; otherwise the chosen board is queued reel by reel, top row
     // first within each reel.
-    if (_slotMachineModel._themeConfig._useSlotDesignerTuning) {
+    if (numSpins <= 0) {
+      _forcedWin = false;
+    } else if (_slotMachineModel._themeConfig._useSlotDesignerTuning) {
       _replayTrigger = true;
       for (int i = 0; i < _slotMachineModel._numReels; ++i) {
         _lastFinalBoardPositions[i] = slotDesignerReelPos[i];

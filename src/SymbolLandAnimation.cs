@@ -97,7 +97,7 @@ public class SymbolLandAnimation : MonoBehaviour
         {
             // A symbol cycling off the reel takes its animation with it. Destroyed instances stay
             // in the list as nulls until it is cleared.
-            if (inst._t.parent == symbol._t)
+            if (inst != null && inst._t.parent == symbol._t)
             {
                 Destroy(inst.gameObject);
             }

@@ -24,6 +24,7 @@ public class ThemeSelectorObjectAnimator : MonoBehaviour
     private Vector3[] _coverMeshVertices, _coverIconMeshVertices;
     private bool _animating = false;
     private float _timeSinceAnimationStart = 0f;
+    private Color _coverInitialColor = Color.white, _coverIconInitialColor = Color.white;
 
     public bool _hover = true;
     public Transform _hoveringObjectTransform;
@@ -45,6 +46,17 @@ public class ThemeSelectorObjectAnimator : MonoBehaviour
             // this untouched copy.
             _coverMeshVertices = GetVertices(_cover);
             _coverIconMeshVertices = GetVertices(_coverIcon);
+
+            tk2dSprite coverSprite = _cover.GetComponent<tk2dSprite>();
+            if (coverSprite != null)
+            {
+                _coverInitialColor = coverSprite.color;
+            }
+            tk2dSprite coverIconSprite = _coverIcon.GetComponent<tk2dSprite>();
+            if (coverIconSprite != null)
+            {
+                _coverIconInitialColor = coverIconSprite.color;
+            }
         }
 
         if (_hover)
@@ -203,6 +215,11 @@ public class ThemeSelectorObjectAnimator : MonoBehaviour
         _timeSinceAnimationStart = 0f;
 
         _cover.transform.localEulerAngles = new Vector3(0f, 0f, 0f);
+        tk2dSprite coverSprite = _cover.GetComponent<tk2dSprite>();
+        if (coverSprite != null)
+        {
+            coverSprite.color = _coverInitialColor;
+        }
         
         _coverIcon.SetActive(true);
         _coverIcon.transform.localEulerAngles = new Vector3(0f, 0f, 0f);
@@ -232,6 +249,8 @@ public class ThemeSelectorObjectAnimator : MonoBehaviour
         // Set sorting order back to original
         tk2dSprite iconSprite = _coverIcon.GetComponent<tk2dSprite>();
         iconSprite.SortingOrder = 0;
+        HOTween.Kill(iconSprite);
+        iconSprite.color = _coverIconInitialColor;
     }
 
     void PlayOpeningParticles()

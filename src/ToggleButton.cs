@@ -8,7 +8,7 @@ using Holoville.HOTween;
 public class ToggleButton : MonoBehaviour
 {
 	/// <summary>
-	/// Raised unguarded in ButtonPressed, so pressing the button with no subscriber throws.
+	/// Raised in ButtonPressed when there is at least one subscriber.
 	/// </summary>
 	public event Action<bool> _onPressEvent;
 
@@ -58,7 +58,8 @@ public class ToggleButton : MonoBehaviour
 		
 		UpdateState(_state);
 
-		_onPressEvent(_state);
+		if (_onPressEvent != null)
+			_onPressEvent(_state);
 	}
 
 	/// <summary>

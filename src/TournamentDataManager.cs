@@ -321,10 +321,9 @@ public class TournamentDataManager : MonoBehaviour
             _model._data.numPlayers > 0 &&
             _currentPlayerRank != null)
         {
-            // Divides by numPlayers - 1 so the last rank maps to 1.0 when ranks run 0..n-1. With a
-            // single player this divides by zero and the result is infinite; -1 means there is no
-            // data or rank.
-            percent = _currentPlayerRank.r / ((float)_model._data.numPlayers - 1f);
+            // Ranks are one-based, so dividing by numPlayers maps the last rank to 1.0; -1 means
+            // there is no data or rank.
+            percent = _currentPlayerRank.r / (float)_model._data.numPlayers;
         }
         return percent;
     }

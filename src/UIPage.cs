@@ -186,8 +186,8 @@ public class UIPage : MonoBehaviour
 			UIColumn column = _columnList[i];
 			column.Resize(0);
 
-			while (column._childs > 0)
-				Destroy(column._cachedTransform.GetChild(0));
+			for (int c = column._cachedTransform.childCount - 1; c >= 0; --c)
+				Destroy(column._cachedTransform.GetChild(c).gameObject);
 		}
 
 		_tiles.Clear();
@@ -350,8 +350,8 @@ public class UIPage : MonoBehaviour
 	{
 		if (_canvas != null)
 		{
-			if (_canvas.alpha != _alpha)
-				_canvas.alpha = _alpha;
+			if (_canvas.alpha != alpha)
+				_canvas.alpha = alpha;
 		}
 	}
 }

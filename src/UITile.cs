@@ -166,8 +166,7 @@ public class UITile : UITileBase
 		
 		// Animation ended...
 		yield return new WaitForSeconds(0.7f);
-		// Cleared before the active check, so a tile hidden during the wait can be clicked again
-		// later.
+		// Cleared so the tile can be clicked again later.
 		_playButtonClickedDownloadCor = null;
 
 		// Anyway, we're done...
@@ -175,6 +174,17 @@ public class UITile : UITileBase
         {
 			HideStatus();
 			UiManager.instance.HideLobbyAndLoadSlotMachine(_themeConfig);
+		}
+	}
+
+	protected override void OnDisable()
+	{
+		base.OnDisable();
+		// A tile hidden during the wait loses its coroutine, so it can be clicked again later.
+		if (_playButtonClickedDownloadCor != null)
+		{
+			StopCoroutine(_playButtonClickedDownloadCor);
+			_playButtonClickedDownloadCor = null;
 		}
 	}
 	#endregion

@@ -279,7 +279,11 @@ public class UITileBase : MonoBehaviour, IPointerClickHandler
 			Destroy(_border.gameObject);
 		}
 
-		if (isLockedBorder)
+		if (_cardPrefab == null)
+		{
+			prefab = null;
+		}
+		else if (isLockedBorder)
 		{
 			prefab = _cardPrefab._lockedBorderPrefab;
 		}

@@ -184,6 +184,7 @@ public class VipMainWindow : FullScreenWindow
             _progressBarFill.rectTransform.sizeDelta =
                 new Vector2(_progressBarFilledLength, _progressBarFill.rectTransform.sizeDelta.y);
             _vipPointsAmount.text = string.Format("MAX VIP level");
+            _vipPointsPercent.text = "100%";
         }
         else
         {

@@ -501,7 +501,7 @@ public class WhackAMoleGame : MiniGameBase
 				if( lineParts.Length == 2 )
 				{
 					int hitNum = int.Parse(lineParts[0]);
-					float amount = float.Parse(lineParts[1]);
+					float amount = float.Parse(lineParts[1], System.Globalization.CultureInfo.InvariantCulture);
 
 					if (_payoutTable.ContainsKey (hitNum))
 					{

@@ -1,9 +1,17 @@
+using System.Globalization;
 using System.Linq;
 using UnityEngine;
 using Xunit;
 
-public class MiniGameTests
+public class MiniGameTests : System.IDisposable
 {
+	private readonly CultureInfo _culture = CultureInfo.CurrentCulture;
+
+	public void Dispose()
+	{
+		CultureInfo.CurrentCulture = _culture;
+	}
+
 	// A new player in Pirate's Cove whose next spin is forced to a bonus result (as dynamic tuning
 	// and force_results force one): the spin starts the theme's whack-a-mole.
 	private static WhackAMoleGame BonusSpin(System.Action beforeSpin)
@@ -60,6 +68,8 @@ public class MiniGameTests
 	[Fact]
 	public void OnlyATargetThatIsUpAndCanBeHitPaysFromThePayoutFile()
 	{
+		// on a device whose locale writes a decimal comma, while the payout file has points
+		CultureInfo.CurrentCulture = new CultureInfo("de-DE");
 		WhackAMoleGame game = BonusSpin(() => { });
 		GameBoot.Frames(0.1f);
 		WhackAMoleTarget[] targets = game.GetComponentsInChildren<WhackAMoleTarget>();

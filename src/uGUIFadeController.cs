@@ -24,6 +24,14 @@ public class uGUIFadeController : MonoBehaviour
         StartCoroutine(SubscribeUIManagerEvts());
     }
 
+    void OnDestroy()
+    {
+        if (UiManager.instance != null)
+        {
+            UiManager.instance._onBlackScreenChanged -= OnFadeChanged;
+        }
+    }
+
     #endregion
 
     #region Private functions

@@ -121,7 +121,7 @@ public static class AppVersion
 			}
 			if (!string.IsNullOrEmpty(splitString[1]))
 			{
-				_minorVersion = float.Parse (splitString [1]);
+				_minorVersion = float.Parse (splitString [1], System.Globalization.CultureInfo.InvariantCulture);
 			}
 		}
 		if (splitString.Length >= 3)

@@ -69,7 +69,7 @@ public class BetAmountsDataProvider : MonoBehaviour {
 				for(int i=0; i<betAmountValueList.Length; i++)
 				{
 					string strVal = betAmountValueList[i];
-					double dVal=double.Parse(strVal);
+					double dVal=double.Parse(strVal, System.Globalization.CultureInfo.InvariantCulture);
 					betAmountArray[i]=dVal;
 				}
 				

@@ -206,7 +206,7 @@ public class BonusModel
 				maxVal = minVal;
 			}
 
-			float c = float.Parse(vals[1]);
+			float c = float.Parse(vals[1], System.Globalization.CultureInfo.InvariantCulture);
 
 			// zero levels are rejected
 			if (c > 0 && minVal != 0 && maxVal != 0)

@@ -141,7 +141,7 @@ public class BonusWheel3dModel
 				{
 					newData.sliceNum = int.Parse(lineParts[0]);
 					newData.prizeType = getTypeFromString(lineParts[1]);
-					newData.value = float.Parse(lineParts[2]);
+					newData.value = float.Parse(lineParts[2], System.Globalization.CultureInfo.InvariantCulture);
 					newData.weight = int.Parse(lineParts[3]);
 					_prizeData.Add (newData);
 				}
@@ -150,7 +150,7 @@ public class BonusWheel3dModel
 					newData.upgradeNum = int.Parse(lineParts[0]);
 					newData.sliceNum = int.Parse(lineParts[1]);
 					newData.prizeType = getTypeFromString(lineParts[2]);
-					newData.value = float.Parse(lineParts[3]);
+					newData.value = float.Parse(lineParts[3], System.Globalization.CultureInfo.InvariantCulture);
 					newData.weight = int.Parse(lineParts[4]);
 					_upgradeData.Add (newData);
 				}

@@ -266,20 +266,20 @@ public class DynamicTuning {
 		if(string.IsNullOrEmpty(strLow) ||
 		   string.IsNullOrEmpty(strHigh))
 			return null;
-		return new double[2]{double.Parse(strLow), double.Parse(strHigh)};
+		return new double[2]{double.Parse(strLow, System.Globalization.CultureInfo.InvariantCulture), double.Parse(strHigh, System.Globalization.CultureInfo.InvariantCulture)};
 	}
 
 	private float ParseFloat (string str) {
 		if(string.IsNullOrEmpty(str))
 			return -1f;
-		return float.Parse(str);
+		return float.Parse(str, System.Globalization.CultureInfo.InvariantCulture);
 	}
 
 	private float[] ParseFloat (string strLow, string strHigh) {
 		if(string.IsNullOrEmpty(strLow) ||
 		   string.IsNullOrEmpty(strHigh))
 			return null;
-		return new float[2]{float.Parse(strLow), float.Parse(strHigh)};
+		return new float[2]{float.Parse(strLow, System.Globalization.CultureInfo.InvariantCulture), float.Parse(strHigh, System.Globalization.CultureInfo.InvariantCulture)};
 	}
 
 	/// <summary>

@@ -483,7 +483,7 @@ public class IAPManager
 		if( !string.IsNullOrEmpty( s ) )
 		{
 			float start = 0f;
-			if( float.TryParse( s, out start ) )
+			if( float.TryParse( s, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out start ) )
 			{
 				return start;
 			}

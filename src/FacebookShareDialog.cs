@@ -235,7 +235,7 @@ public class FacebookShareDialog : MonoBehaviour
             return;
         }
 
-        string linkUrl = string.Format("http://apps.facebook.com/slotsvacation-melronor/?action=feed&postData={0}", postJson);
+        string linkUrl = string.Format("http://apps.facebook.com/slotsvacation-melronor/?action=feed&postData={0}", Uri.EscapeDataString(postJson));
         Uri link = new Uri(linkUrl);
         // _feedPicture must be an absolute URI, because the Uri constructor throws on null or
         // relative strings.

@@ -129,6 +129,17 @@ public class LobbyBottomBarFriendListController : LobbyBottomBarComponent {
 		FCDownloadManagerSimple.instance._cache._usageStarted += _cache__usageStarted;
 	}
 
+	void OnDestroy() {
+		if (!HelperMethods.IsApplicationPlaying()) {
+			return;
+		}
+
+		SocialNetworkFacebook._onFriendsListUpdated -= SocialNetworkFacebook__onFriendsListUpdated;
+		SocialNetworkFacebook._onFbConnected -= SocialNetworkFacebook__onFbConnected;
+		FCDownloadManagerSimple.instance._cache._usageEnded -= _cache__usageEnded;
+		FCDownloadManagerSimple.instance._cache._usageStarted -= _cache__usageStarted;
+	}
+
 	void SocialNetworkFacebook__onFbConnected() {
 		_unconnected.SetActive(false);
 		_connected.SetActive(true);

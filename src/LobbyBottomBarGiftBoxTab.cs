@@ -44,6 +44,11 @@ public class LobbyBottomBarGiftBoxTab : LobbyBottomBarComponent {
 		}
 	}
 
+	void OnDestroy() {
+		SocialNetworkFacebook._onRequestsListUpdated -= SocialNetworkFacebook__onFbRequestsListUpdated;
+		FreeGiftManager.instance._onFreeGiftsListUpdated -= FreeGiftManager__onFreeGiftsListUpdated;
+	}
+
 	public void SetCounter(int i) {
 		_counterText.text = i.ToString();
 	}

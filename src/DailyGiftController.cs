@@ -161,11 +161,11 @@ public class DailyGiftController : MonoBehaviour
 			float coinAmount = 0;
 			float fixedBonus = Brain.instance._gameConsts.FIXED_DAILY_BONUS;
 			float dailyMultiplierBonus = 0;
-			// Despite its name, this holds yesterday. Playing yesterday doubles the fixed bonus
-			// and extends the streak; any gap resets it to 0.
-			var tomorrow = now.AddDays(-1).Date;
+			// Playing yesterday doubles the fixed bonus and extends the streak; any gap resets it
+			// to 0.
+			var yesterday = now.AddDays(-1).Date;
 
-			if (DataPersister.instance._data.lastDayPlayed.Date == tomorrow)
+			if (DataPersister.instance._data.lastDayPlayed.Date == yesterday)
 			{
 				dailyMultiplierBonus = fixedBonus;
 				DataPersister.instance._data.daysPlayedInARow++;

@@ -87,9 +87,9 @@ public class DailyHourlyGiftController : MonoBehaviour
 			float dailyMultiplierBonus = 0;
 			// Repeats the formula in DailyGiftController.GetGift without changing the streak, so
 			// the shown amounts should match what is paid. The two must be kept in sync.
-			var tomorrow = now.AddDays(-1).Date;
+			var yesterday = now.AddDays(-1).Date;
 
-			if (DataPersister.instance._data.lastDayPlayed.Date == tomorrow)
+			if (DataPersister.instance._data.lastDayPlayed.Date == yesterday)
 			{
 				dailyMultiplierBonus = fixedBonus;
 			}

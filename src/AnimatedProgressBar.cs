@@ -318,7 +318,7 @@ public class AnimatedProgressBar : MonoBehaviour
 			// Each cap gets its own material copy, because the right cap's texture offset and
 			// scale are changed every frame.
 			_leftT = (go = MakeCorner("left", new Material(_defaultMat))).transform;
-			go.layer = Layers.uiLayerMask;
+			go.layer = Layers.uiLayer;
 
 			_leftMesh = go.GetComponent<MeshFilter>().sharedMesh;
 			_leftT.localScale = _sidesScale;
@@ -331,7 +331,7 @@ public class AnimatedProgressBar : MonoBehaviour
 		}
 
 		_rightT = (go = MakeCorner("right", new Material(_defaultMat))).transform;
-		go.layer = Layers.uiLayerMask;
+		go.layer = Layers.uiLayer;
 
 		_rightMesh = go.GetComponent<MeshFilter>().sharedMesh;
 		_rightT.localScale = _sidesScale;

@@ -39,7 +39,7 @@ public class CustomCoinRewardsView : MonoBehaviour {
                 initialPositions.Add(reelSymbol._t.position);
                 // Moves the symbol to the overlay layer so it draws above the other reels while it
                 // moves; the return tween puts it back.
-                HelperMethods.ChangeLayer(reelSymbol.gameObject, Layers.reelsOverlayLayerMask, false);
+                HelperMethods.ChangeLayer(reelSymbol.gameObject, Layers.reelsOverlayLayer, false);
                 Animate(reelSymbol, finalPos, 0.5f, new Vector3(1.4f, 1.4f, 1.0f), () => {
                     if(isLastCoin) {
                         double amount = _customCoinRewards._winAmount;
@@ -57,7 +57,7 @@ public class CustomCoinRewardsView : MonoBehaviour {
                 // Returns by index into initialPositions, so _symbolPositions must not change
                 // between the two loops.
                 Animate(reelSymbol, initialPositions[i], 0.5f, Vector3.one, () => {
-                    HelperMethods.ChangeLayer(reelSymbol.gameObject, Layers.symbolsLayerMask, false);
+                    HelperMethods.ChangeLayer(reelSymbol.gameObject, Layers.symbolsLayer, false);
                 });
             }
 

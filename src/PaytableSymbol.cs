@@ -119,7 +119,7 @@ public class PaytableSymbol : MonoBehaviour
             if (revealAnimationObject != null)
             {
                 revealAnimationObject.name = "paytable-animation";
-                HelperMethods.ChangeLayer(revealAnimationObject.gameObject, Layers.uiLayerMask, true);
+                HelperMethods.ChangeLayer(revealAnimationObject.gameObject, Layers.uiLayer, true);
                 revealAnimationObject._t.SetParent(_symbolPosition, false);
                 revealAnimationObject._t.localPosition = new Vector3(0f, 0f, -30);
                 if (!ignoreScale)

@@ -52,7 +52,7 @@ public class RagesplineWaves : MonoBehaviour
 			this._scales.Add(375f);
 			this._scales.Add(TOTAL_HEIGHT);
 			this._scales.Add(625f);
-			HelperMethods.ChangeLayer(base.gameObject, Layers.uiLayerMask, false);
+			HelperMethods.ChangeLayer(base.gameObject, Layers.uiLayer, false);
 		}
 
 		private void Update()

@@ -259,7 +259,7 @@ public class SlotMachine : MonoBehaviour {
 			_debugText.gameObject.SetActive(false);
 		}
 
-		_symbolLayer = Layers.symbolsLayerMask;
+		_symbolLayer = Layers.symbolsLayer;
 		_sliderFreeSpin = SliderOutOfBoosts.instanceFreeSpin;
 		_sliderNoBetChange = SliderOutOfBoosts.instanceNoBetChange;
 		UiManager.instance._slotMachine = this;

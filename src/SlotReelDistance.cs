@@ -1804,7 +1804,7 @@ public class SlotReelDistance : MonoBehaviour
             var tallSymbol = new TallSymbolEntry();
             tallSymbol._go = new GameObject();
             tallSymbol._go.name = "tall_symbol_" + _reelId;
-            tallSymbol._go.layer = Layers.symbolsLayerMask;
+            tallSymbol._go.layer = Layers.symbolsLayer;
 
             tallSymbol._inUse = false;
             tallSymbol._sprite = tallSymbol._go.AddComponent<tk2dSprite>();

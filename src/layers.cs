@@ -8,12 +8,12 @@ public static class Layers
 	public static string reelsOverlay = "ReelsOverlay";
 	public static string offScreenSymbols = "OffScreenSymbols";
 	/// <summary>
-	/// Returns the layer index, not a bit mask; shift 1 by it to build a mask, and it is -1 when
-	/// the layer name is not defined.
+	/// Returns the layer index; shift 1 by it to build a mask, and it is -1 when the layer name is
+	/// not defined.
 	/// </summary>
-	public static int symbolsLayerMask { get { return LayerMask.NameToLayer(Layers.symbols); } }
-	public static int uiLayerMask { get { return LayerMask.NameToLayer(Layers.ui); } }
-	public static int reelsLayerMask { get { return LayerMask.NameToLayer(Layers.reels); } }
-	public static int reelsOverlayLayerMask { get { return LayerMask.NameToLayer(Layers.reelsOverlay); } }
-	public static int offScreenSymbolsLayerMask { get { return LayerMask.NameToLayer(Layers.offScreenSymbols); } }
+	public static int symbolsLayer { get { return LayerMask.NameToLayer(Layers.symbols); } }
+	public static int uiLayer { get { return LayerMask.NameToLayer(Layers.ui); } }
+	public static int reelsLayer { get { return LayerMask.NameToLayer(Layers.reels); } }
+	public static int reelsOverlayLayer { get { return LayerMask.NameToLayer(Layers.reelsOverlay); } }
+	public static int offScreenSymbolsLayer { get { return LayerMask.NameToLayer(Layers.offScreenSymbols); } }
 }

@@ -10,7 +10,7 @@ public class FCArrayQueue<T> where T : class
 
 	int _currentSize = 0;
 	int _currentOldestIdx = 0;
-	int _currentNewestIdx = 0;
+	int _nextFreeIdx = 0;
 
 	T[] _queue;
 
@@ -30,7 +30,7 @@ public class FCArrayQueue<T> where T : class
 			return null;
 		}
 
-		return _queue [(_currentNewestIdx + _maxSize - 1) % _maxSize];
+		return _queue [(_nextFreeIdx + _maxSize - 1) % _maxSize];
 	}
 
 	public bool Enqueue(T obj)
@@ -41,12 +41,12 @@ public class FCArrayQueue<T> where T : class
 		}
 
 		_currentSize++;
-		_queue [_currentNewestIdx] = obj;
+		_queue [_nextFreeIdx] = obj;
 
-		_currentNewestIdx++;
-		if (_currentNewestIdx >= _maxSize)
+		_nextFreeIdx++;
+		if (_nextFreeIdx >= _maxSize)
 		{
-			_currentNewestIdx = 0;
+			_nextFreeIdx = 0;
 		}
 
 		return true;
@@ -132,7 +132,7 @@ public class FCArrayQueue<T> where T : class
 		_queue = new T[_maxSize];
 		_currentSize = 0;
 		_currentOldestIdx = 0;
-		_currentNewestIdx = 0;
+		_nextFreeIdx = 0;
 	}
 
 	/// <summary>
@@ -146,7 +146,7 @@ public class FCArrayQueue<T> where T : class
 			_queue = newQueue;
 			_maxSize = _queue.Length;
 			_currentSize = 0;
-			_currentNewestIdx = -1;
+			_nextFreeIdx = -1;
 			_currentOldestIdx = -1;
 
 			for (int i = 0; i < _maxSize; ++i)
@@ -159,7 +159,7 @@ public class FCArrayQueue<T> where T : class
 						_currentOldestIdx = i;
 					}
 
-					_currentNewestIdx = i + 1;
+					_nextFreeIdx = i + 1;
 					++_currentSize;
 				}
 			}
@@ -167,19 +167,19 @@ public class FCArrayQueue<T> where T : class
 			if (_currentSize == 0)
 			{
 				_currentOldestIdx = 0;
-				_currentNewestIdx = 0;
+				_nextFreeIdx = 0;
 			}
 
 			// When the last slot holds an item, the next write wraps back to index 0.
-			if (_currentNewestIdx >= _maxSize)
+			if (_nextFreeIdx >= _maxSize)
 			{
-				_currentNewestIdx = 0;
+				_nextFreeIdx = 0;
 			}
 		}
 	}
 
 	public override string ToString ()
 	{
-		return string.Format ("maxSize({0}) currentSize({1}) oldestIdx({2}) newestIdx({3})", _maxSize, _currentSize, _currentOldestIdx, _currentNewestIdx);
+		return string.Format ("maxSize({0}) currentSize({1}) oldestIdx({2}) nextFreeIdx({3})", _maxSize, _currentSize, _currentOldestIdx, _nextFreeIdx);
 	}
 }

@@ -56,8 +56,7 @@ public class PaylineParticle : MonoBehaviour
 		{
 			yield return new WaitForSeconds(_p[0].startLifetime);
 		}
-		ParticleSystem[] p = _p;
-		foreach (ParticleSystem particleSystem in p)
+		foreach (ParticleSystem particleSystem in _p)
 		{
 			particleSystem.Stop();
 		}

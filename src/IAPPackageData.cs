@@ -45,9 +45,8 @@ public class IAPPackageData: System.IEquatable<IAPPackageData>
 
 	public float GetValueAddCoinAmount()
 	{
-		float rawPackageCoins = GetRawFinalCoinAmount();
-		float bonusCoins = rawPackageCoins + baseCreditAmount * percentSaleBonus;
-		return bonusCoins - rawPackageCoins;
+		// The sale bonus is a share of the base credits, added on top of the package's coins.
+		return baseCreditAmount * percentSaleBonus;
 	}
 
 	public float GetVipAddCoinAmount(VipManagerModel model)

@@ -42,9 +42,9 @@ public class BonusWheelModel
             _pd.lastDayPlayed = System.DateTime.UtcNow;
             _pd.daysPlayedInARow = _dayNumber;
         }
-        // The winning slice is stored before saving, so GivePrize reads the persisted result and
-        // not a fresh calculation.
-        _pd.bonusWheelSpinResult = _wheelModel.CalculateWinningSlice();
+        // The prize is given, so the stored slice is cleared and the next InitializeSpin calculates
+        // a fresh one with that day's weights.
+        _pd.bonusWheelSpinResult = 0;
         DataPersister.instance.SaveData();
     }
 

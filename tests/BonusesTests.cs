@@ -86,6 +86,7 @@ public class BonusesTests : IDisposable
 		pd.daysPlayedInARow = 3;
 		SpinTheWheel(pd);
 		Assert.Equal(4, pd.daysPlayedInARow);
+		Assert.Equal(0, pd.bonusWheelSpinResult); // used up: tomorrow's slice is drawn with tomorrow's weights
 		Assert.InRange(pd.lastDayPlayed, DateTime.UtcNow.AddMinutes(-1), DateTime.UtcNow);
 
 		// spun today with a stored bonus spin: the spin is used, the streak stays

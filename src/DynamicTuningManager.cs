@@ -75,7 +75,8 @@ public class DynamicTuningManager
 
     /// <summary>
     /// Each non-empty line becomes one tuning with tab-separated fields, and its line index is
-    /// passed in, so list order is match priority.
+    /// passed in, so list order is match priority. A line with a promo to display goes to the promo
+    /// list, every other line to the tuning list.
     /// </summary>
     private void GotDynamicTuning(string txt)
     {
@@ -90,7 +91,10 @@ public class DynamicTuningManager
             var mLine = mLines[i];
             var mSplits = mLine.Split(new string[]{"\t"}, StringSplitOptions.None);
             var mTuning = new DynamicTuning(_brain, i, mSplits);
-            _tuning.Add(mTuning);
+            if (mTuning.PromoTuning())
+                _dynamicPromos.Add(mTuning);
+            else
+                _tuning.Add(mTuning);
         }
         FC.Debug.Log("DynamicTuning: loaded " + _tuning.Count + " dynamic tunings");
     }

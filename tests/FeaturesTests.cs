@@ -202,10 +202,12 @@ public class FeaturesTests
 		SymbolCollectionManagerModel board = sm._model._symbolCollectionManagerModel;
 		string otherTheme = Row((4, "Zeus"), (FORCE_SCATTER, "1"));
 		string secondSpin = Row((SPINS_IN_SESSION, "1"), (SPINS_IN_SESSION + 1, "1"), (FORCE_BIG_WIN, "1"));
-		Brain.instance._dtm.GotTuningData(new TuningData { dynamicTuning = otherTheme + "\n\n" + secondSpin + "\n" });
+		string promo = Row((3, "1"), (FORCE_SCATTER, "1")); // a promo row is marked shown, its columns force nothing
+		Brain.instance._dtm.GotTuningData(new TuningData { dynamicTuning = promo + "\n" + otherTheme + "\n\n" + secondSpin + "\n" });
 
 		Spin(sm);
 		Assert.False(board._forcedWin);
+		Assert.Equal(1, DataPersister.instance._data.dynamicTuningActivations["Test1"]);
 		Settle(sm);
 
 		Spin(sm);

@@ -85,7 +85,7 @@ public class LobbyBottomBarNotification : MonoBehaviour
     }
 
     /// <summary>
-    /// Slides back out to anchor x = -1 after the delay, then removes this component, so the static
+    /// Slides back out to anchor x = -1 after the delay, then removes its GameObject, so the static
     /// instance must be rebuilt before the next notice.
     /// </summary>
     public void Hide(float delay = 0f)
@@ -95,8 +95,7 @@ public class LobbyBottomBarNotification : MonoBehaviour
             .Delay(delay)
             .OnComplete(()=>{
                 _isShown = false;
-                // Only the component is destroyed, not its GameObject.
-                Destroy(this);
+                Destroy(gameObject);
             }));
     }
 

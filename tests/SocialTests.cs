@@ -41,5 +41,11 @@ public class SocialTests
 		GameBoot.Frames(1f);
 		Assert.False(bar._friendListController._go.activeSelf);
 		Assert.Null(Object.FindObjectOfType<GenericDialog>());
+
+		// a notice slides in, then out, and goes with its object
+		bar.ShowCustomNotification("Sent");
+		GameObject notice = LobbyBottomBarNotification.instance.gameObject;
+		GameBoot.Frames(4f);
+		Assert.True(notice == null);
 	}
 }

@@ -633,6 +633,7 @@ public class UiManager : MonoBehaviour
 			else
 			{
 				ShowLobby();
+				yield return 1;
 			}
 			while(_inStateTransition)
 			{
@@ -1845,7 +1846,7 @@ public class UiManager : MonoBehaviour
 		if(_white == null)
 			return;
 		
-		HOTween.From(_white.color, time, new TweenParms()
+		HOTween.From(_white, time, new TweenParms()
 		             .Prop("color", new Color(1,1,1,1))
 		             .Delay(delay)
 		             .OnStart(delegate(TweenEvent data) { FC.Debug.Log("on start"); _white.gameObject.SetActive(true);})

@@ -70,6 +70,26 @@ public class SaveSyncTests
 	}
 
 	[Fact]
+	public void ARefusedChangeSetInFreeSpinsBringsTheServerSaveBackOnceTheyAreOver()
+	{
+		GameBoot.Start();
+		GameBoot.Until(() => DataPersister.instance._data.numChanges == 1 && TuningDataManager.instance._tuningDataDownloaded, 10f);
+		UiManager.instance.HideLobbyAndLoadSlotMachine(GameSettings.instance._themes[0]);
+		GameBoot.Until(() => UiManager.instance._state == UiState.SlotMachine && SlotMachine.instance._loaded, 20f);
+		double coins = DataPersister.instance._data.numCoins;
+		Brain.instance._tuningData.strictPdcv = true;
+		DataPersister.instance._data.numCoins = 99999999;
+		SlotMachine.instance._model._numFreeSpins = 1;
+
+		ToggleMusic();
+		PersistedDataChangeManager.instance.CommitAndVerifyChanges();
+		GameBoot.Frames(6f);
+		Assert.Equal(UiState.SlotMachine, UiManager.instance._state);
+		SlotMachine.instance._model._numFreeSpins = 0;
+		GameBoot.Until(() => DataPersister.instance._data.numCoins == coins, 15f);
+	}
+
+	[Fact]
 	public void SaveOfThisGuidFromAnotherDeviceAsksWhichDeviceKeepsIt()
 	{
 		GameBoot.Start("first-device-" + Guid.NewGuid().ToString("N"));

@@ -228,10 +228,9 @@ public class PaylineController : MonoBehaviour
 				state._pulseNumber = i;
 				if (firstItemFirstLoop)
 				{
-					// Cleared before being copied into state, so _firstItem is always false here.
 					firstItemFirstLoop = false;
 					state._firstLoop = _firstAnimLoop;
-					state._firstItem = firstItemFirstLoop;
+					state._firstItem = true;
 					if (_skipFirstPaylineText)
 					{
 						skippedFirstPayline = true;

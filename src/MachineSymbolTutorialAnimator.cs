@@ -64,7 +64,9 @@ public class MachineSymbolTutorialAnimator : MonoBehaviour {
 
     positions.Add(_initialPosition);
 
-		foreach (MachineSymbolTutorial.SymbolEntry symbol in _tutorial._symbols) {
+    // Entries whose help symbol is not visible have no symbol to point at and are skipped.
+    List<MachineSymbolTutorial.SymbolEntry> shown = _tutorial._symbols.FindAll(s => s._symbol != null);
+		foreach (MachineSymbolTutorial.SymbolEntry symbol in shown) {
       // Aims at half a symbol height above the symbol's position, kept at the pointer's depth.
       Vector3 positionToMove = symbol._symbol._t.position + new Vector3(0, SlotMachine.instance._symbolHeight / 2, 0);
       positionToMove.z = _initialPosition.z;
@@ -75,10 +77,10 @@ public class MachineSymbolTutorialAnimator : MonoBehaviour {
     ButtonPosition.z = _initialPosition.z;
     positions.Add(ButtonPosition);
 
-    // Always 2 (start point and button), so legs with i < _symbols.Count target symbols and the
+    // Always 2 (start point and button), so legs with i < shown.Count target symbols and the
     // last targets the button. With 3 symbols: 5 points, 4 legs, legs 0-2 symbols, leg 3 the
     // button.
-    int descriptionCount = positions.Count - _tutorial._symbols.Count;
+    int descriptionCount = positions.Count - shown.Count;
 
     _seq = new Sequence(new SequenceParms().OnComplete(() => {
       Destroy(o.gameObject, 0.1f);
@@ -92,8 +94,9 @@ public class MachineSymbolTutorialAnimator : MonoBehaviour {
       MachineSymbolTutorial.SymbolEntry sym = null;
 
       if (i < positions.Count - descriptionCount) {
-        sym = _tutorial._symbols[i];
-        var desc = _tutorial._descriptions[i];
+        sym = shown[i];
+        // Descriptions are indexed by the entry's place among all help symbols.
+        var desc = _tutorial._descriptions[_tutorial._symbols.IndexOf(sym)];
         if (desc != null) {
           desc.gameObject.SetActive(true);
           var descPosition = sym._symbol._t.position + new Vector3(0, -100, 0);
@@ -110,7 +113,7 @@ public class MachineSymbolTutorialAnimator : MonoBehaviour {
         .OnComplete(() => {
           if (sym != null) {
             _tutorial.MoveToHelpPositionZOnly(sym);
-            _tutorial.ShowDescription(index, false);
+            _tutorial.ShowDescription(_tutorial._symbols.IndexOf(sym), false);
 						// _touchSounds must have more entries than there are symbols; the last one
 						// is used for the button.
 						AudioPlayer.instance.PlaySoundEffect(_touchSounds[index], 0f, 1f);

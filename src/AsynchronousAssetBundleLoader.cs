@@ -8,8 +8,8 @@ public class AsynchronousBundleLoadingManager : MonoBehaviour
 	private static AsynchronousBundleLoadingManager __instance;
 	
 	/// <summary>
-	/// Built once when the type is first used. The getter below appends "android/", but load
-	/// requests do not.
+	/// Built once when the type is first used. The getter below appends the "android/" subfolder
+	/// that the bundles are stored under, and load requests go through it.
 	/// </summary>
 	private static readonly string ASYNCHRONOUS_ASSET_BUNDLE_DIRECTORY_PATH = Application.streamingAssetsPath + "/-assetBundledPrefabs/";
 
@@ -54,7 +54,7 @@ public class AsynchronousBundleLoadingManager : MonoBehaviour
 	/// </summary>
 	public ComponentBundleLoadingRequest<T> RequestComponentLoad<T>(string assetBundleName, string assetName, bool instantiateOnCompletion = false, Action<T> callback = null)
 	{
-		ComponentBundleLoadingRequest<T> request = new ComponentBundleLoadingRequest<T>(ASYNCHRONOUS_ASSET_BUNDLE_DIRECTORY_PATH + assetBundleName, assetName, instantiateOnCompletion, callback);
+		ComponentBundleLoadingRequest<T> request = new ComponentBundleLoadingRequest<T>(GetAsynchronousAssetBundleDirectoryPath() + assetBundleName, assetName, instantiateOnCompletion, callback);
 		request._bundleName = assetBundleName;
 		StartCoroutine(LoadingCoroutine(request));
 

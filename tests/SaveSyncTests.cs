@@ -72,10 +72,8 @@ public class SaveSyncTests
 	[Fact]
 	public void ARefusedChangeSetInFreeSpinsBringsTheServerSaveBackOnceTheyAreOver()
 	{
-		GameBoot.Start();
-		GameBoot.Until(() => DataPersister.instance._data.numChanges == 1 && TuningDataManager.instance._tuningDataDownloaded, 10f);
-		UiManager.instance.HideLobbyAndLoadSlotMachine(GameSettings.instance._themes[0]);
-		GameBoot.Until(() => UiManager.instance._state == UiState.SlotMachine && SlotMachine.instance._loaded, 20f);
+		SpinTests.EnterMachine();
+		GameBoot.Until(() => DataPersister.instance._data.numChanges == 1, 10f);
 		double coins = DataPersister.instance._data.numCoins;
 		Brain.instance._tuningData.strictPdcv = true;
 		DataPersister.instance._data.numCoins = 99999999;

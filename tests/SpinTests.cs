@@ -23,7 +23,7 @@ public class SpinTests
 		GameBoot.Until(() => SaveSyncTests.ServerChanges(pd.guid).Contains("PersistedDataChangeInfoSpin"), 10f);
 	}
 
-	private static SlotMachineModel EnterMachine()
+	internal static SlotMachineModel EnterMachine()
 	{
 		GameBoot.Start();
 		// A tile waits for the tuning data (the machine's random generator comes with it).
